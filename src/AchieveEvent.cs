@@ -1,0 +1,89 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Spine.Unity;
+
+/// <summary>
+/// Applies an event's reward as soon as it spawns.
+/// </summary>
+public class AchieveEvent : MonoBehaviour
+{
+	public GameEvent GameEvent;
+	public AchieveEventData Data;
+
+	public Text EventText;
+	public Image EventIcon;
+
+	public Text AchieveText;
+	public Image AchieveIcon;
+
+	public AudioClip AudioClip;
+	public GameObject GoldSpawnPlace;
+
+	private void Start()
+	{
+		Achieve();
+	}
+
+	private void Achieve()
+	{
+		switch (Data.Type)
+		{
+			case AchieveEventDataType.Gold:
+				var goldGained = Data.Count;
+				// A zero or negative count grants nothing and leaves the text unchanged.
+				if (goldGained > 0)
+				{
+					AchieveText.text = "+" + goldGained;
+					// Added both to the battle's gold tally and to the player's balance.
+					BattleManager.GoldCollected += goldGained;
+					Singleton<Player>.Instance.AddGold(goldGained, true);
+				}
+
+				break;
+
+			default:
+				break;
+		}
+
+		if (AudioClip != null)
+			Singleton<SoundManager>.Instance.PlayEffect(AudioClip);
+	}
+
+	/// <summary>
+	/// Editor-only trigger for replaying the gold animation.
+	/// </summary>
+	[ContextMenu("Play Gold Animation")]
+	void ShowGold()
+	{
+		if (GoldSpawnPlace != null)
+		{
+			GoldSpawnPlace.SetActive(true);
+			var skel = GoldSpawnPlace.GetComponent<SkeletonAnimation>();
+
+			if (skel != null)
+			{
+				// Reinitialising lets the animation restart from scratch on each call.
+				skel.Initialize(false);
+				skel.AnimationState.SetAnimation(0, "animation", false);
+			}
+		}
+	}
+}
+
+[System.Serializable]
+public class AchieveEventData
+{
+	public string Name;
+
+	public string EventText;
+	public Sprite EventIcon;
+
+	public string AchieveText;
+	public Sprite AchieveIcon;
+
+	public AudioClip AudioClip;
+	public int Count = 0;
+	public float PlayingSeconds = 3f;
+
+	public AchieveEventDataType Type;
+}

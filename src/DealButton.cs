@@ -1,0 +1,6 @@
+public class DealButton : UnityEngine.MonoBehaviour {
+    public void ShowDeal() {
+        // Opens the deal popup through GameManager.
+        Singleton<GameManager>.Instance.ShowDeal();
+    }
+}

@@ -1,0 +1,109 @@
+using UnityEngine;
+using Spine.Unity;
+
+public class TutorialPanel : MonoBehaviour {
+
+    private BattleManager _bm;
+    private CanvasGroup _cg;
+    private SkeletonAnimation _animation;
+
+    private float _inactivityTimer = 0;
+
+    void Awake()
+    {
+        _cg = GetComponent<CanvasGroup>();
+        _animation = GetComponentInChildren<SkeletonAnimation>();
+
+        _animation.gameObject.SetActive(false);
+    }
+
+    public void Init()
+    {
+	    _bm = BattleManager.Instance;
+
+        if (Singleton<BattleConfiguration>.Instance.IsTutorial)
+        {
+            ShowTutorial(false);
+        }
+    }
+
+    void Start () {
+        HideTutorial();
+    }
+
+    void OnEnable()
+    {
+        BattleManager.OnBattleStarted += Init;
+    }
+
+    void OnDisable()
+    {
+        BattleManager.OnBattleStarted -= Init;
+    }
+
+    public void ShowTutorial(bool with_timeout = true)
+    {
+        _inactivityTimer = 0;
+        _cg.alpha = 1f;
+
+        _animation.gameObject.SetActive(true);
+        _animation.AnimationState.SetAnimation(0, _animation.AnimationName, true);
+        
+        if (with_timeout)
+        {
+            Invoke("HideTutorial", _animation.Skeleton.Data.FindAnimation(_animation.AnimationName).Duration);
+        }
+    }
+
+    public void HideTutorial()
+    {
+        _animation.gameObject.SetActive(false);
+        _cg.alpha = 0f;
+    }
+
+    void CheckForTouches()
+    {
+        if (Input.GetMouseButton(0) || Input.touchCount > 0)
+        {
+            _inactivityTimer = 0;
+            HideTutorial();
+        }
+    }
+
+    void Update()
+    {
+        if (_bm == null || _bm.CurrentPlayer == null)
+        {
+            return;
+        }
+
+        if (this._cg.alpha < 1)
+        {
+            _inactivityTimer += Time.deltaTime;
+        }
+        
+        if (_bm.CurrentPlayer.IsBot)
+        {
+            _inactivityTimer = 0;
+        }
+
+        if (_bm.GameEnded)
+        {
+            _inactivityTimer = 0;
+        }
+
+        if (!Singleton<BattleConfiguration>.Instance.IsTutorial)
+        {
+            _inactivityTimer = 0;
+        }
+
+        CheckForTouches();
+
+        if (_inactivityTimer > Singleton<GameManager>.Instance.Config.GameSettings.InactivityTutorialTimeout &&
+            !BattleManager.Instance.InFatality)
+        {
+            _inactivityTimer = 0;
+            ShowTutorial();
+        }
+    }
+}
