@@ -175,6 +175,7 @@ namespace UnityEngine
             if (root.TryGetProperty("components", out _) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 var go = LoadPrefab(root);
+                go.name = name;
                 cache[key] = go;
                 return go;
             }

@@ -45,6 +45,9 @@ namespace UnityEngine
             Random.InitState(0);
         }
 
+        /// <summary>A prefab asset under Assets/ (e.g. "Prefabs/Scenes/MainMenu"), loaded once.</summary>
+        public static GameObject Prefab(string path) => (GameObject)Resources.LoadReference(path, typeof(GameObject));
+
         /// <summary>Loads a scene at once (the start of the program).</summary>
         public static void LoadScene(string name) { PendingScene = null; SceneManagement.SceneManager.DoLoad(name); }
 

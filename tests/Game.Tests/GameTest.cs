@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>Each test starts the game with its own data folder and collects the log.</summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        protected readonly List<string> Log = new List<string>();
+        static readonly string RepoRoot = FindRoot();
+
+        protected GameTest()
+        {
+            Debug.Output = TextWriter.Null;
+            Application.logMessageReceived += OnLog;
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", null);
+        }
+
+        void OnLog(string text, string stack, LogType type) => Log.Add(type == LogType.Log ? text : type + ": " + text);
+
+        static string FindRoot()
+        {
+            var dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Game.sln"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        /// <summary>Maps the config server's URL to the config document in stubs/ConfigServer.</summary>
+        protected static void MapConfigServer() =>
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://config.example/=file://" + Path.Combine(RepoRoot, "stubs", "ConfigServer") + "/");
+
+        /// <summary>Starts the program as the host does and runs the given simulated seconds.</summary>
+        protected void Boot(float seconds = 12)
+        {
+            Host.Program.Start(DataFolder);
+            Engine.RunSeconds(seconds);
+        }
+
+        protected static void Run(float seconds) => Engine.RunSeconds(seconds);
+        protected static string Tap(string target, string arg = null) => Host.Program.Tap(target, arg);
+        protected IEnumerable<string> Errors => Log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error"));
+
+        public virtual void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+}
