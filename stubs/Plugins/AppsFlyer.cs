@@ -1,0 +1,18 @@
+// Stand-in for the AppsFlyer SDK: calls are logged; no conversion data ever arrives.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class AppsFlyer
+{
+    public static void setAppsFlyerKey(string key) => Debug.Log("AppsFlyer setAppsFlyerKey");
+    public static void setAppID(string appId) => Debug.Log("AppsFlyer setAppID " + appId);
+    public static void init(string key, string callbackObject) => Debug.Log("AppsFlyer init (callbacks: " + callbackObject + ")");
+    public static void trackRichEvent(string eventName, Dictionary<string, string> eventValues) =>
+        Debug.Log($"AppsFlyer trackRichEvent {eventName} {Amplitude.Format(eventValues)}");
+}
+
+/// <summary>The object that receives AppsFlyer's callbacks; ConversionData is the raw JSON of the install's conversion data.</summary>
+public class AppsFlyerTrackerCallbacks : MonoBehaviour
+{
+    public static string ConversionData;
+}
