@@ -1,0 +1,7 @@
+/// <summary>
+/// What an achievement announcement grants.
+/// </summary>
+public enum AchieveEventDataType
+{
+    Gold
+}

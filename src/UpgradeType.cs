@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of shop upgrade.
+/// </summary>
+public enum UpgradeType
+{
+    None
+}
