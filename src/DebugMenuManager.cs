@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BattleTanks2;
 using EasyMobile;
 using Fabric.Crashlytics;
 using UnityEngine;

@@ -1,7 +1,4 @@
 using System;
-using BattleTanks2;
-using BattleTanks2.ServerSide;
-using Soomla.Store;
 using UnityEngine;
 
 /// <summary>

@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using System.Collections.Generic;
-using DoozyUI.Internal;
 using System;
 using EasyMobile;
 using UnityEngine.Purchasing;

@@ -1,6 +1,7 @@
 using EasyMobile;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 
 /// <summary>
 /// Manage UI of IAP Shop Item, and apply configs.

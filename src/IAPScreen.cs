@@ -1,5 +1,4 @@
 using EasyMobile;
-using OneSignalPush.MiniJSON;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,7 +1,5 @@
 using System;
-using DesignPattern;
 using EasyMobile;
-using Jalvovan.Scripts.Missions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

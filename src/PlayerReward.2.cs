@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using MuffinTools;
 
 /// <summary>
 /// Base achievement asset. Subclasses supply Number and TotalNumber; grabbed state is kept in

@@ -1,5 +1,4 @@
 using System;
-using Jalvovan.Scripts.Missions;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
