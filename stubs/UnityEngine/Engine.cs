@@ -41,6 +41,7 @@ namespace UnityEngine
             System.IO.Directory.CreateDirectory(persistentDataPath);
             PlayerPrefs.Load();
             Resources.ClearCache();
+            Physics2D.Reset();
             SceneManagement.SceneManager.Reset();
             Random.InitState(0);
         }

@@ -58,27 +58,35 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => _parent == null ? m_LocalPosition : _parent.TransformPoint(m_LocalPosition);
+            get => World().pos;
             set => m_LocalPosition = _parent == null ? value : _parent.InverseTransformPoint(value);
         }
         public Quaternion rotation
         {
-            get => _parent == null ? m_LocalRotation : _parent.rotation * m_LocalRotation;
+            get => World().rot;
             set => m_LocalRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 lossyScale => _parent == null ? m_LocalScale : Vector3.Scale(_parent.lossyScale, m_LocalScale);
+        public Vector3 lossyScale => World().scale;
+
+        // World position, rotation and scale, composed from the root down.
+        (Vector3 pos, Quaternion rot, Vector3 scale) World()
+        {
+            if (_parent == null) return (m_LocalPosition, m_LocalRotation, m_LocalScale);
+            var (p, r, s) = _parent.World();
+            return (p + r * Vector3.Scale(s, m_LocalPosition), r * m_LocalRotation, Vector3.Scale(s, m_LocalScale));
+        }
 
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
 
-        public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
+        public Vector3 TransformPoint(Vector3 p) { var (wp, wr, ws) = World(); return wp + wr * Vector3.Scale(ws, p); }
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
-            var s = lossyScale;
-            var v = Quaternion.Inverse(rotation) * (p - position);
+            var (wp, wr, s) = World();
+            var v = Quaternion.Inverse(wr) * (p - wp);
             return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
