@@ -95,7 +95,7 @@ public class BoxesManager : MonoBehaviour
 		GameObject charObj1 = Instantiate (CharacterPrefab, Level.PlayersPositions[0], Quaternion.identity) as GameObject;
 		charObj1.name = "Player A";
 		Player = charObj1.GetComponent<Character> ();
-		Player.InitCharacter (config.PlayerA);
+		Player.InitCharacter (config.PlayerA, false);
 
 		BoxesObject.transform.position = Level.PlayersPositions[1];
 	}

@@ -22,4 +22,8 @@ public class GameConfiguration
     public I18NSettings I18NSettings;
 
     public DailyMissionsSettings DailyMissionsSettings;
+
+    public BossBattleSettings BossBattleSettings;
+
+    public BattlePriorityCharactersConfig BattlePriorityCharactersConfig;
 }

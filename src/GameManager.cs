@@ -135,6 +135,10 @@ public class GameManager : Singleton<GameManager>
             Config.PlayerRewards = Resources.Load<PlayerRewards>("PlayerRewards");
             Config.I18NSettings = Resources.Load<I18NSettings>("I18NSettings");
             Config.DailyMissionsSettings = Resources.Load<DailyMissionsSettings>("DailyMissionsSettings");
+            Config.BossBattleSettings = Resources.Load<BossBattleSettings>("BossBattleSettings");
+            Config.BossBattleSettings.OnBossBattleSettingsLoaded();
+            Config.BattlePriorityCharactersConfig = Resources.Load<BattlePriorityCharactersConfig>("BattlePriorityCharactersConfig");
+            Config.BattlePriorityCharactersConfig.OnConfigLoaded();
 		}
 
         if (Config.DailyMissionsSettings != null)
@@ -930,6 +934,30 @@ public class GameManager : Singleton<GameManager>
     public GameObject ShowPopup(GameObject prefab)
     {
         return Instantiate(prefab);
+    }
+
+    /// <summary>
+    /// Shows the next one-time announcer not yet seen in this game version, the new character
+    /// before the new mode, and marks it as seen; a new version makes both due again.
+    /// </summary>
+    public void TryToShowAnnouncerPopup()
+    {
+        if (AnnouncerData.LastGameVersion != Application.version)
+        {
+            AnnouncerData.Reset();
+            AnnouncerData.LastGameVersion = Application.version;
+        }
+
+        if (!AnnouncerData.IsCharacterAnnouncerShowed)
+        {
+            AnnouncerData.IsCharacterAnnouncerShowed = true;
+            ShowPopup("NewCharacterAnnouncerPopup");
+        }
+        else if (!AnnouncerData.IsNewModeAnnouncerShowed)
+        {
+            AnnouncerData.IsNewModeAnnouncerShowed = true;
+            ShowPopup("NewModeAnnouncerPopup");
+        }
     }
 
     /// <summary>

@@ -104,7 +104,7 @@ public class HorizontalItemSelector : MonoBehaviour {
             // Easing continues while the item is more than 1 unit from its target and the scroll
             // stays within a small margin of its normal 0..1 range; otherwise the end event fires
             // once.
-            float distance = Mathf.Abs((ContentPanel.anchoredPosition - twoItemsDiff).magnitude);
+            float distance = Mathf.Abs((ContentPanel.anchoredPosition - (Vector2)twoItemsDiff).magnitude);
 
             if (
                 distance > 1f &&

@@ -202,6 +202,8 @@ public class MainMenuScreen : SimpleMenu<MainMenuScreen>
                 {
                     Menu<MainMenuScreen>.Instance.TryShowCharacterOfferPopup();
                 }
+
+                Singleton<GameManager>.Instance.TryToShowAnnouncerPopup();
             }
             
             Singleton<PlayerRewardManager>.Instance.HandleReachedRewards();

@@ -326,7 +326,7 @@ public class PlayerRewardManager : Singleton<PlayerRewardManager>
                             if (container != null)
                             {
                                 if (container.PlaceForShowing == playerReward.PlaceForShowing ||
-                                    playerReward.PlaceForShowing == PlaceForShowing.Anywhere)
+                                    playerReward.PlaceForShowing == PlayerReward.ShowPlace.AnyWhere)
                                 {
                                     CurrentReachedReward = playerReward;
                                     GameObject announcer = Instantiate(Singleton<GameManager>.Instance.Config.PlayerRewards.AnnouncerPrefab, container.transform);

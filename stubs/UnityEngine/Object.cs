@@ -137,6 +137,7 @@ namespace UnityEngine
         public Transform transform => (Transform)_components[0];
         public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
+        public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool activeInHierarchy => !_destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public bool isStatic { get; set; }
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
