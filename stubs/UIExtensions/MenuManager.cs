@@ -9,6 +9,8 @@ namespace UnityEngine.UI.Extensions
     {
         /// <summary>The menu prefabs (set by the scene's data), one per menu type.</summary>
         public List<Menu> MenuPrefabs = new List<Menu>();
+        /// <summary>The menu opened when the scene starts.</summary>
+        public Menu StartMenu;
 
         readonly List<Menu> _stack = new List<Menu>();
         readonly List<Menu> _closed = new List<Menu>();   // kept instances of menus that do not destroy when closed
@@ -26,10 +28,17 @@ namespace UnityEngine.UI.Extensions
         /// Puts the menu T on top: a menu T already in the stack comes back to the top (the menus above it close), a
         /// kept closed one is shown again, otherwise its prefab is instantiated.
         /// </summary>
-        internal void OpenMenu<T>() where T : Menu
+        internal void OpenMenu<T>() where T : Menu => OpenMenu(typeof(T));
+
+        void Start()
+        {
+            if (StartMenu != null) OpenMenu(StartMenu.GetType());
+        }
+
+        void OpenMenu(System.Type type)
         {
             Prune();
-            var open = _stack.OfType<T>().LastOrDefault();
+            var open = _stack.LastOrDefault(type.IsInstanceOfType);
             if (open != null)
             {
                 while (Top != open) Close(Top);
@@ -38,7 +47,7 @@ namespace UnityEngine.UI.Extensions
             }
 
             var below = Top;
-            Menu menu = _closed.OfType<T>().FirstOrDefault();
+            Menu menu = _closed.FirstOrDefault(type.IsInstanceOfType);
             if (menu != null)
             {
                 _closed.Remove(menu);
@@ -47,8 +56,8 @@ namespace UnityEngine.UI.Extensions
             }
             else
             {
-                var prefab = MenuPrefabs.OfType<T>().FirstOrDefault();
-                if (prefab == null) { Debug.LogError("MenuManager: no prefab for the menu " + typeof(T).Name); return; }
+                var prefab = MenuPrefabs.FirstOrDefault(type.IsInstanceOfType);
+                if (prefab == null) { Debug.LogError("MenuManager: no prefab for the menu " + type.Name); return; }
                 menu = Instantiate(prefab);
                 _stack.Add(menu);
             }

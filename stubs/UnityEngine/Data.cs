@@ -209,11 +209,19 @@ namespace UnityEngine
 
         static GameObject BuildObject(JsonElement e, Transform parent, List<(Component, JsonElement)> built)
         {
-            var go = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
+            GameObject go;
+            if (e.TryGetProperty("prefab", out var nested))
+            {
+                // A nested prefab: a copy of another prefab file, with this entry's name, place and state.
+                var source = (GameObject)Resources.LoadReference(nested.GetString(), typeof(GameObject));
+                go = (GameObject)Cloner.Instantiate(source, parent, false, null, null, asset: true);
+                go.name = e.TryGetProperty("name", out var nn) ? nn.GetString() : source.name;
+            }
+            else go = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
             if (e.TryGetProperty("active", out var a)) go._activeSelf = a.GetBoolean();
             if (e.TryGetProperty("layer", out var l)) go.layer = l.ValueKind == JsonValueKind.Number ? l.GetInt32() : LayerMask.NameToLayer(l.GetString());
             if (e.TryGetProperty("tag", out var tg)) go.tag = tg.GetString();
-            if (parent != null) { go.transform._parent = parent; parent._children.Add(go.transform); }
+            if (parent != null && go.transform._parent == null) { go.transform._parent = parent; parent._children.Add(go.transform); }
             if (e.TryGetProperty("components", out var comps))
                 foreach (var ce in comps.EnumerateArray())
                 {
@@ -414,7 +422,7 @@ namespace UnityEngine
     /// <summary>Instantiate: a deep copy of a GameObject tree and its serialized component fields.</summary>
     internal static class Cloner
     {
-        public static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        public static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot, bool asset = false)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is GameObject || original is Component)
@@ -436,7 +444,7 @@ namespace UnityEngine
                     if (worldStays && pos == null) { t.position = srcRoot.transform.position; t.rotation = srcRoot.transform.rotation; }
                 }
                 if (pos != null) { t.position = pos.Value; t.rotation = rot.Value; }
-                bool asset = parent != null && parent.gameObject._asset;
+                asset |= parent != null && parent.gameObject._asset;
                 foreach (var g in copy.SelfAndDescendants(true)) { g._asset = asset; if (!asset) Engine.Register(g); }
                 if (!asset && copy.activeInHierarchy) Engine.HierarchyActivationChanged(copy, true);
                 return original is GameObject ? copy : map[original];

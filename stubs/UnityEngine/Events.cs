@@ -31,9 +31,9 @@ namespace UnityEngine.Events
             {
                 var (typeName, method, arg) = Parse(pc.Call);
                 var type = DataReader.TypeByName(typeName);
-                var target = pc.Owner != null
-                    ? pc.Owner.transform.root.gameObject.SelfAndDescendants(true).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null)
-                    : null;
+                // The nearest one: on the owner, then up its parents, then anywhere in its tree, then in the scene.
+                var target = pc.Owner == null ? null : pc.Owner.GetComponentsInParent<Component>(true).FirstOrDefault(type.IsInstanceOfType)
+                    ?? pc.Owner.transform.root.gameObject.SelfAndDescendants(true).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
                 target = target ?? Object.FindObjectOfType(type) as Component;
                 if (target == null) { Debug.LogError($"UnityEvent: no {typeName} for {pc.Call}"); continue; }
                 var m = Engine.FindMethod(type, method);
