@@ -68,9 +68,10 @@ public class LanguageSettings
             && Singleton<GameManager>.Instance.Config.I18NSettings != null
             && Singleton<GameManager>.Instance.Config.I18NSettings.Texts.Length > 0)
         {
+            // A text in a language the sheet does not have is skipped.
             foreach (var i18NText in Singleton<GameManager>.Instance.Config.I18NSettings.Texts)
             {
-                _strings[i18NText.Lan][i18NText.Key] = i18NText.Value;
+                if (_strings.TryGetValue(i18NText.Lan, out var texts)) texts[i18NText.Key] = i18NText.Value;
             }
         }
         

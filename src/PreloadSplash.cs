@@ -30,6 +30,8 @@ public class PreloadSplash : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
+        EasyMobile.InAppPurchasing.InitializeFailed += InitializeFailed;
+        EasyMobile.InAppPurchasing.InitializeSucceeded += InitializeSucceeded;
         EasyMobile.InAppPurchasing.IsInitialized();
 		// Hard fallback: the menu loads after 10 seconds regardless.
 		Invoke("LoadMenu", 10f);

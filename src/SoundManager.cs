@@ -77,6 +77,7 @@ public class SoundManager : Singleton<SoundManager>
 
     public void PlayEffect(string name)
     {
+        PlayEffect((Effects)System.Enum.Parse(typeof(Effects), name));
     }
 
     [System.Serializable]
@@ -129,8 +130,8 @@ public class SoundManager : Singleton<SoundManager>
             case Effects.RewardCharacter: sound = Singleton<GameManager>.Instance.Config.GameSettings.RewardCharacterSound; break;
             case Effects.Purchase: sound = Singleton<GameManager>.Instance.Config.GameSettings.PurchaseSound; break;
             case Effects.OpenDaily: sound = Singleton<GameManager>.Instance.Config.GameSettings.OpenDaily; break;
-            case Effects.MoveToNextDayDaily: sound = Singleton<GameManager>.Instance.Config.GameSettings.UnlockDaily; break;
-            case Effects.UnlockDaily: sound = Singleton<GameManager>.Instance.Config.GameSettings.MoveToNextDayDaily; break;
+            case Effects.MoveToNextDayDaily: sound = Singleton<GameManager>.Instance.Config.GameSettings.MoveToNextDayDaily; break;
+            case Effects.UnlockDaily: sound = Singleton<GameManager>.Instance.Config.GameSettings.UnlockDaily; break;
             case Effects.RouletteGold:
                 Debug.Log("Playing roulette gold");
                 sound = Singleton<GameManager>.Instance.Config.GameSettings.RouletteGoldSound;

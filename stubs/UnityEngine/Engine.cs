@@ -31,6 +31,7 @@ namespace UnityEngine
         /// <summary>Drops every object and all state and starts over with the given data folder.</summary>
         public static void Reset(string persistentDataPath)
         {
+            foreach (var go in RootObjects().ToArray()) DestroyNow(go);
             foreach (var go in _objects.ToArray()) MarkDestroyed(go);
             _objects.Clear(); _coroutines.Clear(); _invokes.Clear(); _destroyQueue.Clear(); PendingOperations.Clear();
             _fixedAccumulator = 0; _launched = false; QuitRequested = false; PendingScene = null;

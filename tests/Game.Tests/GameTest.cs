@@ -36,12 +36,24 @@ namespace Game.Tests
         protected static void MapConfigServer() =>
             Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://config.example/=file://" + Path.Combine(RepoRoot, "stubs", "ConfigServer") + "/");
 
-        /// <summary>Starts the program as the host does and runs the given simulated seconds.</summary>
-        protected void Boot(float seconds = 12)
+        /// <summary>
+        /// Starts the program as the host does (after `saved` has written the player's saved state) and runs the given
+        /// simulated seconds.
+        /// </summary>
+        protected void Boot(float seconds = 12, Action saved = null)
         {
+            if (saved != null)
+            {
+                Engine.Reset(DataFolder);
+                saved();
+                PlayerPrefs.Save();
+            }
             Host.Program.Start(DataFolder);
             Engine.RunSeconds(seconds);
         }
+
+        /// <summary>Boots into the main menu of a player who has seen the tutorial.</summary>
+        protected void BootToMenu(float seconds = 12) => Boot(seconds, () => CustomPlayerPrefs.SetBool("TutorialStarted", true));
 
         protected static void Run(float seconds) => Engine.RunSeconds(seconds);
         protected static string Tap(string target, string arg = null) => Host.Program.Tap(target, arg);
