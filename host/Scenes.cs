@@ -9,6 +9,7 @@ namespace Host
         {
             Engine.SceneBuilders["Preload"] = () => new GameObject("PreloadSplash").AddComponent<PreloadSplash>();
             Engine.SceneBuilders["MainMenu"] = () => Spawn("MainMenu");
+            Engine.SceneBuilders["BattleScene"] = () => Spawn("BattleScene");
         }
 
         /// <summary>Instantiates Assets/Prefabs/Scenes/&lt;name&gt; and makes each of its children a root object of the scene.</summary>
