@@ -20,7 +20,9 @@ namespace Game.Tests
         {
             Debug.Output = TextWriter.Null;
             Application.logMessageReceived += OnLog;
-            Environment.SetEnvironmentVariable("GAME_URL_MAP", null);
+            MapConfigServer();
+            // The game's static language table lives as long as the process; each test starts the game anew.
+            typeof(LanguageSettings).GetField("_initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
         }
 
         void OnLog(string text, string stack, LogType type) => Log.Add(type == LogType.Log ? text : type + ": " + text);
@@ -57,6 +59,8 @@ namespace Game.Tests
 
         protected static void Run(float seconds) => Engine.RunSeconds(seconds);
         protected static string Tap(string target, string arg = null) => Host.Program.Tap(target, arg);
+        protected static GameObject Find(string name) => GameObject.Find(name);
+        protected static string TextOf(string name) => Find(name).GetComponent<UnityEngine.UI.Text>().text;
         protected IEnumerable<string> Errors => Log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error"));
 
         public virtual void Dispose()
