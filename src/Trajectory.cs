@@ -39,7 +39,7 @@ public class Trajectory : MonoBehaviour
 			point.SetActive(false);
 
 			TrajectoryPoints.Add(point);
-			TrajectorySprites.Add(point.GetComponentInChildren<SpriteRenderer>());
+			TrajectorySprites.Add(point.GetComponentInChildren<SpriteRenderer>(true));
 		}
 	}
 	

@@ -109,7 +109,8 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
-        public void SetTrigger(int id) => StartClip(id);
+        /// <summary>Starts the trigger's clip, unless that clip is already playing (a state has no transition to itself).</summary>
+        public void SetTrigger(int id) { if (_clip == null || StringToHash(_clip.Name) != id) StartClip(id); }
 
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
         public void SetBool(int id, bool value)
