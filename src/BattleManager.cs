@@ -117,6 +117,7 @@ public class BattleManager : MonoBehaviour
 
     private void InitGame() {
         Fatality.IsApplyFatality = false;
+        Fatality.WasFatalityForPlayer = false;
         GoldCollected = 0;
         
         // Touching Instance creates the GameManager; the retry 0.1s later then runs the real
@@ -642,6 +643,7 @@ public class BattleManager : MonoBehaviour
         }
 
         ThrowInfo.Hits += 1;
+        ThrowInfo.Miss = false;
         // Damage is rounded up per hit, so 2.1 and 2.1 add up to 6, not 5.
         ThrowInfo.Damage += Mathf.CeilToInt(damage);
 

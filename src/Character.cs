@@ -303,7 +303,7 @@ public class Character : MonoBehaviour
 
         if (!from_bot)
         {
-            BattleManager.RegisterHit(c, false, hit_pos);
+            BattleManager.RegisterHit(c, is_headshot, hit_pos);
             if (IsFirstShot)
             {
                 Singleton<PlayerRewardManager>.Instance.IncBullseyeNumber();

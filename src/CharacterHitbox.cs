@@ -45,12 +45,12 @@ public class CharacterHitbox : MonoBehaviour
     /// </summary>
     public void StickDamage(Vector3 position, CharacterData attacker, WeaponData weapon)
     {
-        _character.Hit(position, attacker, weapon, true);
+        _character.Hit(position, attacker, weapon, !_character.IsBot);
     }
     
     public void SplashDamage(Vector3 position, CharacterData attacker, WeaponData weapon)
     {
-        _character.Hit(position, attacker, weapon, true);
+        _character.Hit(position, attacker, weapon, !_character.IsBot);
     }
 
     private void OnCollisionEnter2D(Collision2D other)

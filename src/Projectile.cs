@@ -434,9 +434,9 @@ public class Projectile : MonoBehaviour
 		if (BattleManager != null) 
 			BattleManager.RemoveProjectile();
 
-		if (collision.otherCollider.gameObject.layer == LayerMask.NameToLayer("Level"))
+		if (collision.collider.gameObject.layer == LayerMask.NameToLayer("Level"))
 		{
-			var level_hit_sound = collision.otherCollider.GetComponent<Level>().HitSound;
+			var level_hit_sound = collision.collider.GetComponent<Level>().HitSound;
 			Singleton<SoundManager>.Instance.PlayEffect(level_hit_sound);
 		}
 

@@ -161,7 +161,7 @@ public class SpineController : MonoBehaviour
         _skeletonAnimation = GetComponent<SkeletonAnimation>();
         _audioSource = GetComponent<AudioSource>();
         _ragdoll = GetComponent<SkeletonRagdoll2D>();
-        _groundMask = LayerMask.NameToLayer("Level");
+        _groundMask = 1 << LayerMask.NameToLayer("Level");
         _masks = GetComponentsInChildren<DamageMask>(true);
         _skeletonUtility = transform.Find("SkeletonUtility-Root").gameObject;
         WeaponOrigin = transform.Find("WeaponOrigin");
