@@ -157,6 +157,18 @@ public class BattleManager : MonoBehaviour
                     }
                     break;
                 }
+            // The boss takes the health and size of the current difficulty tier.
+            case BattleTypeEnum.BossBattle:
+                {
+                    var boss = Singleton<GameManager>.Instance.Config.BossBattleSettings.GetBossDifficultyData();
+                    PlayerB.MaxHealth = PlayerB.Health = boss.Health;
+                    PlayerB.transform.localScale *= boss.SizeFactor;
+                    if (FindObjectOfType<PregamePopup>() == null)
+                    {
+                        BattleManager.Instance.PreGame();
+                    }
+                    break;
+                }
         }
     }
 

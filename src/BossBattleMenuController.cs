@@ -17,7 +17,6 @@ public class BossBattleMenuController : MonoBehaviour
 
     private void Start()
     {
-        _gamesForSummonBoss = Singleton<GameManager>.Instance.Config.BossBattleSettings.GetBossDifficultyData().GamesForSummonBoss;
         LoadBossBattleData();
 
         _bossBattleUI.DisplayOldProgress(_gamesForSummonBoss, _oldWinsCountForBoss);
@@ -33,6 +32,8 @@ public class BossBattleMenuController : MonoBehaviour
     private void LoadBossBattleData()
     {
         _currentBossData = GetCurrentBoss();
+        // Read after the boss is chosen, because a new boss sets a new difficulty tier.
+        _gamesForSummonBoss = Singleton<GameManager>.Instance.Config.BossBattleSettings.GetBossDifficultyData().GamesForSummonBoss;
         _oldWinsCountForBoss = BossBattleStatisticsManager.OldWinsCountForBossBattle;
         _currentWinsCountForBoss = BossBattleStatisticsManager.WinsCountForBossBattle;
         _bossBattleUI.SetupBossControlPoints(_gamesForSummonBoss);

@@ -55,6 +55,7 @@ public class EndGameScreen : SimpleMenu<EndGameScreen> {
             case BattleTypeEnum.Battle:
             case BattleTypeEnum.Tournament:
             case BattleTypeEnum.OnlinePVP:
+            case BattleTypeEnum.BossBattle:
                 ShowEndPopup();
                 break;
             case BattleTypeEnum.Boxes:
@@ -111,10 +112,12 @@ public class EndGameScreen : SimpleMenu<EndGameScreen> {
             case BattleTypeEnum.Tutorial:
             case BattleTypeEnum.Battle:
             case BattleTypeEnum.OnlinePVP:
+            case BattleTypeEnum.BossBattle:
                 if (Singleton<BattleConfiguration>.Instance.PlayerWon)
                 {
                     _goldValue = Singleton<GameManager>.Instance.Config.GameSettings.GetWinGold();
                     Singleton<StatisticsManager>.Instance.WinsCount++;
+                    BossBattleStatisticsManager.WinsCountForBossBattle++;
                 }
                 else
                 {
@@ -140,6 +143,19 @@ public class EndGameScreen : SimpleMenu<EndGameScreen> {
                 }
                 _goldValue += BattleManager.GoldCollected;
                 break;
+        }
+
+        // A boss won is recorded as defeated, and the wins toward the next boss start again.
+        if (Singleton<BattleConfiguration>.Instance.BattleType == BattleTypeEnum.BossBattle)
+        {
+            BossBattleStatisticsManager.GamesWithBossesCount++;
+            if (Singleton<BattleConfiguration>.Instance.PlayerWon)
+            {
+                BossBattleStatisticsManager.DefeatedBossesCount++;
+                BossBattleStatisticsManager.IsBossDefeated = true;
+                BossBattleStatisticsManager.AddCompletedBoss(Singleton<BattleConfiguration>.Instance.PlayerB.Name);
+                BossBattleStatisticsManager.WinsCountForBossBattle = BossBattleStatisticsManager.OldWinsCountForBossBattle = 0;
+            }
         }
 
         // The analytics value is read before MatchesCount is incremented below: 1 for the first
@@ -176,6 +192,7 @@ public class EndGameScreen : SimpleMenu<EndGameScreen> {
             case BattleTypeEnum.Battle:
             case BattleTypeEnum.Ducks:
             case BattleTypeEnum.OnlinePVP:
+            case BattleTypeEnum.BossBattle:
                 OpenFirstChestButton.SetActive(false);
                 OpenWithAdsButton.SetActive(true);
                 DisplayAward();

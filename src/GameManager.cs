@@ -152,6 +152,8 @@ public class GameManager : Singleton<GameManager>
         get
         {
             CheckForConfig();
+            // A boss battle plays the match that StartGame took from the boss settings.
+            if (BattleConfiguration.Instance.BattleType == BattleTypeEnum.BossBattle) return _matchConfig;
             return Config.BattleMatchesSettings.GetCurrentMatch();
         }
     }
@@ -1006,6 +1008,18 @@ public class GameManager : Singleton<GameManager>
                 BattleConfiguration.Instance.PlayerB = null;
                 Singleton<AnalyticsManager>.Instance.GameStartEvent(new GameStartEventParams {Character = battleConfiguration.PlayerA.Name, GameType = battleConfiguration.BattleType});
                 SceneManager.LoadSceneAsync(DucksScene);
+                break;
+            // The boss is the one the menu's boss widget picked; its match comes from the boss
+            // settings.
+            case BattleTypeEnum.BossBattle:
+                battleConfiguration.Level = Config.Levels.GetRandomLevel();
+                battleConfiguration.PlayerA = this.Player.CurrentCharacter;
+                battleConfiguration.PlayerB = Config.GameSettings.Characters[BossBattleStatisticsManager.CurrentBossCharacterID];
+                battleConfiguration.IsTutorial = false;
+                _matchConfig = Config.BossBattleSettings.GetMatchConfig();
+                Singleton<AnalyticsManager>.Instance.GameStartEvent(new GameStartEventParams {Character = battleConfiguration.PlayerA.Name, GameType = battleConfiguration.BattleType});
+                GameManager.Instance.ShowPopup("PregamePopup");
+                SceneManager.LoadSceneAsync(BattleScene);
                 break;
         }
     }

@@ -44,7 +44,8 @@ public class TournamentConfiguration : ScriptableObject
 	
 	/// <summary>
 	/// Restores progress only when the saved tournament name matches this one; otherwise the
-	/// in-memory index and character are left as they were.
+	/// in-memory index and character are left as they were. A saved character that no longer
+	/// exists gives the player's current one.
 	/// </summary>
 	public void Load()
 	{
@@ -53,7 +54,7 @@ public class TournamentConfiguration : ScriptableObject
 		if (savedTournament == Name)
 		{
 			_opponentIndex = CustomPlayerPrefs.GetInt("SavedTournamentOpponent", 0);
-			_playerCharacter = GameManager.Instance.Config.GameSettings.GetCharacter(CustomPlayerPrefs.GetString("SavedTournamentCharacter", string.Empty));
+			_playerCharacter = GameManager.Instance.Config.GameSettings.GetCharacter(CustomPlayerPrefs.GetString("SavedTournamentCharacter", string.Empty)) ?? GameManager.Instance.Player.CurrentCharacter;
 		}
 	}
 	

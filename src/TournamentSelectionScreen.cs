@@ -18,6 +18,7 @@ public class TournamentSelectionScreen : SimpleMenu<TournamentSelectionScreen>
         var tournament = GameManager.Instance.Config.GameSettings.GetSavedTournament();
         if (tournament != null)
         {
+            tournament.Load();
             var popup = GameManager.Instance.ShowPopup("ContinueTournamentPopup").GetComponent<ContinueTournamentPopup>();
             // Shows a one-based rank.
             popup.Init(tournament.PlayerCharacter, tournament.CurrentOpponentIndex + 1);
