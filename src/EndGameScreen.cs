@@ -271,6 +271,8 @@ public class EndGameScreen : SimpleMenu<EndGameScreen> {
 
     public void TournamentClaim()
     {
+        // A resumed tournament is still saved; once won it is over.
+        Singleton<BattleConfiguration>.Instance.Tournament.ClearSave();
         TournamentWonButton.GetComponent<Button>().interactable = false;
         ChestAnimator.AnimationState.SetAnimation(0, ChestOpenAnimation, false);
         float time = ChestAnimator.Skeleton.Data.FindAnimation(ChestOpenAnimation).Duration;
