@@ -12,6 +12,7 @@ namespace UnityEngine
     /// A controller read once from Assets/Animators/&lt;name&gt;.json:
     /// <c>{ "parameters": [ { "name": "End", "type": "Trigger", "clip": { "duration": 1, "events": [ {"time": 1, "function": "Close", "arg": ...} ],
     /// "curves": [ {"field": "RouletteScreen.AnimationValue", "keys": [[0, 0], [1, 1]]} ] } }, { "name": "IsShow", "type": "Bool", "default": false } ] }</c>
+    /// An optional <c>"entry": {clip}</c> is the default state's clip, played each time the Animator is enabled.
     /// </summary>
     public class RuntimeAnimatorController : Object
     {
@@ -26,6 +27,7 @@ namespace UnityEngine
         static readonly Dictionary<string, RuntimeAnimatorController> _cache = new Dictionary<string, RuntimeAnimatorController>();
         internal readonly HashSet<int> TrueByDefault = new HashSet<int>();
         internal readonly Dictionary<int, Clip> Clips = new Dictionary<int, Clip>();
+        internal Clip Entry;
 
         internal static RuntimeAnimatorController Load(string name)
         {
@@ -46,6 +48,7 @@ namespace UnityEngine
                 if (p.TryGetProperty("default", out var d) && d.ValueKind == JsonValueKind.True) c.TrueByDefault.Add(id);
                 if (p.TryGetProperty("clip", out var ce)) c.Clips[id] = ReadClip(pname, ce);
             }
+            if (doc.RootElement.TryGetProperty("entry", out var entry)) c.Entry = ReadClip("entry", entry);
             return _cache[name] = c;
         }
 
@@ -123,12 +126,22 @@ namespace UnityEngine
         public bool GetBool(int id) =>
             _bools.TryGetValue(id, out var v) ? v : runtimeAnimatorController != null && runtimeAnimatorController.TrueByDefault.Contains(id);
 
-        void StartClip(int id)
+        void OnEnable()
         {
-            if (runtimeAnimatorController == null || !runtimeAnimatorController.Clips.TryGetValue(id, out var clip)) return;
+            if (runtimeAnimatorController?.Entry != null) Play(runtimeAnimatorController.Entry);
+        }
+
+        void Play(RuntimeAnimatorController.Clip clip)
+        {
             _clip = clip;
             _clipTime = 0;
             _eventsFired = 0;
+        }
+
+        void StartClip(int id)
+        {
+            if (runtimeAnimatorController == null || !runtimeAnimatorController.Clips.TryGetValue(id, out var clip)) return;
+            Play(clip);
         }
 
         void IEngineTick.Tick(float deltaTime)
