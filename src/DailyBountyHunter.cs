@@ -16,6 +16,6 @@ public class DailyBountyHunter : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetChestOpenedNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetChestOpenedNumber(true);
 	}
 }

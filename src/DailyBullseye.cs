@@ -16,6 +16,6 @@ public class DailyBullseye : DailyMission
 	}
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetBullseyeNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetBullseyeNumber(true);
 	}
 }

@@ -19,6 +19,6 @@ public class DailyCharacterWin : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetWinCharacterNumber(PlayerRewardManager.Instance.DailyCampionCharacter);
+		return Singleton<PlayerRewardManager>.Instance.GetWinCharacterNumber(PlayerRewardManager.Instance.DailyCampionCharacter, true);
 	}
 }

@@ -16,6 +16,6 @@ public class DailyDealDamage : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetDealDamage();
+		return Singleton<PlayerRewardManager>.Instance.GetDealDamage(true);
 	}
 }

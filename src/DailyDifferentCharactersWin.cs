@@ -18,6 +18,6 @@ public class DailyDifferentCharactersWin : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetWinDifferentCharacterNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetWinDifferentCharacterNumber(true);
 	}
 }

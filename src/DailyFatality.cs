@@ -17,6 +17,6 @@ public class DailyFatality : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetFatalityNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetFatalityNumber(true);
 	}
 }

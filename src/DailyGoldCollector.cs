@@ -16,6 +16,6 @@ public class DailyGoldCollector : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetGoldCollectorNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetGoldCollectorNumber(true);
 	}
 }

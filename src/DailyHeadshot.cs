@@ -16,6 +16,6 @@ public class DailyHeadshot : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetHeadshotNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetHeadshotNumber(true);
 	}
 }

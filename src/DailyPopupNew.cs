@@ -132,6 +132,7 @@ public class DailyPopupNew : MonoBehaviour
         if (success == false)
         {
             UI.ToggleUI(gameObject, true);
+            Singleton<GameManager>.Instance.Config.ChestAndDaily.Daily.IsAlreadyUnlockDailyNextDay = false;
 
             return;
         }

@@ -16,6 +16,6 @@ public class DailyTryHard : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetTryhardNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetTryhardNumber(true);
 	}
 }

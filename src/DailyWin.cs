@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Progress is the total win count from PlayerRewardManager, and the target is TotalNumber.
+/// Progress is today's win count from PlayerRewardManager, and the target is TotalNumber.
 /// </summary>
 public class DailyWin : DailyMission
 {
@@ -17,6 +17,6 @@ public class DailyWin : DailyMission
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetWinsNumber();
+		return Singleton<PlayerRewardManager>.Instance.GetWinsNumber(true);
 	}
 }
