@@ -103,6 +103,15 @@ namespace UnityEngine
             }
         }
 
+        // Enabling the Animator starts its default state's clip.
+        void OnEnable()
+        {
+            if (runtimeAnimatorController?.Entry == null) return;
+            _clip = runtimeAnimatorController.Entry;
+            _clipTime = 0;
+            _eventsFired = 0;
+        }
+
         /// <summary>A fixed hash of the name (FNV-1a), the same in every run.</summary>
         public static int StringToHash(string name)
         {
@@ -126,22 +135,12 @@ namespace UnityEngine
         public bool GetBool(int id) =>
             _bools.TryGetValue(id, out var v) ? v : runtimeAnimatorController != null && runtimeAnimatorController.TrueByDefault.Contains(id);
 
-        void OnEnable()
-        {
-            if (runtimeAnimatorController?.Entry != null) Play(runtimeAnimatorController.Entry);
-        }
-
-        void Play(RuntimeAnimatorController.Clip clip)
-        {
-            _clip = clip;
-            _clipTime = 0;
-            _eventsFired = 0;
-        }
-
         void StartClip(int id)
         {
             if (runtimeAnimatorController == null || !runtimeAnimatorController.Clips.TryGetValue(id, out var clip)) return;
-            Play(clip);
+            _clip = clip;
+            _clipTime = 0;
+            _eventsFired = 0;
         }
 
         void IEngineTick.Tick(float deltaTime)
