@@ -7,7 +7,6 @@ namespace UnityEngine
         public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public bool orthographic { get; set; } = true;
         public float aspect => (float)Screen.width / Screen.height;
-        public Color backgroundColor { get; set; }
         public static Camera main
         {
             get
@@ -27,11 +26,6 @@ namespace UnityEngine
             var pos = transform.position;
             float h = orthographicSize, w = h * aspect;
             return new Vector3(((p.x - pos.x) / w + 1) / 2 * Screen.width, ((p.y - pos.y) / h + 1) / 2 * Screen.height, p.z - pos.z);
-        }
-        public Vector3 WorldToViewportPoint(Vector3 p)
-        {
-            var s = WorldToScreenPoint(p);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
         }
     }
 }

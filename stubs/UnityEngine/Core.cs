@@ -16,13 +16,11 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float timeSinceLevelLoad => time - LevelLoadTime;
         public static int frameCount { get; private set; }
         static float _delta;
         internal static bool InFixedStep;
-        internal static float LevelLoadTime;
 
-        internal static void Reset() { timeScale = 1; _delta = unscaledDeltaTime = time = unscaledTime = LevelLoadTime = 0; frameCount = 0; fixedDeltaTime = 0.02f; }
+        internal static void Reset() { timeScale = 1; _delta = unscaledDeltaTime = time = unscaledTime = 0; frameCount = 0; fixedDeltaTime = 0.02f; }
         internal static void Advance(float dt)
         {
             frameCount++;
@@ -37,7 +35,6 @@ namespace UnityEngine
     {
         /// <summary>Where log lines go (standard output unless the host or a test sets another writer).</summary>
         public static TextWriter Output = Console.Out;
-        public static bool isDebugBuild => true;
 
         static void Write(LogType type, string text)
         {
@@ -63,16 +60,13 @@ namespace UnityEngine
     }
 
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { Android = 11, IPhonePlayer = 8, LinuxPlayer = 13 }
     public enum SystemLanguage { Chinese = 6, English = 10, French = 14, German = 15, Italian = 21, Japanese = 22, Korean = 23, Portuguese = 28, Russian = 30, Spanish = 34, Turkish = 37, Unknown = 43 }
 
     public static class Application
     {
         public static string version => "1.0";
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "game-data");
-        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => true;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability => Engine.Reachability;
         public static int targetFrameRate { get; set; } = -1;
@@ -96,7 +90,6 @@ namespace UnityEngine
     {
         public static int width => 1920;
         public static int height => 1080;
-        public static float dpi => 326;
     }
 
     public static class SystemInfo
@@ -157,6 +150,5 @@ namespace UnityEngine
         public static void SetString(string key, string value) => _values[key] = value ?? "";
         public static bool HasKey(string key) => _values.ContainsKey(key);
         public static void DeleteKey(string key) => _values.Remove(key);
-        public static void DeleteAll() => _values.Clear();
     }
 }

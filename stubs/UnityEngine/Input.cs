@@ -7,11 +7,8 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -25,15 +22,13 @@ namespace UnityEngine
         /// <summary>Queues a touch from one screen point to another: Began, Moved over several frames, Ended.</summary>
         public static void FeedDrag(Vector2 from, Vector2 to, int frames = 20)
         {
-            var last = from;
-            _feed.Enqueue(new Touch { position = from, phase = TouchPhase.Began, tapCount = 1 });
+            _feed.Enqueue(new Touch { position = from, phase = TouchPhase.Began });
             for (int i = 1; i <= frames; i++)
             {
                 var p = Vector2.Lerp(from, to, (float)i / frames);
-                _feed.Enqueue(new Touch { position = p, deltaPosition = p - last, phase = TouchPhase.Moved, tapCount = 1 });
-                last = p;
+                _feed.Enqueue(new Touch { position = p, phase = TouchPhase.Moved });
             }
-            _feed.Enqueue(new Touch { position = to, phase = TouchPhase.Ended, tapCount = 1 });
+            _feed.Enqueue(new Touch { position = to, phase = TouchPhase.Ended });
             _feed.Enqueue(null);
         }
 
@@ -51,7 +46,6 @@ namespace UnityEngine
         public static int touchCount => _current == null ? 0 : 1;
         public static Touch GetTouch(int index) => _current.Value;
         public static Touch[] touches => _current == null ? new Touch[0] : new[] { _current.Value };
-        public static bool touchSupported => true;
         public static Vector3 mousePosition { get; private set; }
         public static bool GetMouseButtonDown(int button) => button == 0 && _down;
         public static bool GetMouseButtonUp(int button) => button == 0 && _up;

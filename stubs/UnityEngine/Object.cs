@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -16,7 +15,6 @@ namespace UnityEngine
         internal bool _native = true;   // false for objects Unity would treat as null (a ScriptableObject made with new)
 
         public virtual string name { get => _name; set => _name = value ?? ""; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => _id;
 
         internal bool IsAlive => !_destroyed && _native;
@@ -139,7 +137,6 @@ namespace UnityEngine
         public bool activeSelf => _activeSelf;
         public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool activeInHierarchy => !_destroyed && _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 
         internal void Attach(Component c)
@@ -217,10 +214,6 @@ namespace UnityEngine
         {
             foreach (var c in LiveComponents().ToArray()) Engine.SendMessage(c, methodName, value);
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var g in SelfAndDescendants(false).ToArray()) g.SendMessage(methodName, value, options);
-        }
 
         /// <summary>Finds an active object by name, or by a path of names separated by '/'.</summary>
         public static GameObject Find(string name)
@@ -235,8 +228,5 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => Engine.SceneObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.SceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine.SceneManagement
                 return;
             }
             _active = new Scene { name = name };
-            Time.LevelLoadTime = Time.time;
             Debug.Log($"[scene] {name} loaded");
             Engine.Guard(build);
             var handler = sceneLoaded;
