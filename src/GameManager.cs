@@ -70,14 +70,15 @@ public class GameManager : Singleton<GameManager>
     }
 
     /// <summary>
-    /// Throws if no Menu is in the scene, because FindObjectOfType then returns null; the shown
-    /// callers read it only while a menu exists.
+    /// The active menu opened last. Throws if no Menu is in the scene, because the list is then
+    /// empty; the shown callers read it only while a menu exists.
     /// </summary>
     public static string CurrentScreen
     {
         get
         {
-            var currentMenu = FindObjectOfType<Menu>();
+            var menus = FindObjectsOfType<Menu>();
+            var currentMenu = menus[menus.Length - 1];
             return currentMenu.ToString();
         }
     }
@@ -321,11 +322,11 @@ public class GameManager : Singleton<GameManager>
         var iapProduct = InAppPurchasing.GetIAPProductByName(codename);
         var localizedInfo = InAppPurchasing.GetProductLocalizedData(codename);
 
-        // The currency symbol is what is left of the localized price string once digits and commas
-        // are removed; the character class also removes pipe characters, but dots and spaces stay.
+        // The currency symbol is what is left of the localized price string once digits, commas
+        // and dots are removed; the character class also removes pipe characters, but spaces stay.
         if (localizedInfo != null)
         {
-            return Regex.Replace(localizedInfo.localizedPriceString, @"[\d|,]", string.Empty);
+            return Regex.Replace(localizedInfo.localizedPriceString, @"[\d|,.]", string.Empty);
         }
         else if (iapProduct != null && iapProduct.Price != String.Empty)
         {

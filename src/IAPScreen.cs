@@ -18,18 +18,9 @@ public class IAPScreen : SimpleMenu<IAPScreen>
 
     private IAPShopItem _currentShopItem;
 
-    List<IAPShopItem> _IAPItemsList;
+    List<IAPShopItem> _IAPItemsList = new List<IAPShopItem>();
 
     public HorizontalItemSelector HorizontalItemSelector;
-
-    #region Properties
-
-    private void Awake()
-    {
-        this._IAPItemsList = new List<IAPShopItem>();    
-    }
-
-    #endregion
 
     #region Inventory Item Handling
 

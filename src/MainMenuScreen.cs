@@ -121,6 +121,8 @@ public class MainMenuScreen : SimpleMenu<MainMenuScreen>
     public void AfterEndGameScreen()
     {
         Singleton<PlayerRewardManager>.Instance.HandleReachedRewards();
+        Singleton<GameManager>.Instance.Config.Shop.IncreaseBattleCount();
+        Singleton<GameManager>.Instance.ShowDealAfterGameEnd();
 
         TryToShowOfferAfterEndBattle();
     }

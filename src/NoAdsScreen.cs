@@ -65,11 +65,6 @@ public class NoAdsScreen : SimpleMenu<NoAdsScreen>
         NoAdsScreen.Close();
     }
 
-    private void Awake()
-    {
-        Banner = FindObjectOfType<NoAdsBanner>();
-    }
-
     private void Start()
     {
         Banner.OnPurchaseNoAds += () =>

@@ -63,6 +63,7 @@ public class Player : Singleton<Player>
                 return;
 
             CustomPlayerPrefs.SetBool("DoubleGold", value);
+            if (value) DoubleGoldMatchesLeft = Singleton<GameManager>.Instance.Config.GameSettings.DoubleGoldMatches;
         }
     }
 

@@ -6,7 +6,7 @@ using EasyMobile;
 
 public class RemoveAdsPopup : MonoBehaviour
 {
-	public string ProductName = "double_gold";
+	public string ProductName = "No_ads";
 
 	public Text BuyButtonText;
 	public Button BuyButton;
@@ -74,7 +74,7 @@ public class RemoveAdsPopup : MonoBehaviour
 		Product unityProduct = InAppPurchasing.GetProduct (product.Name);
 		AnalyticsManager.Instance.BuyEvent (new BuyEventParams { BuyType = BuyType.Money, Place = "remove ads", ProductName = ProductName, Cost = (double)unityProduct.metadata.localizedPrice, Product = unityProduct});
 		
-		Player.Instance.DoubleGold = true;
+		Singleton<GameManager>.Instance.Config.Shop.GetShopItemByName(ProductName).GiveToPlayer();
 		
 		SoundManager.Instance.PlayEffect (SoundManager.Effects.Purchase);
 		

@@ -35,6 +35,9 @@ namespace UnityEngine.Events
                 var target = pc.Owner == null ? null : pc.Owner.GetComponentsInParent<Component>(true).FirstOrDefault(type.IsInstanceOfType)
                     ?? pc.Owner.transform.root.gameObject.SelfAndDescendants(true).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
                 target = target ?? Object.FindObjectOfType(type) as Component;
+                // A static handler (e.g. a menu's Show) needs no instance.
+                var sm = target == null ? type.GetMethod(method, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, Type.EmptyTypes) : null;
+                if (sm != null) { Engine.Guard(() => sm.Invoke(null, null)); continue; }
                 if (target == null) { Debug.LogError($"UnityEvent: no {typeName} for {pc.Call}"); continue; }
                 var m = Engine.FindMethod(type, method);
                 if (m == null) { Debug.LogError($"UnityEvent: no method {pc.Call}"); continue; }
