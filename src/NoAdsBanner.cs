@@ -17,6 +17,8 @@ public class NoAdsBanner : MonoBehaviour {
 
     protected string Place = "no_ads menu";
 
+    bool _buying;
+
     public IAPShopItem CurrentShopItem {
         get { 
             // Looked up lazily by product name and cached for later calls.
@@ -62,10 +64,12 @@ public class NoAdsBanner : MonoBehaviour {
     }
 
     private void PurchaseCompletedHandler(EasyMobile.IAPProduct product) {
-        // Store events come for every product; only the no-ads one is handled here.
-        if (product.Name != IAPName) {
+        // Store events come for every product and every buyer; only the no-ads purchase started
+        // here is handled, the shop grants its own.
+        if (product.Name != IAPName || !_buying) {
             return;
         }
+        _buying = false;
         Singleton<GameManager>.Instance.CloseMessages();
 
         // Without a shop item nothing is granted, though the waiting message has already been
@@ -93,6 +97,7 @@ public class NoAdsBanner : MonoBehaviour {
     }
 
     private void PurchaseFailedHandler(EasyMobile.IAPProduct product) {
+        _buying = false;
         Singleton<GameManager>.Instance.CloseMessages();
     }
 
@@ -108,6 +113,7 @@ public class NoAdsBanner : MonoBehaviour {
         }
 
         GameManager.Instance.ShowMessage("Please wait".Localized(), "Connecting to IAP Service".Localized(), true, null);
+        _buying = true;
         // In the editor the store is skipped and completion is simulated at once with the catalog
         // product.
         if (ApplicationPlatform.IsEditor()) {

@@ -65,6 +65,11 @@ public class NoAdsScreen : SimpleMenu<NoAdsScreen>
         NoAdsScreen.Close();
     }
 
+    private void Awake()
+    {
+        Banner = FindObjectOfType<NoAdsBanner>();
+    }
+
     private void Start()
     {
         Banner.OnPurchaseNoAds += () =>

@@ -54,13 +54,6 @@ namespace EasyMobile
             set => EasyMobileRuntime.Current.PayNext = value;
         }
 
-        /// <summary>A new engine run (a new test) starts without the handlers of the objects of the last one.</summary>
-        internal static void ClearHandlers()
-        {
-            InitializeSucceeded = InitializeFailed = RestoreCompleted = RestoreFailed = null;
-            PurchaseCompleted = PurchaseFailed = null;
-        }
-
         static List<IAPProduct> Catalog => Resources.Load<IAPProductCatalog>("IAPProducts")?.products ?? new List<IAPProduct>();
 
         /// <summary>Like EasyMobile's runtime, purchasing starts itself on first use; it succeeds on a later frame.</summary>

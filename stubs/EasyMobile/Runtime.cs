@@ -34,7 +34,6 @@ namespace EasyMobile
                     var go = new GameObject("EasyMobile");
                     DontDestroyOnLoad(go);
                     _current = go.AddComponent<EasyMobileRuntime>();
-                    InAppPurchasing.ClearHandlers();
                 }
                 return _current;
             }

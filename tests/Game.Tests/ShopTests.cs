@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using EasyMobile;
 using UnityEngine;
 using Xunit;
@@ -12,16 +11,14 @@ namespace Game.Tests
     /// <summary>Issue 9: shop, purchases, no-ads, deals, VIP, ads, restore, notifications, analytics.</summary>
     public class ShopTests : GameTest
     {
-        // A returning player (tutorial and first session done, 5 matches) on the main menu, with the remote config.
-        void Start(params (string key, int value)[] prefs)
+        // A returning player (tutorial and first session done, 5 matches) on the main menu.
+        void Start(string key = "MatchesCount", int value = 5) => Boot(6, () =>
         {
-            var all = new[] { ("TutorialStarted", 1), ("FirstRun", 0), ("MatchesCount", 5) }.Concat(prefs)
-                .GroupBy(p => p.Item1).ToDictionary(g => g.Key, g => new { t = "int", v = g.Last().Item2 });
-            Directory.CreateDirectory(DataFolder);
-            File.WriteAllText(Path.Combine(DataFolder, "playerprefs.json"), JsonSerializer.Serialize(all));
-            MapConfigServer();
-            Boot(6);
-        }
+            CustomPlayerPrefs.SetBool("TutorialStarted", true);
+            CustomPlayerPrefs.SetBool("FirstRun", false);
+            CustomPlayerPrefs.SetInt("MatchesCount", 5);
+            CustomPlayerPrefs.SetInt(key, value);
+        });
 
         static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
         static int Gold => Player.Instance.Gold;
@@ -45,6 +42,10 @@ namespace Game.Tests
             Pay(item.Buy);
             Assert.Equal(3600, Gold);
             Assert.Contains(Log, l => l.Contains("receipts/register"));
+            Pay(Object.FindObjectsOfType<IAPItem>().First(i => i.ShopItem.Name == "No_ads").Buy);
+            Assert.Equal(18600, Gold);
+            Assert.True(Stats.AdsRemoved);
+            Assert.DoesNotContain(Object.FindObjectsOfType<IAPItem>(), i => i.ShopItem.Name == "No_ads");
         }
 
         [Fact]
@@ -96,7 +97,7 @@ namespace Game.Tests
         [Fact]
         public void DoubleGoldPopupAfterTenBattlesDoublesGold()
         {
-            Start(("Deal_DoubleGold_Battles", 9));
+            Start("Deal_DoubleGold_Battles", 9);
             Tap("MainMenuScreen.AfterEndGameScreen");
             Assert.Equal("$2.99", Find<DoubleGoldPopup>().BuyButtonText.text);
             Pay(() => Tap("DoubleGoldPopup.BuyUpgrade"));
@@ -107,7 +108,7 @@ namespace Game.Tests
         [Fact]
         public void SubscriptionSetsExpiryAndPaysCoinsDaily()
         {
-            Start(("FirstRun", 1));
+            Start("FirstRun", 1);
             Assert.Contains(Log, l => l.StartsWith("Amplitude logEvent Show VIP screen {place: first session"));
             Pay(() => Tap("SubscriptionPopup.OnClickBuy"));
             Assert.True(Stats.DiamondMembershipExpiredDate > DateTime.Now && Stats.AdsRemoved);
@@ -125,10 +126,12 @@ namespace Game.Tests
         [Fact]
         public void AdGatesAndRewardedAdForFreeCoins()
         {
-            Start(("MatchesCount", 2), ("BattlesSinceAd", 2));
+            Start("MatchesCount", 2);
             Assert.False(Game.CanShowInterstitialAd("after_battle"));
             Stats.MatchesCount = 3;
             Assert.True(Game.CanShowBanner());
+            Assert.False(Game.CanShowInterstitialAd("after_battle"));
+            CustomPlayerPrefs.SetInt("BattlesSinceAd", 2);
             Assert.True(Game.CanShowInterstitialAd("after_battle"));
             Assert.False(Game.CanShowInterstitialAd("after_battle"));
             Stats.AdsRemoved = true;
@@ -148,7 +151,7 @@ namespace Game.Tests
         [Fact]
         public void PauseSchedulesNotificationsRestoreFindsNothingBattleAsksRating()
         {
-            Start(("MatchesCount", 2));
+            Start("MatchesCount", 2);
             Engine.Broadcast("OnApplicationPause", true);
             Assert.True(Notifications.Pending.Count >= 12);
             Assert.Contains(Notifications.Pending, n => n.content.title == "Daily gift" && n.deliveryTime.Hour == 10);
@@ -172,8 +175,9 @@ namespace Game.Tests
         [Fact]
         public void DealAvailability()
         {
-            Start(("Deal_starter_pack_Battles", 3), ("Deal_mega_deal_Battles", 5));
+            Start("Deal_mega_deal_Battles", 5);
             var shop = Game.Config.Shop;
+            CustomPlayerPrefs.SetInt("Deal_starter_pack_Battles", 3);
             Player.Instance.Buyer = true;
             Assert.Null(shop.GetCurrentDeal());
             shop.IncreaseBattleCount();
