@@ -63,7 +63,7 @@ namespace Game.Tests
             GameManager.Instance.ShowMessage("Title", "Text", true, force => closed = force);
             var popup = Object.FindObjectOfType<MessagePopup>();
             Assert.Equal("Text", popup.Message.text);
-            Tap("CloseButton");
+            popup.CloseButton.Press();
             Run(0.1f);
             Assert.False(closed);
             Assert.True(popup == null);
