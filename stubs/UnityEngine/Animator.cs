@@ -139,7 +139,6 @@ namespace UnityEngine
         void StartClip(int id)
         {
             if (runtimeAnimatorController == null || !runtimeAnimatorController.Clips.TryGetValue(id, out var clip)) return;
-            if (_clip == clip) return;   // set again while its clip plays: the state is already playing, as in Unity
             _clip = clip;
             _clipTime = 0;
             _eventsFired = 0;
