@@ -43,6 +43,67 @@ namespace Game.Tests
             Assert.Empty(Errors);
         }
 
+        static void WinTheFight()
+        {
+            Run(4);
+            BattleManager.Instance.EndGame(true);
+            Run(6);
+        }
+
+        [Fact]
+        public void ATournamentFightWonAdvancesAndSavesIt()
+        {
+            BootWith(() => { });
+            Tap("MainMenuButton.OnTournamentPressed");
+            Tap("TournamentButton.OnClick");
+            GameManager.Instance.StartGame();
+            var popup = Get<TournamentPregamePopup>();
+            Run(0.1f);
+            Assert.Equal(new[] { "3", "2", "1" }, popup.OpponentsContainer.GetComponentsInChildren<TournamentPregameOpponentItem>().Select(i => i.NumberText.text));
+            WinTheFight();
+            Assert.True(popup == null);
+            var tournament = BattleConfiguration.Instance.Tournament;
+            Assert.Equal(1, tournament.CurrentOpponentIndex);
+            Tap("EndGameScreen.TournamentSave");
+            Run(1);
+            Assert.Equal(("rookie_cup", 1), (CustomPlayerPrefs.GetString("SavedTournament"), CustomPlayerPrefs.GetInt("SavedTournamentOpponent")));
+            Tap("EndGameScreen.TournamentNext");
+            Run(4);
+            Assert.Equal(tournament.Opponents[1].Health, BattleManager.Instance.PlayerB.MaxHealth);
+            Assert.False(CustomPlayerPrefs.HasKey("SavedTournament"));
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
+        public void ASavedTournamentResumedAndWonPaysItsRewardOnceAndRaisesTheLevel()
+        {
+            BootWith(() => SaveTournament("rookie_cup", 2, "z_rastaman"));
+            Tap("MainMenuButton.OnTournamentPressed");
+            Tap("ContinueTournamentPopup.ResumeTournament");
+            WinTheFight();
+            int gold = Player.Instance.Gold;
+            Tap("EndGameScreen.TournamentClaim");
+            Run(3);
+            Assert.Equal(1, StatisticsManager.Instance.TournamentLevel);
+            Assert.True(Player.Instance.Gold >= gold + 1500);
+            Assert.Null(Settings.GetSavedTournament());
+        }
+
+        [Fact]
+        public void LeavingAnUnsavedTournamentAsksAndThenClearsIt()
+        {
+            BootWith(() => SaveTournament("rookie_cup", 0, "z_rastaman"));
+            Tap("MainMenuButton.OnTournamentPressed");
+            Tap("ContinueTournamentPopup.ResumeTournament");
+            WinTheFight();
+            Tap("EndGameScreen.TournamentExit");
+            Assert.NotNull(Get<TournamentNotSavedPopup>());
+            Tap("TournamentNotSavedPopup.ExitPressed");
+            Run(0.1f);
+            Assert.Null(Settings.GetSavedTournament());
+            Assert.NotNull(Menu<MainMenuScreen>.Instance);
+        }
+
         [Fact]
         public void ASavedTournamentWithAnUnknownCharacterResumesWithTheCurrentOne()
         {
@@ -118,9 +179,12 @@ namespace Game.Tests
             Assert.Equal(2 / 3f, BossBar.fillAmount, 3);
             Assert.False(Find("BossBattleButton").GetComponent<Button>().interactable);
 
-            Engine.Quit();
-            Boot(12, () => BossBattleStatisticsManager.WinsCountForBossBattle = 3);
+            GameManager.Instance.StartGame();
+            WinTheFight();
+            Tap("EndGameScreen.Skip");
+            Run(2);
             Assert.Equal(1, BossBar.fillAmount);
+            Assert.True(Find("BossBattleButton").GetComponent<Button>().interactable);
             Assert.Equal(3, BossBattleStatisticsManager.OldWinsCountForBossBattle);
             var viking = Settings.GetCharacter("z_viking");
             Assert.Same(viking.OpenedPreviewIcon, Find("BossImage").GetComponent<Image>().sprite);
@@ -130,6 +194,14 @@ namespace Game.Tests
             var boss = BattleManager.Instance.PlayerB;
             Assert.Equal((viking.Name, 150, 1.2f), (BattleConfiguration.Instance.PlayerB.Name, boss.MaxHealth, boss.transform.localScale.x));
             Assert.Same(GameManager.Instance.Config.BossBattleSettings.bossBattleData.MatchesSettings[0], GameManager.Instance.MatchConfig);
+            BattleManager.Instance.EndGame(true);
+            Run(6);
+            Assert.True(BossBattleStatisticsManager.IsBossDefeated);
+            Assert.Equal((1, 1, 0), (BossBattleStatisticsManager.DefeatedBossesCount, BossBattleStatisticsManager.GamesWithBossesCount, BossBattleStatisticsManager.WinsCountForBossBattle));
+            Assert.Contains(viking.Name, BossBattleStatisticsManager.CompletedBosses);
+            Tap("EndGameScreen.Skip");
+            Run(1);
+            Assert.Equal(("z_pirat", 0f), (Settings.Characters[BossBattleStatisticsManager.CurrentBossCharacterID].Name, BossBar.fillAmount));
         }
 
         [Fact]
