@@ -138,7 +138,7 @@ public class CharacterData : ScriptableObject
 
 	public bool CanBeBoughtWithGold()
 	{
-        return (OpenType == CharacterOpenType.GoldCurrency) && (Singleton<Player>.Instance.Gold >= GoldValue);
+        return (OpenType == CharacterOpenType.Gold) && (Singleton<Player>.Instance.Gold >= GoldValue);
 	}
 
     public string OpenTypeAsString()

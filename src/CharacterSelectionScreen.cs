@@ -193,7 +193,7 @@ public class CharacterSelectionScreen : SimpleMenu<CharacterSelectionScreen>
 
 		BuyChestButton.SetActive(openType == CharacterOpenType.ChestOnly);
 		VIPContainer.gameObject.SetActive(openType == CharacterOpenType.Subscription || openType == CharacterOpenType.DailyOnly);
-		BuyWithGoldButton.gameObject.SetActive(openType == CharacterOpenType.Gold);
+		BuyWithGoldButton.gameObject.SetActive(openType == CharacterOpenType.Gold || openType == CharacterOpenType.MoneyOnly);
 		BuyWithAdsButton.gameObject.SetActive(openType == CharacterOpenType.AdWatches);
 		BuyWithSharesButton.gameObject.SetActive(openType == CharacterOpenType.FBShare);
 		BuyWithInvitesButton.gameObject.SetActive(openType == CharacterOpenType.FBInvites);
@@ -218,6 +218,7 @@ public class CharacterSelectionScreen : SimpleMenu<CharacterSelectionScreen>
 				break;
 
 			case CharacterOpenType.MoneyOnly:
+				BuyWithGoldButton.interactable = false;
 				GoldIcon.SetActive(false);
 				BuyWithGoldButton.GetComponentInChildren<Text>().text = config.OpenTypeAsString();
 				break;
