@@ -250,7 +250,7 @@ public class CharacterSelectionScreen : SimpleMenu<CharacterSelectionScreen>
 	{
 		BuyWithMoneyButton.gameObject.SetActive (config.CanBeBoughtWithMoney);
 		
-		if (!BuyWithMoneyButton.gameObject.activeSelf) {
+		if (!BuyWithMoneyButton.gameObject.activeInHierarchy) {
 			return;
 		}
 
