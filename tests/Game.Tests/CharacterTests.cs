@@ -73,6 +73,8 @@ namespace Game.Tests
             Assert.Equal(1600, Player.Instance.Gold);
             Assert.True(Menu<IAPScreen>.Instance?.IAPTitle.text == "Not enough gold!"
                 || Log.Contains("Error: MenuManager: no prefab for the menu IAPScreen"));
+            Tap("IAPScreen.OnBackPressed");
+            Run(0.1f);
 
             Player.Instance.Gold = 3500;
             Tap("BuyWithGoldButton");
