@@ -52,7 +52,7 @@ namespace Game.Tests
         {
             BootToMenu();
             Run(1.5f);
-            Tap("CurrentCharacter");
+            Tap("CharacterButton");
             Assert.Equal("idle_tap", Animation);
             Showcase.StartWithAnimation = "lose";
             Showcase.UpdateCharacter(true);
