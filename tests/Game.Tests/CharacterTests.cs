@@ -71,8 +71,7 @@ namespace Game.Tests
             Run(0.1f);
             Assert.False(drunkie.Opened);
             Assert.Equal(1600, Player.Instance.Gold);
-            Assert.True(Menu<IAPScreen>.Instance?.IAPTitle.text == "Not enough gold!"
-                || Log.Contains("Error: MenuManager: no prefab for the menu IAPScreen"));
+            Assert.Equal("Not enough gold!", Menu<IAPScreen>.Instance.IAPTitle.text);
             Tap("IAPScreen.OnBackPressed");
             Run(0.1f);
 
