@@ -126,18 +126,23 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PlayAndTryStartTheGameWithTheSelectedCharacter()
+        public void PlayStartsTheSelectedModeWithTheCharacter()
+        {
+            var rastaman = Select("z_rastaman");
+            Screen.PlayButton.GetComponent<Button>().Press();
+            Assert.Same(rastaman, BattleConfiguration.Instance.PlayerA);
+            Assert.Equal(BattleTypeEnum.Battle, BattleConfiguration.Instance.BattleType);
+        }
+
+        [Fact]
+        public void TryAdPlaysAMatchWithTheLockedCharacterAndCountsTowardItsAds()
         {
             var punk = Select("z_punk");
             Tap("TryButton");
             Run(0.2f);
-            Assert.Contains("Amplitude logEvent Start game {character: z_punk, type game: classic}", Log);
+            Assert.Same(punk, BattleConfiguration.Instance.PlayerA);
             Assert.Equal(1, punk.AdsWatched);
             Assert.False(punk.Opened);
-
-            Select("z_rastaman");
-            Tap("PlayButton");
-            Assert.Contains("Amplitude logEvent Start game {character: z_rastaman, type game: classic}", Log);
         }
 
         [Fact]
