@@ -1,5 +1,5 @@
 // The start: does Unity's part (the data folder, one builder per scene, the frame loop) and reads commands from
-// standard input: wait <seconds>, tap <ObjectName> | tap <Component>.<Method> [arg], drag x1 y1 x2 y2, show, prefs, quit.
+// standard input: wait <seconds>, tap <ObjectName> [value] | tap <Component>.<Method> [arg], drag x1 y1 x2 y2, show, prefs, quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -59,10 +59,21 @@ namespace Host
             }
         }
 
-        /// <summary>Clicks the Button on the named active object, or calls a public handler on the active instance of a component.</summary>
+        /// <summary>Clicks the Button on the named active object (or sets its Dropdown or InputField to the value), or calls a public handler on the active instance of a component.</summary>
         public static string Tap(string target, string arg)
         {
             int dot = target.LastIndexOf('.');
+            // With a value, a dropdown on the named object takes the option of that text, an input field takes the text.
+            var dropdown = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Dropdown>()).FirstOrDefault(d => d.name == target);
+            if (dropdown != null && arg != null)
+            {
+                int i = dropdown.options.FindIndex(o => o.text == arg);
+                if (i < 0) return target + " has no option " + arg;
+                dropdown.value = i;
+                return "chose " + arg;
+            }
+            var input = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<InputField>()).FirstOrDefault(f => f.name == target);
+            if (input != null && arg != null) { input.text = arg; return "typed " + arg; }
             var button = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Button>()).FirstOrDefault(b => b.name == target);
             if (button != null) return button.Press() ? "tapped " + target : target + " is not interactable";
             if (dot < 0) return "no active button " + target;

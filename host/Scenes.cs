@@ -10,6 +10,9 @@ namespace Host
             Engine.SceneBuilders["Preload"] = () => new GameObject("PreloadSplash").AddComponent<PreloadSplash>();
             Engine.SceneBuilders["MainMenu"] = () => Spawn("MainMenu");
             Engine.SceneBuilders["BattleScene"] = () => Spawn("BattleScene");
+            Engine.SceneBuilders["DebugMenu"] = () => Spawn("DebugMenu");
+            Engine.SceneBuilders["DebugSubscriptionMenu"] = () => Spawn("DebugSubscriptionMenu");
+            Engine.SceneBuilders["Test_Collision"] = () => Spawn("Test_Collision");
         }
 
         /// <summary>Instantiates Assets/Prefabs/Scenes/&lt;name&gt; and makes each of its children a root object of the scene.</summary>

@@ -45,8 +45,7 @@ public class DebugMenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Positive values go to AddGold; zero and negative values go to RemoveGold unchanged, so its
-    /// sign handling decides the result.
+    /// Positive values go to AddGold; zero and negative values remove their size through RemoveGold.
     /// </summary>
     public void ChangeGold(int value)
     {
@@ -56,7 +55,7 @@ public class DebugMenuManager : MonoBehaviour
         }
         else
         {
-            Player.Instance.RemoveGold(value);
+            Player.Instance.RemoveGold(-value);
         }
     }
     

@@ -10,7 +10,7 @@ using UnityEngine;
 public class TestCollision : MonoBehaviour
 {
     List<GameObject> Characters;
-    List<CharacterAnimation> CreatedCharacters;
+    List<SpineController> CreatedCharacters;
 
     public GameObject[] WeaponPrefabs;
     public UnityEngine.UI.Dropdown WeaponDropdown;
@@ -30,12 +30,12 @@ public class TestCollision : MonoBehaviour
         List<string> weapons = new List<string>();
         // These strings are child paths looked up with transform.Find in Fire, so they must match
         // the prefab hierarchy.
-        weapons.Add("Body");
-        weapons.Add("Body/Head");
+        weapons.Add("RagdollRoot/body");
+        weapons.Add("RagdollRoot/head");
         WeaponDropdown.ClearOptions();
         WeaponDropdown.AddOptions(weapons);
         
-        CreatedCharacters = new List<CharacterAnimation>();
+        CreatedCharacters = new List<SpineController>();
         Characters = new List<GameObject>();
 
         GameSettings settings = Resources.Load<GameSettings>("GameSettings");
@@ -47,15 +47,15 @@ public class TestCollision : MonoBehaviour
     {
         foreach (var cs in CreatedCharacters)
             Destroy(cs.gameObject);
-        CreatedCharacters = new List<CharacterAnimation>();
+        CreatedCharacters = new List<SpineController>();
         
         for (int i = 0; i < Characters.Count; i++)
         {
             var c = GameObject.Instantiate<GameObject>(Characters[i]);
-            var cs = c.GetComponent<CharacterAnimation>();
+            var cs = c.GetComponent<SpineController>();
             // Centres the row on x = 0: with 4 characters and Spacing 2, x runs -4, -2, 0, 2. The
-            // floor offset, scaled by localScale.y, puts each character's floor point on y = 0.
-            cs.transform.position = new Vector3((i - Characters.Count / 2) * Spacing, 0, 0) - cs.transform.localScale.y * cs.Floor_Position.transform.localPosition;
+            // skeleton's origin is its floor point, so each character stands on y = 0.
+            cs.transform.position = new Vector3((i - Characters.Count / 2) * Spacing, 0, 0);
             CreatedCharacters.Add(cs);
         }
     }
@@ -69,7 +69,7 @@ public class TestCollision : MonoBehaviour
         foreach(var cs in CreatedCharacters)
         {
             // Ragdoll is enabled before the impulse so the force lands on a simulated body.
-            cs.Ragdoll.EnableRagdoll();
+            cs.Ragdoll(false, false);
             var body = cs.transform.Find(WeaponDropdown.options[WeaponDropdown.value].text).GetComponent<Rigidbody2D>();
             body.AddForceAtPosition(force, body.worldCenterOfMass, ForceMode2D.Impulse);
             body.AddTorque(10, ForceMode2D.Impulse);
@@ -82,7 +82,7 @@ public class TestCollision : MonoBehaviour
     public void EnableRagdolls()
     {
         foreach (var cs in CreatedCharacters)
-            cs.Ragdoll.EnableRagdoll();
+            cs.Ragdoll(false, false);
     }
     public void UpdateWeapon()
     {
