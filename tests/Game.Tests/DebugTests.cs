@@ -1,0 +1,81 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class DebugTests : GameTest
+    {
+        void OpenDebugMenu()
+        {
+            BootToMenu();
+            Tap("DebugMenuButton");
+            Run(0.1f);
+            Assert.Equal("DebugMenu", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void TheDebugMenuStartsABattleWithTheChosenCharacters()
+        {
+            OpenDebugMenu();
+            Assert.Equal("chose z_punk", Tap("PlayerADropdown", "z_punk"));
+            Tap("PlayerBDropdown", "z_viking");
+            Tap("LevelDropdown", "city_street");
+            Tap("StartGameButton");
+            Run(1);
+            Assert.Equal("BattleScene", SceneManager.GetActiveScene().name);
+            Assert.Equal("z_punk", BattleManager.Instance.PlayerA._settings.Name);
+            Assert.Equal("z_viking", BattleManager.Instance.PlayerB._settings.Name);
+        }
+
+        [Fact]
+        public void GoldChangesBothWaysAndClearProgressResetsTheSavedState()
+        {
+            OpenDebugMenu();
+            Tap("AddGoldButton");
+            Assert.Equal(2600, Player.Instance.Gold);
+            Tap("RemoveGoldButton");
+            Assert.Equal(1600, Player.Instance.Gold);
+            Tap("AddWinButton");
+            Tap("OpenAllCharactersButton");
+            Tap("ClearProgressButton");
+            Assert.Equal(0, Player.Instance.Gold);
+            Assert.Equal(0, StatisticsManager.Instance.WinsCount);
+            Assert.DoesNotContain(GameManager.Instance.Config.GameSettings.Characters, c => c.Opened);
+            Assert.False(StatisticsManager.Instance.TutorialStarted);
+        }
+
+        [Fact]
+        public void ForcingTheMembershipSubscribes()
+        {
+            OpenDebugMenu();
+            Tap("DebugSubscriptionButton");
+            Run(0.1f);
+            Tap("ForceSubscribeButton");
+            Assert.True(StatisticsManager.Instance.IsDiamondMembershipSubscribed);
+            Tap("ForceUnsubscribeButton");
+            Assert.False(StatisticsManager.Instance.IsDiamondMembershipSubscribed);
+        }
+
+        [Fact]
+        public void TheCollisionTestKnocksEveryCharacterIntoRagdoll()
+        {
+            OpenDebugMenu();
+            Tap("RagdollDebugButton");
+            Run(0.1f);
+            int logged = Log.Count;
+            Tap("ResetButton");
+            Run(0.2f);
+            Tap("WeaponDropdown", "RagdollRoot/head");
+            Tap("AngleDropdown", "90");
+            Tap("FireButton");
+            var characters = Object.FindObjectsOfType<SpineController>();
+            Assert.Equal(GameManager.Instance.Config.GameSettings.Characters.Count, characters.Length);
+            // The impulse lands on the chosen body of each ragdoll: 90 degrees pushes right.
+            Assert.All(characters, c => Assert.True(c.InRagdoll && c.transform.Find("RagdollRoot/head").GetComponent<Rigidbody2D>().velocity.x > 0));
+            Run(1);
+            Assert.DoesNotContain(Log.Skip(logged), l => l.StartsWith("Exception"));
+        }
+    }
+}
