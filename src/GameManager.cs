@@ -70,14 +70,15 @@ public class GameManager : Singleton<GameManager>
     }
 
     /// <summary>
-    /// Throws if no Menu is in the scene, because FindObjectOfType then returns null; the shown
-    /// callers read it only while a menu exists.
+    /// The active menu opened last. Throws if no Menu is in the scene, because the list is then
+    /// empty; the shown callers read it only while a menu exists.
     /// </summary>
     public static string CurrentScreen
     {
         get
         {
-            var currentMenu = FindObjectOfType<Menu>();
+            var menus = FindObjectsOfType<Menu>();
+            var currentMenu = menus[menus.Length - 1];
             return currentMenu.ToString();
         }
     }
@@ -152,6 +153,8 @@ public class GameManager : Singleton<GameManager>
         get
         {
             CheckForConfig();
+            // A boss battle plays the match that StartGame took from the boss settings.
+            if (BattleConfiguration.Instance.BattleType == BattleTypeEnum.BossBattle) return _matchConfig;
             return Config.BattleMatchesSettings.GetCurrentMatch();
         }
     }
@@ -321,11 +324,11 @@ public class GameManager : Singleton<GameManager>
         var iapProduct = InAppPurchasing.GetIAPProductByName(codename);
         var localizedInfo = InAppPurchasing.GetProductLocalizedData(codename);
 
-        // The currency symbol is what is left of the localized price string once digits and commas
-        // are removed; the character class also removes pipe characters, but dots and spaces stay.
+        // The currency symbol is what is left of the localized price string once digits, commas
+        // and dots are removed; the character class also removes pipe characters, but spaces stay.
         if (localizedInfo != null)
         {
-            return Regex.Replace(localizedInfo.localizedPriceString, @"[\d|,]", string.Empty);
+            return Regex.Replace(localizedInfo.localizedPriceString, @"[\d|,.]", string.Empty);
         }
         else if (iapProduct != null && iapProduct.Price != String.Empty)
         {
@@ -1006,6 +1009,18 @@ public class GameManager : Singleton<GameManager>
                 BattleConfiguration.Instance.PlayerB = null;
                 Singleton<AnalyticsManager>.Instance.GameStartEvent(new GameStartEventParams {Character = battleConfiguration.PlayerA.Name, GameType = battleConfiguration.BattleType});
                 SceneManager.LoadSceneAsync(DucksScene);
+                break;
+            // The boss is the one the menu's boss widget picked; its match comes from the boss
+            // settings.
+            case BattleTypeEnum.BossBattle:
+                battleConfiguration.Level = Config.Levels.GetRandomLevel();
+                battleConfiguration.PlayerA = this.Player.CurrentCharacter;
+                battleConfiguration.PlayerB = Config.GameSettings.Characters[BossBattleStatisticsManager.CurrentBossCharacterID];
+                battleConfiguration.IsTutorial = false;
+                _matchConfig = Config.BossBattleSettings.GetMatchConfig();
+                Singleton<AnalyticsManager>.Instance.GameStartEvent(new GameStartEventParams {Character = battleConfiguration.PlayerA.Name, GameType = battleConfiguration.BattleType});
+                GameManager.Instance.ShowPopup("PregamePopup");
+                SceneManager.LoadSceneAsync(BattleScene);
                 break;
         }
     }
