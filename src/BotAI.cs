@@ -223,7 +223,7 @@ public class BotAI : MonoBehaviour
                         _lastCollider != null && _lastCollider.gameObject.layer ==
                         LayerMask.NameToLayer("Characters"))
                     {
-                        if (_lastCollider.transform.parent.gameObject.name ==
+                        if (_lastCollider != null && _lastCollider.transform.parent.gameObject.name ==
                             (_lastCollider.transform.root.GetComponentInChildren<SpineController>().IsHeadDetached ? "body" : "head"))
                         {
                             // Error shrinks as difficulty rises: at 0.5 it is within ±7.5 degrees;

@@ -29,6 +29,7 @@ namespace Game.Tests
             Tap("PlayButton");
             Run(0.5f);
             Tap("CharacterSelectionScreen.OnPlayPressed");
+            Engine.RunUntil(() => Battle != null, 1);
         }
 
         /// <summary>Loads the battle scene straight away, rastaman against drunkie, and runs to the first turn.</summary>
@@ -48,20 +49,33 @@ namespace Game.Tests
             Engine.RunUntil(() => Battle.CurrentPlayer != null, 2);
         }
 
-        /// <summary>The host's drag: from the screen centre away from the shot, as far as full power needs.</summary>
-        static void Drag(Vector2 shot, float pixels = 480)
-        {
-            var to = new Vector2(960, 540) - shot.normalized * pixels;
+        /// <summary>The host's drag from the screen centre.</summary>
+        static void Drag(Vector2 to) =>
             Host.Program.Execute(new[] { "drag", "960", "540", to.x.ToString(), to.y.ToString() }, TextWriter.Null);
-        }
 
-        /// <summary>The full-power shot at the bot's head that the game's tutorial guide finds.</summary>
-        static Vector2 ShotAtHead()
+        /// <summary>
+        /// Where a player drags to, pulling back against the throw: the first arc from the weapon, at full power or else
+        /// weaker, that meets the bot before the level (a drag of d pixels gives the power 0.2 + d / 240).
+        /// </summary>
+        static Vector2 AimAtBot()
         {
             var aim = Battle.AimController;
-            aim.FindBestShotInit();
-            while (aim.BestShot == Vector3.zero && aim.TutotialAngle > 0) aim.FindBestShot();
-            return aim.BestShot;
+            var from = (Vector2)Battle.CurrentPlayer.SpineController.WeaponOrigin.position;
+            var target = Battle.OtherPlayer;
+            int mask = 1 << LayerMask.NameToLayer("Level") | 1 << LayerMask.NameToLayer("Characters");
+            foreach (var power in new[] { 2f, 1.5f, 1f })
+                for (float angle = 5; angle < 85; angle += 0.5f)
+                {
+                    var dir = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
+                    for (float t = 0; t < 5; t += 0.01f)
+                    {
+                        var hit = Physics2D.OverlapCircle(from + aim.ForceMult * power * dir * t + 0.5f * Physics2D.gravity * t * t, 0.2f, mask);
+                        if (hit == null) continue;
+                        if (hit.GetComponentInParent<Character>() == target) return new Vector2(960, 540) - dir * (power == 2 ? 480 : (power - 0.2f) * 240);
+                        break;
+                    }
+                }
+            throw new InvalidOperationException("no arc meets the bot");
         }
 
         [Fact]
@@ -91,9 +105,7 @@ namespace Game.Tests
         {
             StartBattle();
             var bot = Battle.PlayerB;
-            var shot = ShotAtHead();
-            var to = new Vector2(960, 540) - shot.normalized * 480;
-            Input.FeedDrag(new Vector2(960, 540), to);
+            Input.FeedDrag(new Vector2(960, 540), AimAtBot());
             Run(0.35f);
             var aim = Battle.AimController;
             Assert.Equal("100%", aim.PowerText.text);
@@ -115,9 +127,42 @@ namespace Game.Tests
             Assert.Empty(BattleErrors);
         }
 
-        static void RunUntil(Func<bool> condition, float seconds)
+        [Fact]
+        public void AFatalityFinishesTheBotAndTheMenuPaysTheWin()
+        {
+            PlayFromMenu(matchesPlayed: 1);
+            RunUntil(() => Battle.CurrentPlayer != null, 6);
+            Battle.PlayerB.Health = 1;
+            Drag(AimAtBot());
+            RunUntil(() => Battle.InFatality, 8);
+            Assert.Equal("Finish Him!", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
+            Assert.True(Battle.PlayerB.SpineController.IsOnFinishHim());
+            RunUntil(() => Battle.AimController.AbleToAttack, 3);
+            Drag(AimAtBot());
+            RunUntil(() => Fatality.IsApplyFatality, 5);
+            Assert.True(BattleConfiguration.Instance.Fatality);
+
+            RunUntil(() => Menu<EndGameScreen>.Instance != null, 12);
+            var screen = Menu<EndGameScreen>.Instance;
+            var gold = Player.Instance.Gold;
+            var won = int.Parse(screen.EndText.text.Split(' ')[0]);
+            Assert.Equal("You Won!", screen.TitleText.text);
+            Assert.InRange(won, 600 + BattleManager.GoldCollected, 700 + BattleManager.GoldCollected);
+            Assert.Equal(100, BattleManager.GoldCollected);
+            Assert.Equal((1, 2, 1), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.MatchesCount, StatisticsManager.Instance.WinStreakNumber));
+            RunUntil(() => screen.SkipButton.activeSelf, 3);
+            Tap("SkipButton");
+            Assert.Equal(gold + won, Player.Instance.Gold);
+            Run(0.1f);
+            Assert.NotNull(Menu<MainMenuScreen>.Instance);
+            Assert.True(screen == null);
+            Assert.Empty(BattleErrors);
+        }
+
+        void RunUntil(Func<bool> condition, float seconds)
         {
             Engine.RunUntil(condition, seconds);
+            if (!condition()) File.WriteAllLines("/tmp/scratch/fail.txt", Log.Skip(_logStart).Where(l => !l.StartsWith("Amplitude")));
             Assert.True(condition(), "not reached in " + seconds + " s");
         }
     }
