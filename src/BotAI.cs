@@ -71,7 +71,8 @@ public class BotAI : MonoBehaviour
         }
         
         var matchConfig = Singleton<GameManager>.Instance.MatchConfig;
-        BotDifficulty = Random.Range(matchConfig.Bot.StartDifficultyMin, matchConfig.Bot.StartDifficultyMax);
+        if (Singleton<BattleConfiguration>.Instance.BattleType != BattleTypeEnum.Tournament)
+            BotDifficulty = Random.Range(matchConfig.Bot.StartDifficultyMin, matchConfig.Bot.StartDifficultyMax);
         if (RealBot)
         {
             BotDifficulty = Random.Range(Singleton<GameManager>.Instance.Config.GameSettings.RealBotDifficulty.x,

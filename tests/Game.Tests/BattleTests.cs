@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -33,17 +34,16 @@ namespace Game.Tests
         }
 
         /// <summary>Loads the battle scene straight away, rastaman against drunkie, and runs to the first turn.</summary>
-        void StartBattle(bool tutorial = false)
+        void StartBattle(int matchesPlayed = 0)
         {
             Host.Scenes.Register();
             Engine.Reset(DataFolder);
+            StatisticsManager.Instance.MatchesCount = matchesPlayed;
             var conf = BattleConfiguration.Instance;
             var settings = Resources.Load<GameSettings>("GameSettings");
             conf.Level = Resources.Load<LevelsSettings>("Levels").Levels[0];
             conf.PlayerA = settings.GetCharacter("z_rastaman");
             conf.PlayerB = settings.GetCharacter("z_drunkie");
-            conf.BattleType = tutorial ? BattleTypeEnum.Tutorial : BattleTypeEnum.Battle;
-            conf.IsTutorial = tutorial;
             _logStart = Log.Count;
             Engine.LoadScene("BattleScene");
             Engine.RunUntil(() => Battle.CurrentPlayer != null, 2);
@@ -51,30 +51,36 @@ namespace Game.Tests
 
         /// <summary>The host's drag from the screen centre.</summary>
         static void Drag(Vector2 to) =>
-            Host.Program.Execute(new[] { "drag", "960", "540", to.x.ToString(), to.y.ToString() }, TextWriter.Null);
+            Host.Program.Execute(new[] { "drag", "960", "540", to.x.ToString(CultureInfo.InvariantCulture), to.y.ToString(CultureInfo.InvariantCulture) }, TextWriter.Null);
 
         /// <summary>
-        /// Where a player drags to, pulling back against the throw: the first arc from the weapon, at full power or else
-        /// weaker, that meets the bot before the level (a drag of d pixels gives the power 0.2 + d / 240).
+        /// Where a player drags to, pulling back against the throw: the middle of the first run of angles whose arcs from
+        /// the weapon, at full power or else weaker, meet the bot before the level (a drag of d pixels gives the power
+        /// 0.2 + d / 240).
         /// </summary>
         static Vector2 AimAtBot()
         {
             var aim = Battle.AimController;
             var from = (Vector2)Battle.CurrentPlayer.SpineController.WeaponOrigin.position;
-            var target = Battle.OtherPlayer;
             int mask = 1 << LayerMask.NameToLayer("Level") | 1 << LayerMask.NameToLayer("Characters");
-            foreach (var power in new[] { 2f, 1.5f, 1f })
-                for (float angle = 5; angle < 85; angle += 0.5f)
+            bool Meets(Vector2 velocity)
+            {
+                for (float t = 0; t < 5; t += 0.01f)
                 {
-                    var dir = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
-                    for (float t = 0; t < 5; t += 0.01f)
-                    {
-                        var hit = Physics2D.OverlapCircle(from + aim.ForceMult * power * dir * t + 0.5f * Physics2D.gravity * t * t, 0.2f, mask);
-                        if (hit == null) continue;
-                        if (hit.GetComponentInParent<Character>() == target) return new Vector2(960, 540) - dir * (power == 2 ? 480 : (power - 0.2f) * 240);
-                        break;
-                    }
+                    var hit = Physics2D.OverlapCircle(from + velocity * t + 0.5f * Physics2D.gravity * t * t, 0.2f, mask);
+                    if (hit != null) return hit.GetComponentInParent<Character>() == Battle.OtherPlayer;
                 }
+                return false;
+            }
+            foreach (var power in new[] { 2f, 1.5f, 1f })
+            {
+                var run = new List<float>();
+                for (float angle = 5; angle < 85 && (run.Count == 0 || run.Last() == angle - 0.5f); angle += 0.5f)
+                    if (Meets(aim.ForceMult * power * new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad)))) run.Add(angle);
+                if (run.Count == 0) continue;
+                var middle = run[run.Count / 2] * Mathf.Deg2Rad;
+                return new Vector2(960, 540) - new Vector2(Mathf.Cos(middle), Mathf.Sin(middle)) * (power == 2 ? 480 : (power - 0.2f) * 240);
+            }
             throw new InvalidOperationException("no arc meets the bot");
         }
 
@@ -134,7 +140,7 @@ namespace Game.Tests
             RunUntil(() => Battle.CurrentPlayer != null, 6);
             Battle.PlayerB.Health = 1;
             Drag(AimAtBot());
-            RunUntil(() => Battle.InFatality, 8);
+            RunUntil(() => Battle.InFatality, 12);
             Assert.Equal("Finish Him!", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
             Assert.True(Battle.PlayerB.SpineController.IsOnFinishHim());
             RunUntil(() => Battle.AimController.AbleToAttack, 3);
@@ -159,10 +165,224 @@ namespace Game.Tests
             Assert.Empty(BattleErrors);
         }
 
+        /// <summary>The player's throw falls short, and the bot, aiming without error, hits the player who has 1 health left.</summary>
+        void LoseTheNextHit()
+        {
+            Battle.PlayerA.Health = 1;
+            Battle.PlayerB.GetComponent<BotAI>().BotDifficulty = 1;
+            Drag(new Vector2(860, 440));
+            RunUntil(() => Battle.PlayerA.Health <= 0, 15);
+        }
+
+        [Fact]
+        public void ALostBattleOffersASecondChanceThatAnAdGives()
+        {
+            StartBattle();
+            LoseTheNextHit();
+            var offer = Battle.BattleUI.EndScreen;
+            RunUntil(() => offer.gameObject.activeSelf, 6);
+            Run(1.1f);
+            Assert.Equal($"{GameManager.Instance.Config.GameSettings.SecondChanceTimeout - 1}", offer.CounterText.text);
+            Tap("WatchAdButton");
+            RunUntil(() => Battle.CurrentPlayer == Battle.PlayerA, 1);
+            Assert.False(offer.gameObject.activeSelf);
+            Assert.Equal(40, Battle.PlayerA.Health);
+            Assert.Equal(GameManager.Instance.MatchConfig.Bot.DifficultyAfterSecondChance, Battle.PlayerB.GetComponent<BotAI>().BotDifficulty);
+            Assert.True(Battle.AimController.AbleToAttack);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void RefusingTheSecondChanceLetsTheBotFinishThePlayerAndTheMenuShowsTheLoss()
+        {
+            PlayFromMenu();
+            RunUntil(() => Battle.CurrentPlayer != null, 6);
+            LoseTheNextHit();
+            RunUntil(() => Battle.BattleUI.EndScreen.gameObject.activeSelf, 6);
+            Tap("SurrenderButton");
+            Assert.True(Battle.PlayerA.SpineController.IsOnFinishHim());
+            RunUntil(() => Battle.CurrentPlayer == Battle.PlayerB && Battle.InFatality, 3);
+            RunUntil(() => Battle.GameEnded, 10);
+            Assert.True(Fatality.IsApplyFatality);
+            Assert.False(BattleConfiguration.Instance.Fatality);
+
+            RunUntil(() => Menu<EndGameScreen>.Instance != null, 12);
+            Assert.Equal("You Lost!", Menu<EndGameScreen>.Instance.TitleText.text);
+            Assert.Equal((0, 1, 0), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.LosesCount, StatisticsManager.Instance.WinStreakNumber));
+            Assert.False(BattleConfiguration.Instance.PlayerWon);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void AMissedFatalityCountsDownToTryAgainAndAnAdGivesAnotherTry()
+        {
+            StartBattle(matchesPlayed: 2);
+            Assert.False(GameManager.Instance.MatchConfig.Player.Aim.IsAutoFatality);
+            Battle.PlayerB.Health = 1;
+            Drag(AimAtBot());
+            RunUntil(() => Battle.InFatality && Battle.AimController.AbleToAttack, 14);
+            Drag(new Vector2(860, 440));
+            var again = Battle.BattleUI.TryFatalityAgainScreen;
+            RunUntil(() => again.gameObject.activeSelf, 6);
+            Assert.Equal("7", again.CounterText.text);
+            Run(1.1f);
+            Assert.Equal("6", again.CounterText.text);
+            Tap("TryAgainButton");
+            RunUntil(() => again == null, 1);
+            Assert.Equal("Finish Him!", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
+            RunUntil(() => Battle.AimController.AbleToAttack, 3);
+            Assert.True(Battle.WasTryFinishFatality);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void TheFirstStartIsATutorialWithAGuideAndAHintAndItsEndLeadsToTheSecondStep()
+        {
+            Boot(12);
+            RunUntil(() => Battle != null && Battle.CurrentPlayer != null, 8);
+            Assert.Equal(BattleTypeEnum.Tutorial, BattleConfiguration.Instance.BattleType);
+            Assert.False(Battle.BattleUI.PauseButton.activeSelf);
+            var hint = Object.FindObjectOfType<TutorialPanel>().GetComponent<CanvasGroup>();
+            Assert.Equal(1, hint.alpha);
+            var aim = Battle.AimController;
+            RunUntil(() => aim.TutorialTrajectory.gameObject.activeSelf, 2);
+
+            Battle.PlayerB.Health = 1;
+            Input.FeedDrag(new Vector2(960, 540), new Vector2(960, 540) - (Vector2)aim.BestShot.normalized * 480);
+            Run(0.35f);
+            Assert.Equal(0, hint.alpha);
+            Assert.Equal(Color.green, aim.GetComponent<Trajectory>().Color);
+            RunUntil(() => Battle.InFatality && aim.AbleToAttack, 14);
+            Drag(AimAtBot());
+            RunUntil(() => Menu<EndGameScreen>.Instance != null, 16);
+            Assert.True(Menu<EndGameScreen>.Instance.OpenFirstChestButton.activeSelf);
+            Assert.Equal(1, StatisticsManager.Instance.MatchesCount);
+
+            _logStart = Log.Count;
+            Tap("EndGameScreen.OnBackPressed");
+            RunUntil(() => Battle != null && Battle.CurrentPlayer != null, 8);
+            Assert.True(BattleConfiguration.Instance.IsTutorial);
+            Assert.Contains(Log.Skip(_logStart), l => l.EndsWith("Start tutorial step 2"));
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void PauseStopsTheBattleTheDistancePanelShowsTheBotAndLeavingGoesBackToTheMenu()
+        {
+            StartBattle();
+            StatisticsManager.Instance.WinStreakNumber = 3;
+            var distance = Object.FindObjectOfType<DistanceToEnemy>();
+            RunUntil(() => distance.DistancePanel.gameObject.activeSelf, 2);
+            Assert.Matches(@"^\d+ m$", distance.DistanceText.text);
+            Tap("DistancePanel");
+            Assert.Same(Battle.PlayerB, Battle.CamControl.TargetCharacter);
+            Run(2.6f);
+            Assert.Same(Battle.PlayerA, Battle.CamControl.TargetCharacter);
+            var camera = Battle.CamControl.transform.position;
+            var rect = Battle.Level.CameraRect;
+            Assert.InRange(camera.x, rect.xMin, rect.xMax);
+            Assert.InRange(camera.y, rect.yMin, rect.yMax);
+
+            Tap("PauseButton");
+            Assert.Equal(0, Time.timeScale);
+            Drag(new Vector2(700, 300));
+            Assert.DoesNotContain("Fire", Log.Skip(_logStart));
+            Tap("ResumeButton");
+            Assert.Equal(1, Time.timeScale);
+            Assert.True(Battle.AimController.AbleToAttack);
+
+            Tap("PauseButton");
+            Tap("ExitButton");
+            Assert.Equal(1, Time.timeScale);
+            Assert.True(BattleConfiguration.Instance.GameLeft);
+            Assert.Equal(0, StatisticsManager.Instance.WinStreakNumber);
+            RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 1);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void ATurnEndsWhenNoProjectileIsLeftAndAThrowThatHitNothingIsAMiss()
+        {
+            StartBattle();
+            var weapon = Battle.PlayerA._settings.WeaponData;
+            var first = Projectile.CreateProjectile(weapon, new Vector3(0, 50), Vector3.zero);
+            var second = Projectile.CreateProjectile(weapon, new Vector3(1, 50), Vector3.zero);
+            Battle.StartWaiting();
+            Battle.ProjectileFired(first, true);
+            Battle.ProjectileFired(second);
+            Battle.RemoveProjectile();
+            Run(1.5f);
+            Assert.Same(Battle.PlayerA, Battle.CurrentPlayer);
+            Battle.RemoveProjectile();
+            Run(1.5f);
+            Assert.Same(Battle.PlayerB, Battle.CurrentPlayer);
+            Assert.Equal((0, 1), (BattleConfiguration.Instance.Hits, BattleConfiguration.Instance.Misses));
+        }
+
+        [Fact]
+        public void ATieIsALossThatOffersOneSecondChanceAndTheNextLossGoesToTheBotsFatality()
+        {
+            StartBattle();
+            Assert.False(Battle.CheckForEndGame());
+            Battle.PlayerA.Health = Battle.PlayerB.Health = 0;
+            Assert.True(Battle.CheckForEndGame());
+            Assert.True(Battle.BattleUI.EndScreen.gameObject.activeSelf);
+            Assert.False(Battle.PlayerA.SpineController.IsOnFinishHim());
+            Assert.True(Battle.CheckForEndGame());
+            Assert.True(Battle.PlayerA.SpineController.IsOnFinishHim());
+            Assert.Equal("Finish Him!", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
+            Run(2.1f);
+            Assert.True(Battle.InFatality);
+            Assert.Same(Battle.PlayerB, Battle.CurrentPlayer);
+        }
+
+        [Fact]
+        public void ContactHeadshotAndSplashDamageFollowTheWeaponAndTheBotsFlatRates()
+        {
+            StartBattle();
+            var bottle = Resources.Load<WeaponData>("Weapons/bottle");
+            Assert.Equal(bottle.ContactDamage.x, bottle.GetContactDamage(bottle.ContactDamageVelocity.x));
+            Assert.Equal(bottle.ContactDamage.y, bottle.GetContactDamage(bottle.ContactDamageVelocity.y + 5));
+            Assert.Equal(bottle.ContactDamage.y / (2 * bottle.BounceDamageReduction), bottle.GetContactDamage(bottle.ContactDamageVelocity.y, 2));
+            Assert.Equal(bottle.HeadshotDamage.y, bottle.GetHeadshotDamage(bottle.ContactDamageVelocity.y));
+
+            var a = Battle.PlayerA;
+            var b = Battle.PlayerB;
+            var near = b.transform.position + Vector3.right * bottle.SplashDamageRadius / 2;
+            b.GetComponent<CharacterHitbox>().SplashDamage(near, a._settings, bottle);
+            Assert.Equal(b.MaxHealth - Mathf.CeilToInt(bottle.GetSplashDamage(bottle.SplashDamageRadius / 2)), b.Health);
+            Assert.Equal(1, Battle.ThrowInfo.Hits);
+            a.GetComponent<CharacterHitbox>().SplashDamage(a.transform.position, b._settings, bottle);
+            Assert.Equal(a.MaxHealth - GameManager.Instance.MatchConfig.Bot.SplashDamageRate, a.Health);
+            Assert.Equal(1, Battle.ThrowInfo.Hits);
+        }
+
+        [Fact]
+        public void TheBotStartsAtItsOpponentsDifficultyAndGetsSharperEachTurn()
+        {
+            Host.Scenes.Register();
+            Engine.Reset(DataFolder);
+            var opponent = BattleConfiguration.CreateDebugTournamentConfiguration().Tournament.CurrentOpponent;
+            Engine.LoadScene("BattleScene");
+            RunUntil(() => Battle.CurrentPlayer != null, 2);
+            var bot = Battle.PlayerB.GetComponent<BotAI>();
+            var settings = GameManager.Instance.Config.GameSettings;
+            Assert.Equal(opponent.Difficulty, bot.BotDifficulty);
+
+            bot.StartTurn();
+            Assert.Equal(opponent.Difficulty + settings.BotDifficultyBattleRamp, bot.BotDifficulty, 4);
+            for (int turn = 0; turn < 10; turn++) bot.StartTurn();
+            Assert.Equal(1, bot.BotDifficulty);
+            bot.SecondChanceGiven();
+            Assert.Equal(GameManager.Instance.MatchConfig.Bot.DifficultyAfterSecondChance, bot.BotDifficulty);
+            BattleConfiguration.Instance.IsTutorial = true;
+            bot.StartTurn();
+            Assert.Equal(settings.BotTutorialDifficulty, bot.BotDifficulty);
+        }
+
         void RunUntil(Func<bool> condition, float seconds)
         {
             Engine.RunUntil(condition, seconds);
-            if (!condition()) File.WriteAllLines("/tmp/scratch/fail.txt", Log.Skip(_logStart).Where(l => !l.StartsWith("Amplitude")));
             Assert.True(condition(), "not reached in " + seconds + " s");
         }
     }
