@@ -174,8 +174,10 @@ namespace Game.Tests
             RunUntil(() => Battle.PlayerA.Health <= 0, 15);
         }
 
-        [Fact]
-        public void ALostBattleOffersASecondChanceThatAnAdGives()
+        [Theory]
+        [InlineData("WatchAdButton", 0)]
+        [InlineData("BuyButton", 300)]
+        public void ALostBattleOffersASecondChanceForAnAdOrForGold(string button, int price)
         {
             StartBattle();
             LoseTheNextHit();
@@ -183,8 +185,10 @@ namespace Game.Tests
             RunUntil(() => offer.gameObject.activeSelf, 6);
             Run(1.1f);
             Assert.Equal($"{GameManager.Instance.Config.GameSettings.SecondChanceTimeout - 1}", offer.CounterText.text);
-            Tap("WatchAdButton");
+            var gold = Player.Instance.Gold;
+            Tap(button);
             RunUntil(() => Battle.CurrentPlayer == Battle.PlayerA, 1);
+            Assert.Equal(gold - price, Player.Instance.Gold);
             Assert.False(offer.gameObject.activeSelf);
             Assert.Equal(40, Battle.PlayerA.Health);
             Assert.Equal(GameManager.Instance.MatchConfig.Bot.DifficultyAfterSecondChance, Battle.PlayerB.GetComponent<BotAI>().BotDifficulty);
@@ -232,6 +236,32 @@ namespace Game.Tests
             Assert.Equal("Finish Him!", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
             RunUntil(() => Battle.AimController.AbleToAttack, 3);
             Assert.True(Battle.WasTryFinishFatality);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void ATapInFlightSplitsAWeaponThatHasATapActivationAndTheTurnWaitsForEveryPiece()
+        {
+            StartBattle();
+            var split = ScriptableObject.CreateInstance<SplitWeaponActivation>();
+            split.ActivationType = WeaponActivationType.Tap;
+            split.DestroyOriginal = true;
+            split.SplitCount = 3;
+            split.MinMaxAngle = new Vector2(-20, 20);
+            split.SubWeapon = Resources.Load<WeaponData>("Weapons/brick");
+            Battle.PlayerA._settings.WeaponData.Activation = split;
+            Projectile[] Flying() => Object.FindObjectsOfType<Projectile>().Where(p => p.Fired).ToArray();
+
+            Drag(new Vector2(660, 240));
+            RunUntil(() => Flying().Length == 1, 1);
+            Run(0.3f);
+            Input.FeedDrag(new Vector2(100, 100), new Vector2(100, 100), 1);
+            Run(0.1f);
+            Assert.Equal(3, Flying().Length);
+            Assert.All(Flying(), p => Assert.Equal("brick", p.WeaponData.name));
+            RunUntil(() => Flying().Length == 0, 6);
+            Assert.Same(Battle.PlayerA, Battle.CurrentPlayer);
+            RunUntil(() => Battle.CurrentPlayer == Battle.PlayerB, 6);
             Assert.Empty(BattleErrors);
         }
 
