@@ -419,6 +419,7 @@ public class GameManager : Singleton<GameManager>
 
             // Initializing interstitial stuff
             Invoke("PreloadInterstitial", 1f);
+            Invoke("AppsFlyerConversationDataHandler", 1f);
             SuggestCharacter();
 
             // initialize notifications permissions
