@@ -10,6 +10,8 @@ namespace Host
             Engine.SceneBuilders["Preload"] = () => new GameObject("PreloadSplash").AddComponent<PreloadSplash>();
             Engine.SceneBuilders["MainMenu"] = () => Spawn("MainMenu");
             Engine.SceneBuilders["BattleScene"] = () => Spawn("BattleScene");
+            Engine.SceneBuilders["DucksScene"] = () => Spawn("DucksScene");
+            Engine.SceneBuilders["BoxesScene"] = () => Spawn("BoxesScene");
             Engine.SceneBuilders["DebugMenu"] = () => Spawn("DebugMenu");
             Engine.SceneBuilders["DebugSubscriptionMenu"] = () => Spawn("DebugSubscriptionMenu");
             Engine.SceneBuilders["Test_Collision"] = () => Spawn("Test_Collision");

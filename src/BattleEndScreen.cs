@@ -75,10 +75,13 @@ public class BattleEndScreen : MonoBehaviour {
 
         Player.Instance.RemoveGold(GameManager.Instance.Config.GameSettings.SecondChanceGoldPrice);
 
-        // Unlike the ad path, this has no DucksManager fallback.
-        if (BattleManager.Instantiated)
+        if (BattleManager.Instance != null && BattleManager.Instantiated)
         {
             BattleManager.Instance.GiveSecondChance();
+        }
+        else
+        {
+            FindObjectOfType<DucksManager>().GiveSecondChance();
         }
 
         gameObject.SetActive(false);

@@ -88,7 +88,6 @@ public class DucksManager : MonoBehaviour
         Score = 0;
         SpeedMultiplier = _bc.Ducks.StartSpeed;
         SecondChanceGiven = false;
-        StartWave();
 
         GamePaused = false;
 
@@ -177,7 +176,6 @@ public class DucksManager : MonoBehaviour
 
         if (enemy.Gold > 0)
         {
-            Singleton<Player>.Instance.AddGold(enemy.Gold);
             GoldCollected += enemy.Gold;
         }
 
@@ -200,7 +198,7 @@ public class DucksManager : MonoBehaviour
         AimController.CurrentCharacter = PlayerObject;
         AimController.AbleToAttack = true;
 
-        SpawnEnabled = true;
+        StartWave();
     }
 
     private void OnDisable()
