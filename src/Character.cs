@@ -203,6 +203,10 @@ public class Character : MonoBehaviour
             BattleManager.StartWaiting();
             BattleManager.ProjectileFired(projectile, true);
         }
+        else if (FindObjectOfType<BoxesManager>() != null)
+        {
+            FindObjectOfType<BoxesManager>().AddProjectile(projectile);
+        }
         // Cleared after the first shot so that only a first-shot hit counts as a bullseye.
         IsFirstShot = false;
     }

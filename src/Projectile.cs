@@ -433,6 +433,8 @@ public class Projectile : MonoBehaviour
 
 		if (BattleManager != null) 
 			BattleManager.RemoveProjectile();
+		else if (FindObjectOfType<BoxesManager>() != null)
+			FindObjectOfType<BoxesManager>().RemoveProjectile();
 
 		if (collision.collider.gameObject.layer == LayerMask.NameToLayer("Level"))
 		{
@@ -543,6 +545,8 @@ public class Projectile : MonoBehaviour
             Invoke("DestroyOutOfBounds", 0.1f);
             if (BattleManager.Instantiated && BattleManager.Instance != null)
 			    BattleManager.RemoveProjectile();
+            else if (FindObjectOfType<BoxesManager>() != null)
+                FindObjectOfType<BoxesManager>().RemoveProjectile();
 			return;
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
@@ -104,6 +105,70 @@ namespace Game.Tests
             RunUntil(() => Menu<EndGameScreen>.Instance.SkipButton.activeSelf, 4);
             Tap("SkipButton");
             Assert.Equal(gold - 300 + pay, Player.Instance.Gold);
+            Assert.Empty(RoundErrors);
+        }
+
+        /// <summary>The drag (pulling back from the screen centre at full power) whose arc from the weapon meets the target before the level.</summary>
+        static Vector2 AimAt(Character thrower, GameObject target)
+        {
+            var from = (Vector2)thrower.SpineController.WeaponOrigin.position;
+            int mask = 1 << LayerMask.NameToLayer("Level") | 1 << LayerMask.NameToLayer("Default");
+            for (float angle = 5; angle < 85; angle += 0.5f)
+            {
+                var dir = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
+                for (float t = 0.05f; t < 5; t += 0.01f)
+                {
+                    var hit = Physics2D.OverlapCircle(from + dir * 20 * t + 0.5f * Physics2D.gravity * t * t, 0.2f, mask);
+                    if (hit == null) continue;
+                    if (hit.transform.parent == target.transform) return new Vector2(960, 540) - dir * 480;
+                    break;
+                }
+            }
+            var dbg = "";
+            foreach (Transform b in target.transform) dbg += b.name + b.position + " ";
+            for (float angle = 5; angle < 85; angle += 10)
+            {
+                var dir = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
+                for (float t = 0.05f; t < 5; t += 0.01f)
+                {
+                    var p = from + dir * 20 * t + 0.5f * Physics2D.gravity * t * t;
+                    var hit = Physics2D.OverlapCircle(p, 0.2f, mask);
+                    if (hit != null) { dbg += $"| {angle}: {hit.name} at {p}"; break; }
+                }
+            }
+            throw new InvalidOperationException("no arc meets " + target.name + " from " + from + " " + dbg);
+        }
+
+        [Fact]
+        public void BoxesShowTheBoxesThenAThrowExplodesOneAndControlComesBack()
+        {
+            Boot(12, () => CustomPlayerPrefs.SetBool("TutorialStarted", true));
+            _logStart = Log.Count;
+            Tap("PlayButton");
+            Run(0.5f);
+            Tap("CharacterSelectionScreen.OnBoxesPressed");
+            BoxesManager boxes = null;
+            RunUntil(() => (boxes = Object.FindObjectOfType<BoxesManager>()) != null && boxes.Player != null, 1);
+            Assert.Equal(BattleTypeEnum.Boxes, BattleConfiguration.Instance.BattleType);
+            Assert.Equal(boxes.Level.PlayersPositions[1], boxes.BoxesObject.transform.position);
+            Assert.Same(boxes.BoxesObject.transform, boxes.CamControl.TargetTransform);
+            Run(1.7f);
+            Assert.InRange(boxes.CamControl.transform.position.x, boxes.BoxesObject.transform.position.x - 0.5f, boxes.BoxesObject.transform.position.x + 0.5f);
+            RunUntil(() => boxes.AimController.AbleToAttack, 0.2f);
+            Assert.Same(boxes.Player, boxes.CamControl.TargetCharacter);
+
+            var count = boxes.BoxesObject.transform.childCount;
+            var to = AimAt(boxes.Player, boxes.BoxesObject);
+            Host.Program.Execute(new[] { "drag", "960", "540", to.x.ToString(CultureInfo.InvariantCulture), to.y.ToString(CultureInfo.InvariantCulture) }, System.IO.TextWriter.Null);
+            Engine.RunUntil(() => boxes.CamControl.State == CameraController.CameraState.TargetProjectile, 1);
+            Assert.Equal(CameraController.CameraState.TargetProjectile, boxes.CamControl.State);
+            RunUntil(() => boxes.BoxesObject.transform.childCount < count, 5);
+            Assert.Contains(Log.Skip(_logStart), l => l.StartsWith("Explodable: Box"));
+            RunUntil(() => boxes.AimController.AbleToAttack, 5);
+            Assert.Same(boxes.Player, boxes.CamControl.TargetCharacter);
+
+            Tap("BackButton");
+            RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 1);
             Assert.Empty(RoundErrors);
         }
     }
