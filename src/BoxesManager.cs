@@ -216,7 +216,7 @@ public class BattleConfiguration: Singleton<BattleConfiguration>
 			Character = PlayerA.Name,
 			Duration = (int)(BattleEndDateTime - BattleStartDateTime).TotalSeconds,
 			NumberOfShots = Hits + Misses,
-			Accuracy = ( Hits + Misses ) > 0 ? Hits / ( Hits + Misses ): 0,
+			Accuracy = ( Hits + Misses ) > 0 ? (float)Hits / ( Hits + Misses ): 0,
 			TotalGames = StatisticsManager.Instance.MatchesCount,
 			Fatality = Fatality,
 			IsExit = false
@@ -241,7 +241,7 @@ public class BattleConfiguration: Singleton<BattleConfiguration>
 			Character = ( bool )PlayerA ? PlayerA.Name : string.Empty,
 			Duration = (int)(BattleEndDateTime - BattleStartDateTime).TotalSeconds,
 			NumberOfShots = Hits + Misses,
-			Accuracy = ( Hits + Misses ) > 0 ? Hits / ( Hits + Misses ): 0,
+			Accuracy = ( Hits + Misses ) > 0 ? (float)Hits / ( Hits + Misses ): 0,
 			TotalGames = StatisticsManager.Instance.MatchesCount,
 			Fatality = Fatality,
 			IsExit = true

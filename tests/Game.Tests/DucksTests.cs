@@ -46,11 +46,11 @@ namespace Game.Tests
             Engine.Reset(DataFolder);
             _logStart = Log.Count;
             Engine.LoadScene(scene);
-            Run(0.1f);
+            RunUntil(() => Object.FindObjectOfType<Character>() != null, 1);
         }
 
         /// <summary>A drag up and to the right; once the weapon flies, the duck stops just ahead of it on its path.</summary>
-        static void ThrowAt(DuckEnemy duck)
+        static Projectile ThrowAt(DuckEnemy duck)
         {
             Input.FeedDrag(new Vector2(960, 540), new Vector2(760, 300));
             Projectile flying = null;
@@ -58,6 +58,7 @@ namespace Game.Tests
             duck.MovementType = DuckMovement.Linear;
             duck.Direction = 0;
             duck.transform.position = flying.transform.position + (Vector3)flying.GetComponent<Rigidbody2D>().velocity * 0.1f;
+            return flying;
         }
 
         [Fact]
@@ -76,7 +77,7 @@ namespace Game.Tests
             var duck = Flying[0];
             var config = duck.Config;
             var gold = Player.Instance.Gold;
-            ThrowAt(duck);
+            var weapon = ThrowAt(duck).WeaponData;
             var seconds = ducks.SecondsLeft;
             RunUntil(() => ducks.Score == 1, 1);
             Assert.True(duck == null);
@@ -87,6 +88,8 @@ namespace Game.Tests
             Assert.Equal(1, PlayerRewardManager.Instance.GetKilledDucksNumber());
             Assert.True(TutorialDuckPanel.IsDuckTutorialShowed);
             Assert.Null(Object.FindObjectOfType<TutorialDuckPanel>());
+            Assert.Contains(weapon, BattleConfiguration.Instance.Ducks.Weapons);
+            RunUntil(() => ducks.AimController.AbleToAttack, 1.1f);
 
             ducks.SecondsLeft = 0.05f;
             RunUntil(() => ducks.EndScreen.gameObject.activeSelf, 0.2f);
@@ -158,6 +161,7 @@ namespace Game.Tests
             Assert.Same(boxes.Player, boxes.CamControl.TargetCharacter);
 
             var count = boxes.BoxesObject.transform.childCount;
+            Assert.Equal(3, count);
             var to = AimAt(boxes.Player, boxes.BoxesObject);
             Host.Program.Execute(new[] { "drag", "960", "540", to.x.ToString(CultureInfo.InvariantCulture), to.y.ToString(CultureInfo.InvariantCulture) }, System.IO.TextWriter.Null);
             Engine.RunUntil(() => boxes.CamControl.State == CameraController.CameraState.TargetProjectile, 1);
@@ -170,6 +174,118 @@ namespace Game.Tests
             Tap("BackButton");
             RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu", 1);
             Assert.Empty(RoundErrors);
+        }
+
+        [Fact]
+        public void LeavingTheRoundGoesBackToTheMenuWithoutTheEndScreen()
+        {
+            PlayDucksFromMenu();
+            Run(2);
+            Tap("ExitButton");
+            Assert.True(BattleConfiguration.Instance.GameLeft);
+            RunUntil(() => Menu<MainMenuScreen>.Instance != null, 2);
+            Run(0.5f);
+            Assert.Null(Menu<EndGameScreen>.Instance);
+            Assert.Empty(RoundErrors);
+        }
+
+        [Theory]
+        [InlineData("DucksScene", BattleTypeEnum.Ducks, "ducks_field")]
+        [InlineData("BoxesScene", BattleTypeEnum.Boxes, "graveyard")]
+        public void AModeSceneBuiltWithoutAMenuPlaysTheDebugConfiguration(string scene, BattleTypeEnum type, string level)
+        {
+            StartScene(scene);
+            Run(2);
+            var conf = BattleConfiguration.Instance;
+            Assert.Equal((type, level, "z_punk"), (conf.BattleType, conf.Level.Name, conf.PlayerA.Name));
+            Assert.True(Object.FindObjectOfType<AimController>().AbleToAttack);
+            Assert.Equal("Player A", Object.FindObjectOfType<Character>().name);
+            Assert.Empty(RoundErrors);
+        }
+
+        [Fact]
+        public void ASecondRoundSkipsTheTutorialAndAnOfferLeftUnansweredEndsIt()
+        {
+            Host.Scenes.Register();
+            Engine.Reset(DataFolder);
+            TutorialDuckPanel.IsDuckTutorialShowed = true;
+            Engine.LoadScene("DucksScene");
+            RunUntil(() => Ducks.PlayerObject != null, 1);
+            Assert.Null(Object.FindObjectOfType<TutorialDuckPanel>());
+            var ducks = Ducks;
+            ducks.SecondsLeft = 0.05f;
+            RunUntil(() => ducks.EndScreen.gameObject.activeSelf, 0.2f);
+            Assert.False(BattleConfiguration.Instance.GameEnded);
+            RunUntil(() => BattleConfiguration.Instance.GameEnded, GameManager.Instance.Config.GameSettings.SecondChanceTimeout + 0.1f);
+            Assert.True(BattleConfiguration.Instance.PlayerWon);
+            Assert.False(ducks.EndScreen.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AWaveEndsAfterMaxPrefabsAndAnEmptySkyThenTheNextFliesFaster()
+        {
+            StartScene("DucksScene");
+            var ducks = Ducks;
+            var config = BattleConfiguration.Instance.Ducks;
+            config.MaxPrefabs = 2;
+            RunUntil(() => ducks.EnemiesSpawned == 2, 5);
+            Assert.False(ducks.SpawnEnabled);
+            Run(config.LoopEnemiesDelay.y + 0.1f);
+            Assert.Equal(2, Flying.Length);
+            foreach (var duck in Flying) duck.transform.position = new Vector3(30, 5);
+            RunUntil(() => ducks.EnemiesVisible == 0, 0.1f);
+            Assert.Empty(Flying);
+            Assert.Equal(0, ducks.Score);
+            Run(config.LoopPauseTime - 0.1f);
+            Assert.Equal(1, ducks.WaveNumber);
+            RunUntil(() => ducks.WaveNumber == 2, 0.2f);
+            Assert.Equal(config.StartSpeed + config.SpeedIncrease, ducks.SpeedMultiplier, 4);
+            Assert.True(ducks.SpawnEnabled);
+        }
+
+        [Fact]
+        public void DucksComeByWeightWithBonusesFromTheFourthSpawnAndFlyAcrossLinearOrAlongASine()
+        {
+            StartScene("DucksScene");
+            var ducks = Ducks;
+            var config = BattleConfiguration.Instance.Ducks;
+            config.Enemies[0].Probability = 0;
+            ducks.BonusesLeft = 100;
+            var spawned = new List<DuckEnemy>();
+            for (int i = 0; i < 50; i++)
+            {
+                var before = Flying;
+                ducks.SpawnEnemy();
+                spawned.Add(Flying.Except(before).Single());
+            }
+            Assert.All(spawned.Take(3), d => Assert.Same(config.Enemies[1], d.Config));
+            Assert.DoesNotContain(spawned, d => d.Config == config.Enemies[0]);
+            Assert.Contains(spawned, d => config.Bonuses.Contains(d.Config));
+            var edge = Camera.main.aspect * Camera.main.orthographicSize + 2;
+            Assert.All(spawned, d => Assert.Equal(-d.Direction * edge, d.transform.position.x, 3));
+
+            Run(0.1f);
+            var linear = spawned.First(d => d.MovementType == DuckMovement.Linear);
+            var sine = spawned.First(d => d.MovementType == DuckMovement.Sine);
+            var (x, y) = (linear.transform.position.x, linear.transform.position.y);
+            Run(0.3f);
+            Assert.True((linear.transform.position.x - x) * linear.Direction > 0.3f * linear.Config.Speed.x);
+            Assert.Equal(y, linear.transform.position.y);
+            Assert.InRange(y, linear.Config.SpawnHeight.x, linear.Config.SpawnHeight.y);
+            var p = sine.transform.position;
+            Assert.InRange(p.y - sine.SineScale * Mathf.Sin(p.x * sine.SineFrequency), sine.Config.SpawnHeight.x, sine.Config.SpawnHeight.y);
+        }
+
+        [Fact]
+        public void TheEndAnalyticsGiveTheShareOfThrowsThatHit()
+        {
+            StartScene("BoxesScene");
+            var conf = BattleConfiguration.Instance;
+            conf.Hits = 1;
+            conf.Misses = 3;
+            conf.SendGameEndAnalytics();
+            conf.SendGameExitAnalytics();
+            Assert.Equal(2, Log.Count(l => l.Contains("number of shots: 4, accuracy: 0.25")));
         }
     }
 }
