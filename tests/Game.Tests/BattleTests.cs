@@ -136,8 +136,9 @@ namespace Game.Tests
         [Fact]
         public void AFatalityFinishesTheBotAndTheMenuPaysTheWin()
         {
-            PlayFromMenu(matchesPlayed: 1);
+            PlayFromMenu(matchesPlayed: 2);
             RunUntil(() => Battle.CurrentPlayer != null, 6);
+            Assert.False(GameManager.Instance.MatchConfig.Player.Aim.IsAutoFatality);
             Battle.PlayerB.Health = 1;
             Drag(AimAtBot());
             RunUntil(() => Battle.InFatality, 12);
@@ -155,7 +156,7 @@ namespace Game.Tests
             Assert.Equal("You Won!", screen.TitleText.text);
             Assert.InRange(won, 600 + BattleManager.GoldCollected, 700 + BattleManager.GoldCollected);
             Assert.Equal(100, BattleManager.GoldCollected);
-            Assert.Equal((1, 2, 1), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.MatchesCount, StatisticsManager.Instance.WinStreakNumber));
+            Assert.Equal((1, 3, 1), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.MatchesCount, StatisticsManager.Instance.WinStreakNumber));
             RunUntil(() => screen.SkipButton.activeSelf, 3);
             Tap("SkipButton");
             Assert.Equal(gold + won, Player.Instance.Gold);
