@@ -682,10 +682,8 @@ public class BattleManager : MonoBehaviour
             {
                 if (ThrowInfo.Headshots > 0)
                 {
-                    ++Singleton<StatisticsManager>.Instance.HeadshotsCount;
                     ++Singleton<BattleConfiguration>.Instance.Headshots;
                 }
-                ++Singleton<StatisticsManager>.Instance.BodyshotsCount;
                 ++Singleton<BattleConfiguration>.Instance.Hits;
             }
         }

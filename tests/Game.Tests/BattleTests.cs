@@ -126,6 +126,8 @@ namespace Game.Tests
 
             RunUntil(() => Battle.CurrentPlayer == bot, 6);
             Assert.Equal((1, 0), (BattleConfiguration.Instance.Hits, BattleConfiguration.Instance.Misses));
+            var stats = StatisticsManager.Instance;
+            Assert.Equal((1, 0), (stats.HeadshotsCount + stats.BodyshotsCount, stats.MissesCount));
             Assert.Equal("Player 2", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
             Assert.False(aim.AbleToAttack);
             RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.Fired && p.AttackerIsBot), 8);
