@@ -94,8 +94,10 @@ namespace Game.Tests
             Assert.Equal("BattleScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Null(Battle.CurrentPlayer);
 
-            RunUntil(() => Battle.CurrentPlayer != null, 6);
-            Assert.True(popup == null);
+            RunUntil(() => popup == null, 3);
+            Assert.Contains(Battle.PlayerB.SpineController.GetComponent<Spine.Unity.SkeletonAnimation>().AnimationName, new[] { "win", "angry", "fear", "fun" });
+            Assert.Null(Battle.CurrentPlayer);
+            RunUntil(() => Battle.CurrentPlayer != null, 2);
             Assert.Equal(new[] { Battle.Level.PlayersPositions[0], Battle.Level.PlayersPositions[1] },
                 new[] { Battle.PlayerA.transform.position, Battle.PlayerB.transform.position });
             Assert.Same(Battle.PlayerA, Battle.CurrentPlayer);
