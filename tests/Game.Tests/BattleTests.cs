@@ -138,9 +138,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFatalityFinishesTheBotAndTheMenuPaysTheWin()
+        public void AFatalityFinishesTheBotAndTheMenuPaysTheWinTwiceForAnAdOnTheThirdMatchOfTheSession()
         {
             PlayFromMenu(matchesPlayed: 2);
+            StatisticsManager.Instance.CurrentSessionMatchesCount = 2;
             RunUntil(() => Battle.CurrentPlayer != null, 6);
             Assert.False(GameManager.Instance.MatchConfig.Player.Aim.IsAutoFatality);
             Battle.PlayerB.Health = 1;
@@ -162,9 +163,8 @@ namespace Game.Tests
             Assert.Equal(100, BattleManager.GoldCollected);
             Assert.Equal((1, 3, 1), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.MatchesCount, StatisticsManager.Instance.WinStreakNumber));
             RunUntil(() => screen.SkipButton.activeSelf, 3);
-            Tap("SkipButton");
-            Assert.Equal(gold + won, Player.Instance.Gold);
-            Run(0.1f);
+            Tap("DoubleGoldButton");
+            RunUntil(() => Player.Instance.Gold == gold + 2 * won, 1);
             Assert.NotNull(Menu<MainMenuScreen>.Instance);
             Assert.True(screen == null);
             Assert.Empty(BattleErrors);
