@@ -94,8 +94,10 @@ namespace Game.Tests
             Assert.Equal("BattleScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Null(Battle.CurrentPlayer);
 
-            RunUntil(() => Battle.CurrentPlayer != null, 6);
-            Assert.True(popup == null);
+            RunUntil(() => popup == null, 3);
+            Assert.Contains(Battle.PlayerB.SpineController.GetComponent<Spine.Unity.SkeletonAnimation>().AnimationName, new[] { "win", "angry", "fear", "fun" });
+            Assert.Null(Battle.CurrentPlayer);
+            RunUntil(() => Battle.CurrentPlayer != null, 2);
             Assert.Equal(new[] { Battle.Level.PlayersPositions[0], Battle.Level.PlayersPositions[1] },
                 new[] { Battle.PlayerA.transform.position, Battle.PlayerB.transform.position });
             Assert.Same(Battle.PlayerA, Battle.CurrentPlayer);
@@ -126,6 +128,8 @@ namespace Game.Tests
 
             RunUntil(() => Battle.CurrentPlayer == bot, 6);
             Assert.Equal((1, 0), (BattleConfiguration.Instance.Hits, BattleConfiguration.Instance.Misses));
+            var stats = StatisticsManager.Instance;
+            Assert.Equal((1, 0), (stats.HeadshotsCount + stats.BodyshotsCount, stats.MissesCount));
             Assert.Equal("Player 2", Battle.BattleUI.CurrentPlayerPanel.PlayerText.text);
             Assert.False(aim.AbleToAttack);
             RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.Fired && p.AttackerIsBot), 8);
@@ -134,10 +138,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFatalityFinishesTheBotAndTheMenuPaysTheWin()
+        public void AFatalityFinishesTheBotAndTheMenuPaysTheWinTwiceForAnAdOnTheThirdMatchOfTheSession()
         {
-            PlayFromMenu(matchesPlayed: 1);
+            PlayFromMenu(matchesPlayed: 2);
+            StatisticsManager.Instance.CurrentSessionMatchesCount = 2;
             RunUntil(() => Battle.CurrentPlayer != null, 6);
+            Assert.False(GameManager.Instance.MatchConfig.Player.Aim.IsAutoFatality);
             Battle.PlayerB.Health = 1;
             Drag(AimAtBot());
             RunUntil(() => Battle.InFatality, 12);
@@ -155,11 +161,10 @@ namespace Game.Tests
             Assert.Equal("You Won!", screen.TitleText.text);
             Assert.InRange(won, 600 + BattleManager.GoldCollected, 700 + BattleManager.GoldCollected);
             Assert.Equal(100, BattleManager.GoldCollected);
-            Assert.Equal((1, 2, 1), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.MatchesCount, StatisticsManager.Instance.WinStreakNumber));
+            Assert.Equal((1, 3, 1), (StatisticsManager.Instance.WinsCount, StatisticsManager.Instance.MatchesCount, StatisticsManager.Instance.WinStreakNumber));
             RunUntil(() => screen.SkipButton.activeSelf, 3);
-            Tap("SkipButton");
-            Assert.Equal(gold + won, Player.Instance.Gold);
-            Run(0.1f);
+            Tap("DoubleGoldButton");
+            RunUntil(() => Player.Instance.Gold == gold + 2 * won, 1);
             Assert.NotNull(Menu<MainMenuScreen>.Instance);
             Assert.True(screen == null);
             Assert.Empty(BattleErrors);
