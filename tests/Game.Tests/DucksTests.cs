@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
@@ -40,10 +39,11 @@ namespace Game.Tests
         }
 
         /// <summary>Builds the scene with no menu before it (the debug configuration).</summary>
-        void StartScene(string scene)
+        void StartScene(string scene, Action before = null)
         {
             Host.Scenes.Register();
             Engine.Reset(DataFolder);
+            before?.Invoke();
             _logStart = Log.Count;
             Engine.LoadScene(scene);
             RunUntil(() => Object.FindObjectOfType<Character>() != null, 1);
@@ -127,19 +127,7 @@ namespace Game.Tests
                     break;
                 }
             }
-            var dbg = "";
-            foreach (Transform b in target.transform) dbg += b.name + b.position + " ";
-            for (float angle = 5; angle < 85; angle += 10)
-            {
-                var dir = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
-                for (float t = 0.05f; t < 5; t += 0.01f)
-                {
-                    var p = from + dir * 20 * t + 0.5f * Physics2D.gravity * t * t;
-                    var hit = Physics2D.OverlapCircle(p, 0.2f, mask);
-                    if (hit != null) { dbg += $"| {angle}: {hit.name} at {p}"; break; }
-                }
-            }
-            throw new InvalidOperationException("no arc meets " + target.name + " from " + from + " " + dbg);
+            throw new InvalidOperationException("no arc meets " + target.name);
         }
 
         [Fact]
@@ -162,10 +150,8 @@ namespace Game.Tests
 
             var count = boxes.BoxesObject.transform.childCount;
             Assert.Equal(3, count);
-            var to = AimAt(boxes.Player, boxes.BoxesObject);
-            Host.Program.Execute(new[] { "drag", "960", "540", to.x.ToString(CultureInfo.InvariantCulture), to.y.ToString(CultureInfo.InvariantCulture) }, System.IO.TextWriter.Null);
-            Engine.RunUntil(() => boxes.CamControl.State == CameraController.CameraState.TargetProjectile, 1);
-            Assert.Equal(CameraController.CameraState.TargetProjectile, boxes.CamControl.State);
+            Input.FeedDrag(new Vector2(960, 540), AimAt(boxes.Player, boxes.BoxesObject));
+            RunUntil(() => boxes.CamControl.State == CameraController.CameraState.TargetProjectile, 1);
             RunUntil(() => boxes.BoxesObject.transform.childCount < count, 5);
             Assert.Contains(Log.Skip(_logStart), l => l.StartsWith("Explodable: Box"));
             RunUntil(() => boxes.AimController.AbleToAttack, 5);
@@ -206,11 +192,7 @@ namespace Game.Tests
         [Fact]
         public void ASecondRoundSkipsTheTutorialAndAnOfferLeftUnansweredEndsIt()
         {
-            Host.Scenes.Register();
-            Engine.Reset(DataFolder);
-            TutorialDuckPanel.IsDuckTutorialShowed = true;
-            Engine.LoadScene("DucksScene");
-            RunUntil(() => Ducks.PlayerObject != null, 1);
+            StartScene("DucksScene", () => TutorialDuckPanel.IsDuckTutorialShowed = true);
             Assert.Null(Object.FindObjectOfType<TutorialDuckPanel>());
             var ducks = Ducks;
             ducks.SecondsLeft = 0.05f;
