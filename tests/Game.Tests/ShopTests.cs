@@ -40,6 +40,7 @@ namespace Game.Tests
             Assert.Equal(1600, Gold);
             Pay(item.Buy);
             Assert.Equal(3600, Gold);
+            Engine.RunUntil(() => Log.Any(l => l.Contains("receipts/register")), 5);
             Assert.Contains(Log, l => l.Contains("receipts/register"));
             Pay(Object.FindObjectsOfType<IAPItem>().First(i => i.ShopItem.Name == "No_ads").Buy);
             Assert.Equal(18600, Gold);
