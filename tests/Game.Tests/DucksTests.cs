@@ -137,7 +137,7 @@ namespace Game.Tests
             _logStart = Log.Count;
             Tap("PlayButton");
             Run(0.5f);
-            Tap("CharacterSelectionScreen.OnBoxesPressed");
+            Tap("BoxesButton");
             BoxesManager boxes = null;
             RunUntil(() => (boxes = Object.FindObjectOfType<BoxesManager>()) != null && boxes.Player != null, 1);
             Assert.Equal(BattleTypeEnum.Boxes, BattleConfiguration.Instance.BattleType);
