@@ -146,6 +146,9 @@ namespace Game.Tests
             Assert.Contains(Log, l => l.StartsWith("AppsFlyer trackRichEvent af_ironsource_show"));
             Object.FindObjectsOfType<IAPItem>().First(i => i.ShopItem.Name == "offerwall").Buy();
             Assert.Equal("Sorry no ads", Find<MessagePopup>().Title.text);
+            Engine.Reachability = NetworkReachability.NotReachable;
+            GameAdManager.ShowVideoForReward(null, AdLocation.ItemStore, "offline");
+            Assert.Contains(Object.FindObjectsOfType<MessagePopup>(), p => p.Message.text == "Reward ad is not available now");
         }
 
         [Fact]
