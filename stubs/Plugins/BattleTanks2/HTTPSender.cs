@@ -11,20 +11,7 @@ public class HTTPSender : MonoBehaviour
     static HTTPSender _instance;
 
     /// <summary>The live sender, or a new kept one.</summary>
-    public static HTTPSender Instance
-    {
-        get
-        {
-            if (_instance == null) _instance = FindObjectOfType<HTTPSender>();
-            if (_instance == null)
-            {
-                var go = new GameObject("HTTPSender");
-                DontDestroyOnLoad(go);
-                _instance = go.AddComponent<HTTPSender>();
-            }
-            return _instance;
-        }
-    }
+    public static HTTPSender Instance => KeptInstance.Get(ref _instance);
 
     readonly List<HTTPRequest> _queue = new List<HTTPRequest>();
 

@@ -9,20 +9,7 @@ public class PaymentsAppStoreRealService : PaymentsAppStoreService
 {
     static PaymentsAppStoreRealService _instance;
 
-    public static new PaymentsAppStoreRealService Instance
-    {
-        get
-        {
-            if (_instance == null) _instance = FindObjectOfType<PaymentsAppStoreRealService>();
-            if (_instance == null)
-            {
-                var go = new GameObject("PaymentsAppStoreRealService");
-                DontDestroyOnLoad(go);
-                _instance = go.AddComponent<PaymentsAppStoreRealService>();
-            }
-            return _instance;
-        }
-    }
+    public static new PaymentsAppStoreRealService Instance => KeptInstance.Get(ref _instance);
 
     public void ReqisterFacebookData()
     {

@@ -7,20 +7,7 @@ public class PaymentsAppStoreService : MonoBehaviour
 {
     static PaymentsAppStoreService _instance;
 
-    public static PaymentsAppStoreService Instance
-    {
-        get
-        {
-            if (_instance == null) _instance = FindObjectOfType<PaymentsAppStoreService>();
-            if (_instance == null)
-            {
-                var go = new GameObject("PaymentsAppStoreService");
-                DontDestroyOnLoad(go);
-                _instance = go.AddComponent<PaymentsAppStoreService>();
-            }
-            return _instance;
-        }
-    }
+    public static PaymentsAppStoreService Instance => KeptInstance.Get(ref _instance);
 
     /// <summary>The purchase server (a setting; the UnityWebRequest stand-in may map it elsewhere).</summary>
     public string BaseUrl = "https://payments.example/";
