@@ -186,10 +186,10 @@ namespace UnityEngine
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (var child in transform._children.ToArray())
-                foreach (var g in child.gameObject.SelfAndDescendants(includeInactive)) yield return g;
+                if (includeInactive || child.gameObject.activeInHierarchy)
+                    foreach (var g in child.gameObject.SelfAndDescendants(includeInactive)) yield return g;
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) =>

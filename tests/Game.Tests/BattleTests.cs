@@ -294,7 +294,12 @@ namespace Game.Tests
             Assert.Equal(1, StatisticsManager.Instance.MatchesCount);
 
             _logStart = Log.Count;
-            Tap("EndGameScreen.OnBackPressed");
+            int gold = Player.Instance.Gold;
+            Assert.Equal("tapped OpenFirstChestButton", Tap("OpenFirstChestButton"));
+            RunUntil(() => StatisticsManager.Instance.ChestsOpened == 1, 8);
+            var won = Object.FindObjectOfType<ChestPopup>().WinningItem;
+            Tap("ChestPopup.OnClickClaim");
+            Assert.Equal(gold + (won.ItemType == ItemType.Gold ? won.Value : 0), Player.Instance.Gold);
             RunUntil(() => Battle != null && Battle.CurrentPlayer != null, 8);
             Assert.True(BattleConfiguration.Instance.IsTutorial);
             Assert.Contains(Log.Skip(_logStart), l => l.EndsWith("Start tutorial step 2"));

@@ -30,6 +30,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void WithTheBattleUIDisabledTheBattleHidesItAndPlaysOn()
+        {
+            OpenDebugMenu();
+            Tap("UIDisabledToggle");
+            Tap("StartGameButton");
+            Engine.RunUntil(() => BattleManager.Instance?.CurrentPlayer != null, 8);
+            var battle = BattleManager.Instance;
+            Assert.Same(battle.PlayerA, battle.CurrentPlayer);
+            Assert.False(battle.BattleUI.gameObject.activeSelf);
+            Assert.Null(Find("PersistentScreen"));
+            Host.Program.Execute(new[] { "drag", "960", "540", "485", "469" }, System.IO.TextWriter.Null);
+            Engine.RunUntil(() => battle.CurrentPlayer == battle.PlayerB, 8);
+            Assert.Same(battle.PlayerB, battle.CurrentPlayer);
+            Assert.DoesNotContain(Log, l => l.StartsWith("Exception"));
+        }
+
+        [Fact]
         public void GoldChangesBothWaysAndClearProgressResetsTheSavedState()
         {
             OpenDebugMenu();
