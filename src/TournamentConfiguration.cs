@@ -44,8 +44,7 @@ public class TournamentConfiguration : ScriptableObject
 	
 	/// <summary>
 	/// Restores progress only when the saved tournament name matches this one; otherwise the
-	/// in-memory index and character are left as they were. A saved character that no longer
-	/// exists gives the player's current one.
+	/// in-memory index and character are left as they were.
 	/// </summary>
 	public void Load()
 	{
@@ -54,7 +53,7 @@ public class TournamentConfiguration : ScriptableObject
 		if (savedTournament == Name)
 		{
 			_opponentIndex = CustomPlayerPrefs.GetInt("SavedTournamentOpponent", 0);
-			_playerCharacter = GameManager.Instance.Config.GameSettings.GetCharacter(CustomPlayerPrefs.GetString("SavedTournamentCharacter", string.Empty)) ?? GameManager.Instance.Player.CurrentCharacter;
+			_playerCharacter = GameManager.Instance.Config.GameSettings.GetCharacter(CustomPlayerPrefs.GetString("SavedTournamentCharacter", string.Empty));
 		}
 	}
 	

@@ -102,6 +102,5 @@ namespace EasyMobile
         }
 
         /// <summary>Stand-in state for tests: whether a banner is showing.</summary>
-        public static bool IsBannerShown => EasyMobileRuntime.Current.BannerShown;
     }
 }

@@ -83,7 +83,7 @@ namespace EasyMobile
             decimal.TryParse(p.Price, NumberStyles.Number, CultureInfo.InvariantCulture, out var price);
             var type = p.Type == IAPProductType.NonConsumable ? ProductType.NonConsumable
                 : p.Type == IAPProductType.Subscription ? ProductType.Subscription : ProductType.Consumable;
-            var metadata = new ProductMetadata("$" + price.ToString("0.00", CultureInfo.InvariantCulture), p.Name, "", "USD", price);
+            var metadata = new ProductMetadata("$" + price.ToString("0.00", CultureInfo.InvariantCulture), "USD", price);
             return new Product(new ProductDefinition(p.Id, type), metadata);
         }
 

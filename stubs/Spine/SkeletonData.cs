@@ -68,9 +68,6 @@ namespace Spine
     {
         public EventData Data { get; }
         internal readonly float Time;
-        public int Int;
-        public float Float;
-        public string String = "";
         internal Event(float time, EventData data) { Time = time; Data = data; }
     }
 
@@ -161,9 +158,6 @@ namespace Spine
                             var eventName = e.GetProperty("name").GetString();
                             if (!eventData.TryGetValue(eventName, out var ed)) eventData[eventName] = ed = new EventData(eventName);
                             var ev = new Event(Number(e, "time"), ed);
-                            if (e.TryGetProperty("int", out var i)) ev.Int = i.GetInt32();
-                            if (e.TryGetProperty("float", out var f)) ev.Float = f.GetSingle();
-                            if (e.TryGetProperty("string", out var str)) ev.String = str.GetString();
                             animation.Events.Add(ev);
                         }
                     animation.Events = animation.Events.OrderBy(x => x.Time).ToList();

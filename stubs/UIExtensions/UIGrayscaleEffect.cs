@@ -5,8 +5,6 @@ namespace UnityEngine.UI.Extensions
     {
         [SerializeField] float _grayscale;
 
-        public float Grayscale => _grayscale;
-
         public void SetGrayscale(float amount) { _grayscale = Mathf.Clamp01(amount); }
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for Unity audio: clips, sources and the mixer keep state; nothing is heard.
+using System.Linq;
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -17,21 +18,21 @@ namespace UnityEngine
         [SerializeField] AudioMixerGroup m_OutputAudioMixerGroup;
         [SerializeField] bool m_PlayOnAwake = true;
         [SerializeField] bool m_Loop;
-        [SerializeField] bool m_Mute;
         [SerializeField] float m_Volume = 1;
         [SerializeField] float m_Pitch = 1;
         bool _playing;
         float _time;
-        readonly List<float> _oneShotsLeft = new List<float>();
+        readonly List<(AudioClip clip, float left)> _oneShots = new List<(AudioClip, float)>();
+        /// <summary>Stand-in only: the one-shot clips still sounding.</summary>
+        public AudioClip[] OneShots => _oneShots.Select(o => o.clip).ToArray();
 
         public AudioClip clip { get => m_audioClip; set => m_audioClip = value; }
         public AudioMixerGroup outputAudioMixerGroup { get => m_OutputAudioMixerGroup; set => m_OutputAudioMixerGroup = value; }
         public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
         public bool loop { get => m_Loop; set => m_Loop = value; }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
         public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
         public float pitch { get => m_Pitch; set => m_Pitch = value; }
-        public bool isPlaying => _playing || _oneShotsLeft.Count > 0;
+        public bool isPlaying => _playing || _oneShots.Count > 0;
 
         public void Play()
         {
@@ -44,14 +45,14 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (!isActiveAndEnabled || clip == null) return;
-            _oneShotsLeft.Add(clip.length);
+            _oneShots.Add((clip, clip.length));
         }
 
         public void Stop()
         {
             _playing = false;
             _time = 0;
-            _oneShotsLeft.Clear();
+            _oneShots.Clear();
         }
 
         // A source that is disabled, or whose object goes inactive, stops.
@@ -61,8 +62,8 @@ namespace UnityEngine
         {
             if (AudioListener.pause) return;
             float dt = Time.unscaledDeltaTime;   // audio runs in real time, whatever Time.timeScale says
-            for (int i = _oneShotsLeft.Count - 1; i >= 0; i--)
-                if ((_oneShotsLeft[i] -= dt) <= 0) _oneShotsLeft.RemoveAt(i);
+            _oneShots.RemoveAll(o => o.left <= dt);
+            for (int i = 0; i < _oneShots.Count; i++) _oneShots[i] = (_oneShots[i].clip, _oneShots[i].left - dt);
             if (!_playing) return;
             if (clip == null) { _playing = false; return; }
             _time += dt;

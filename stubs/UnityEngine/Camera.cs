@@ -21,11 +21,5 @@ namespace UnityEngine
             float h = orthographicSize, w = h * aspect;
             return new Vector3(pos.x + (p.x / Screen.width * 2 - 1) * w, pos.y + (p.y / Screen.height * 2 - 1) * h, pos.z + p.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            var pos = transform.position;
-            float h = orthographicSize, w = h * aspect;
-            return new Vector3(((p.x - pos.x) / w + 1) / 2 * Screen.width, ((p.y - pos.y) / h + 1) / 2 * Screen.height, p.z - pos.z);
-        }
     }
 }

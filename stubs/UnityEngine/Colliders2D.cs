@@ -22,7 +22,6 @@ namespace UnityEngine
         internal Vector2 _force;                  // ForceMode2D.Force, applied over the next step
         internal float _torque;
 
-        public RigidbodyType2D bodyType { get => m_BodyType; set => m_BodyType = value; }
         public bool isKinematic { get => m_BodyType == RigidbodyType2D.Kinematic; set => m_BodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public bool simulated { get => m_Simulated; set => m_Simulated = value; }
         public float mass { get => m_Mass; set => m_Mass = Mathf.Max(value, 1e-4f); }
@@ -121,8 +120,6 @@ namespace UnityEngine
                 return b;
             }
         }
-
-        public bool OverlapPoint(Vector2 point) => Geometry.Inside(WorldShape(), point);
 
         void OnEnable() => Physics2D.AddCollider(this);
         void OnDisable() => Physics2D.RemoveCollider(this);
@@ -226,7 +223,6 @@ namespace UnityEngine
     {
         [SerializeField] Vector2[] m_Points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
         public Vector2[] points { get => (Vector2[])m_Points.Clone(); set { m_Points = (Vector2[])value.Clone(); _version++; } }
-        public int pointCount => m_Points.Length;
         internal override Shape Build(Affine2D m)
         {
             var w = new Vector2[m_Points.Length];

@@ -15,7 +15,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; } = "";
-        public byte[] bytes => Encoding.UTF8.GetBytes(text);
         public override string ToString() => text;
     }
 
@@ -88,11 +87,6 @@ namespace UnityEngine
             var obj = DataReader.New(type);
             new DataReader(null).Populate(obj, doc.RootElement, 0);
             return obj;
-        }
-        public static void FromJsonOverwrite(string json, object target)
-        {
-            using var doc = JsonDocument.Parse(json);
-            new DataReader(null).Populate(target, doc.RootElement, 0);
         }
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) =>

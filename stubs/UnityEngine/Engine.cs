@@ -335,7 +335,6 @@ namespace UnityEngine
             _invokes.Add((owner, name, Time.time + time, rate));
         }
         internal static void CancelInvoke(MonoBehaviour owner, string name) => _invokes.RemoveAll(i => i.owner == (object)owner && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour owner, string name) => _invokes.Any(i => i.owner == (object)owner && (name == null || i.name == name));
 
         static void RunInvokes()
         {

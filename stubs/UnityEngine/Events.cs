@@ -23,7 +23,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
         internal void AddPersistent(GameObject owner, string call) => m_PersistentCalls.Add(new PersistentCall { Owner = owner, Call = call });
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
 
         protected void InvokePersistent(object[] dynamicArgs)
         {
@@ -60,8 +59,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => (_listeners ??= new List<UnityAction>()).Add(call);
-        public void RemoveListener(UnityAction call) => _listeners?.Remove(call);
-        public void RemoveAllListeners() => _listeners?.Clear();
         public void Invoke()
         {
             InvokePersistent(Array.Empty<object>());
@@ -74,8 +71,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => (_listeners ??= new List<UnityAction<T0>>()).Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners?.Remove(call);
-        public void RemoveAllListeners() => _listeners?.Clear();
         public void Invoke(T0 arg0)
         {
             InvokePersistent(new object[] { arg0 });
@@ -88,7 +83,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] List<UnityAction<T0, T1>> _listeners = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => (_listeners ??= new List<UnityAction<T0, T1>>()).Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => _listeners?.Remove(call);
         public void Invoke(T0 arg0, T1 arg1)
         {
             InvokePersistent(new object[] { arg0, arg1 });

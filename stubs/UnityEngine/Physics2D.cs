@@ -15,7 +15,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int v) => new LayerMask { m_Mask = v };
         public static int NameToLayer(string name) => Array.IndexOf(Names, name) is var i && i >= 0 && name != "" ? i : -1;
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
         public static int GetMask(params string[] names) => names.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | (1 << l));
     }
 
@@ -47,14 +46,12 @@ namespace UnityEngine
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody { get; internal set; }
-        public Rigidbody2D otherRigidbody { get; internal set; }
         /// <summary>The other side's velocity minus the receiver's, from before the impact.</summary>
         public Vector2 relativeVelocity { get; internal set; }
         /// <summary>The other side's Rigidbody2D object if it has one, else its collider's object (as in Unity).</summary>
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null;
         public Transform transform => gameObject != null ? gameObject.transform : null;
         public ContactPoint2D[] contacts => (ContactPoint2D[])_contacts.Clone();
-        public int contactCount => _contacts.Length;
         public int GetContacts(ContactPoint2D[] contacts)
         {
             int n = Math.Min(contacts.Length, _contacts.Length);
@@ -117,12 +114,6 @@ namespace UnityEngine
             return m;
         }
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            if (ignore) { _layerCollisions[layer1] &= ~(1 << layer2); _layerCollisions[layer2] &= ~(1 << layer1); }
-            else { _layerCollisions[layer1] |= 1 << layer2; _layerCollisions[layer2] |= 1 << layer1; }
-        }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => !LayersCollide(layer1, layer2);
         static bool LayersCollide(int a, int b) => a < 0 || a > 31 || b < 0 || b > 31 || (_layerCollisions[a] & (1 << b)) != 0;
 
         /// <summary>Back to a fresh world (for Engine.Reset): no colliders, bodies, joints or contacts, default gravity and layer matrix.</summary>
@@ -173,9 +164,6 @@ namespace UnityEngine
             }
             return found.ToArray();
         }
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = -1) =>
-            LiveColliders(layerMask).FirstOrDefault(c => Geometry.Inside(c.WorldShape(), point));
 
         /// <summary>The nearest hit along the ray. A ray that starts inside a collider hits it at distance 0; a zero direction finds only those.</summary>
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = -1)
@@ -673,7 +661,7 @@ namespace UnityEngine
 
         static Collision2D Collision(Part self, Part other, Vector2? point, Vector2 normal, Vector2 relativeVelocity) => new Collision2D
         {
-            collider = other.Col, otherCollider = self.Col, rigidbody = other.Body, otherRigidbody = self.Body,
+            collider = other.Col, otherCollider = self.Col, rigidbody = other.Body,
             relativeVelocity = relativeVelocity,
             _contacts = point != null ? new[] { new ContactPoint2D(point.Value, normal) } : new ContactPoint2D[0],
         };

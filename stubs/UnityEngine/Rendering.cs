@@ -57,7 +57,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> inVertices) => _vertices = new List<Vector3>(inVertices);
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) _uv = new List<Vector2>(uvs); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => _indices[submesh] = (int[])indices.Clone();
-        public int[] GetIndices(int submesh) => (int[])_indices[submesh].Clone();
         public void RecalculateNormals() { }
         public void RecalculateBounds() { }
     }

@@ -9,10 +9,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex => -1;
-        public bool isLoaded => name != null;
-        public bool IsValid() => name != null;
-        public GameObject[] GetRootGameObjects() => Engine.RootObjects().Where(g => !g._keep).ToArray();
     }
 
     public static class SceneManager

@@ -106,7 +106,6 @@ namespace UnityEngine.UI
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
         public RectTransform content { get => m_Content; set => m_Content = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
 
         Transform View => m_Viewport != null ? m_Viewport : transform;
 

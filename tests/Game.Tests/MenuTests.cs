@@ -124,7 +124,7 @@ namespace Game.Tests
             SoundManager.Instance.StopLoopedSound();
             Assert.False(sources[1].isPlaying);
             SoundManager.Instance.PlayEffect(SoundManager.Effects.UnlockDaily);
-            Assert.Contains("Play Sound: UnlockDaily", Log);
+            Assert.Equal(GameManager.Instance.Config.GameSettings.UnlockDaily, sources[0].OneShots.Last());
         }
     }
 }

@@ -105,20 +105,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASavedTournamentWithAnUnknownCharacterResumesWithTheCurrentOne()
-        {
-            BootWith(() => SaveTournament("rookie_cup", 1, "z_gone"));
-            Tap("MainMenuButton.OnTournamentPressed");
-            Tap("ResumeButton");
-            var config = BattleConfiguration.Instance;
-            Assert.Equal(1, config.Tournament.CurrentOpponentIndex);
-            Assert.Same(Player.Instance.CurrentCharacter, config.PlayerA);
-            Assert.Equal("z_punk", config.PlayerB.Name);
-            Assert.NotNull(Get<TournamentPregamePopup>());
-            Assert.Empty(Errors);
-        }
-
-        [Fact]
         public void AnnouncersShowOnceEachPerVersionCharacterFirst()
         {
             BootWith(() => { });
