@@ -1,5 +1,6 @@
 // The start: does Unity's part (the data folder, one builder per scene, the frame loop) and reads commands from
-// standard input: wait <seconds>, tap <ObjectName> [value] | tap <Component>.<Method> [arg], drag x1 y1 x2 y2, show, prefs, quit.
+// standard input: wait <seconds>, tap <ObjectName>[#n] [value] | tap <Component>.<Method> [arg], drag x1 y1 x2 y2, show, prefs,
+// pause, resume, quit.
 using System;
 using System.IO;
 using System.Linq;
@@ -55,16 +56,20 @@ namespace Host
                     break;
                 case "show": foreach (var root in Engine.RootObjects().Where(g => g.activeInHierarchy)) Show(root.transform, 0, output); break;
                 case "prefs": foreach (var kv in PlayerPrefs.All()) output.WriteLine($"{kv.Key} = {kv.Value}"); break;
+                case "pause": Engine.Broadcast("OnApplicationPause", true); Engine.Broadcast("OnApplicationFocus", false); break;
+                case "resume": Engine.Broadcast("OnApplicationPause", false); Engine.Broadcast("OnApplicationFocus", true); break;
                 default: output.WriteLine("unknown command: " + parts[0]); break;
             }
         }
 
-        /// <summary>Clicks the Button on the named active object (or sets its Dropdown or InputField to the value), or calls a public handler on the active instance of a component.</summary>
+        /// <summary>Clicks the Button on the named active object ("Name#n": the n-th of that name, in the order `show` prints them) (or sets its Dropdown or InputField to the value), or calls a public handler on the active instance of a component.</summary>
         public static string Tap(string target, string arg)
         {
+            var name = target.Split('#');
+            int nth = name.Length > 1 ? int.Parse(name[1]) - 1 : 0;
             int dot = target.LastIndexOf('.');
             // With a value, a dropdown on the named object takes the option of that text, an input field takes the text.
-            var dropdown = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Dropdown>()).FirstOrDefault(d => d.name == target);
+            var dropdown = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Dropdown>()).Where(d => d.name == name[0]).ElementAtOrDefault(nth);
             if (dropdown != null && arg != null)
             {
                 int i = dropdown.options.FindIndex(o => o.text == arg);
@@ -72,9 +77,9 @@ namespace Host
                 dropdown.value = i;
                 return "chose " + arg;
             }
-            var input = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<InputField>()).FirstOrDefault(f => f.name == target);
+            var input = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<InputField>()).Where(f => f.name == name[0]).ElementAtOrDefault(nth);
             if (input != null && arg != null) { input.text = arg; return "typed " + arg; }
-            var button = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Button>()).FirstOrDefault(b => b.name == target);
+            var button = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Button>()).Where(b => b.name == name[0]).ElementAtOrDefault(nth);
             if (button != null) return button.Press() ? "tapped " + target : target + " is not interactable";
             if (dot < 0) return "no active button " + target;
             var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(target.Substring(0, dot))).FirstOrDefault(t => t != null);
