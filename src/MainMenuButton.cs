@@ -173,16 +173,13 @@ public class MainMenuButton : MonoBehaviour
                 else
                 {
                     LabelText.text = string.Format(LocalizedWinsText(), StatisticsManager.Instance.WinsCount - 1, NeedWins);
-                    if (StatisticsManager.Instance.OldWinsCount != 0)
+                    if (!this.IsUnlockState())
                     {
-                        if (!this.IsUnlockState())
-                        {
-                            Invoke("Counter", 1);
-                        }
-                        else
-                        {
-                            LabelText.text = string.Format(LocalizedWinsText(), StatisticsManager.Instance.WinsCount, NeedWins);
-                        }
+                        Invoke("Counter", 1);
+                    }
+                    else
+                    {
+                        LabelText.text = string.Format(LocalizedWinsText(), StatisticsManager.Instance.WinsCount, NeedWins);
                     }
                 }
             }
