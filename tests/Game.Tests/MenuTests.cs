@@ -11,26 +11,36 @@ namespace Game.Tests
         void BootWithWins(int wins) => Boot(12, () =>
         {
             CustomPlayerPrefs.SetBool("TutorialStarted", true);
-            StatisticsManager.Instance.WinsCount = StatisticsManager.Instance.OldWinsCount = wins;
+            StatisticsManager.Instance.MatchesCount = StatisticsManager.Instance.WinsCount = StatisticsManager.Instance.OldWinsCount = wins;
         });
 
         [Fact]
         public void ModeButtonsUnlockByWinsAndOpenTheirScreens()
         {
-            BootWithWins(4);
+            BootWithWins(2);
             var settings = GameManager.Instance.Config.GameSettings;
-            Assert.True(settings.OpenDucksWins <= 4);
+            Assert.Equal(3, settings.OpenDucksWins);
+            GameManager.Instance.StartGame();
+            Run(4);
+            BattleManager.Instance.EndGame(true);
+            Run(6);
+            Tap("EndGameScreen.Skip");
+            Run(1);
+            Assert.False(Find("BirdsButton").GetComponent<Button>().interactable);
+            Run(0.6f);
             Assert.Equal("Birds", TextOf("BirdsButton/Label"));
             Assert.True(Find("BirdsButton").GetComponent<Button>().interactable);
-            Assert.Equal($"4/{settings.OpenTournamentWins} Wins", TextOf("TournamentButton/Label"));
+            Assert.Equal(3, StatisticsManager.Instance.OldWinsCount);
+            Assert.Equal($"3/{settings.OpenTournamentWins} Wins", TextOf("TournamentButton/Label"));
             Assert.False(Find("TournamentButton").GetComponent<Button>().interactable);
-
-            Tap("BirdsButton");
-            Assert.Equal(BattleTypeEnum.Ducks, GameManager.Instance.SelectedGameType);
-            Assert.True(StatisticsManager.Instance.IsDucksButtonPressed);
-
             Tap("TournamentLocked");
             Assert.NotNull(Object.FindObjectOfType<SubscriptionPopup>());
+
+            Log.Clear();
+            Tap("BirdsButton");
+            Assert.Contains("Play Sound: Click", Log);
+            Assert.Equal(BattleTypeEnum.Ducks, GameManager.Instance.SelectedGameType);
+            Assert.True(StatisticsManager.Instance.IsDucksButtonPressed);
         }
 
         [Fact]
