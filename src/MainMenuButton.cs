@@ -173,13 +173,15 @@ public class MainMenuButton : MonoBehaviour
                 else
                 {
                     LabelText.text = string.Format(LocalizedWinsText(), StatisticsManager.Instance.WinsCount - 1, NeedWins);
-                    if (!this.IsUnlockState())
                     {
-                        Invoke("Counter", 1);
-                    }
-                    else
-                    {
-                        LabelText.text = string.Format(LocalizedWinsText(), StatisticsManager.Instance.WinsCount, NeedWins);
+                        if (!this.IsUnlockState())
+                        {
+                            Invoke("Counter", 1);
+                        }
+                        else
+                        {
+                            LabelText.text = string.Format(LocalizedWinsText(), StatisticsManager.Instance.WinsCount, NeedWins);
+                        }
                     }
                 }
             }
