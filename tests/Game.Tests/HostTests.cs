@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 18: the console's `tap <ObjectName>#<n>`, `pause` and `resume`.</summary>
+    /// <summary>The console's `tap <ObjectName>#<n>` and `resume` (`pause`: ShopTests).</summary>
     public class HostTests : GameTest
     {
         // A returning player on the main menu, as the console would start.
@@ -26,14 +26,6 @@ namespace Game.Tests
             Assert.Null(Object.FindObjectOfType<MessagePopup>());
             Execute("tap BuyButton#7");
             Assert.Equal("Reward ad is not available now", Object.FindObjectOfType<MessagePopup>().Message.text);
-        }
-
-        [Fact]
-        public void PauseSchedulesTheNotifications()
-        {
-            Start();
-            Execute("pause");
-            Assert.Contains(Notifications.Pending, n => n.content.title == "Daily gift");
         }
 
         [Fact]

@@ -155,7 +155,7 @@ namespace Game.Tests
         public void PauseSchedulesNotificationsRestoreFindsNothingBattleAsksRating()
         {
             Start("MatchesCount", 2);
-            Engine.Broadcast("OnApplicationPause", true);
+            Host.Program.Execute(new[] { "pause" }, System.IO.TextWriter.Null);
             Assert.True(Notifications.Pending.Count >= 12);
             Assert.Contains(Notifications.Pending, n => n.content.title == "Daily gift" && n.deliveryTime.Hour == 10);
             Game.Config.BattleMatchesSettings.FireEvent(BattleMatchesSettings.BattleEvent.EndBattle);
