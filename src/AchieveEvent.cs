@@ -34,9 +34,8 @@ public class AchieveEvent : MonoBehaviour
 				if (goldGained > 0)
 				{
 					AchieveText.text = "+" + goldGained;
-					// Added both to the battle's gold tally and to the player's balance.
+					// Added to the battle's gold tally, which the end screen pays.
 					BattleManager.GoldCollected += goldGained;
-					Singleton<Player>.Instance.AddGold(goldGained, true);
 				}
 
 				break;

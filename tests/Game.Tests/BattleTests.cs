@@ -142,6 +142,8 @@ namespace Game.Tests
         {
             PlayFromMenu(matchesPlayed: 2);
             StatisticsManager.Instance.CurrentSessionMatchesCount = 2;
+            foreach (var reward in GameManager.Instance.PlayerRewards.List) reward.IsGrabbed = true;
+            var gold = Player.Instance.Gold;
             RunUntil(() => Battle.CurrentPlayer != null, 6);
             Assert.False(GameManager.Instance.MatchConfig.Player.Aim.IsAutoFatality);
             Battle.PlayerB.Health = 1;
@@ -156,7 +158,6 @@ namespace Game.Tests
 
             RunUntil(() => Menu<EndGameScreen>.Instance != null, 12);
             var screen = Menu<EndGameScreen>.Instance;
-            var gold = Player.Instance.Gold;
             var won = int.Parse(screen.EndText.text.Split(' ')[0]);
             Assert.Equal("You Won!", screen.TitleText.text);
             Assert.InRange(won, 600 + BattleManager.GoldCollected, 700 + BattleManager.GoldCollected);
