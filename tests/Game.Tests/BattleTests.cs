@@ -171,6 +171,25 @@ namespace Game.Tests
             Assert.Empty(BattleErrors);
         }
 
+        [Fact]
+        public void AWonBattleAnnouncesTheFirstWinOnTheEndScreenPaysItOnceAndTheNextRewardFollows()
+        {
+            StartBattle();
+            var gold = Player.Instance.Gold;
+            Battle.EndGame(true);
+            GotAchivementAnnouncer Shown() => Object.FindObjectOfType<GotAchivementAnnouncer>();
+            RunUntil(() => Shown() != null, 8);
+            Assert.NotNull(Shown().GetComponentInParent<EndGameScreen>());
+            Assert.Equal(("First Blood", "+100"), (Shown().HeaderText.text, Shown().CoinsText.text));
+            Assert.True(CustomPlayerPrefs.GetBool("reward_first_win_is_grabbed"));
+            Assert.Equal(gold + 100, Player.Instance.Gold);
+            RunUntil(() => Shown()?.HeaderText.text == "Shot Spree", 6);
+            Run(6);
+            Assert.Null(Shown());
+            Assert.Equal(gold + 200, Player.Instance.Gold);
+            Assert.Empty(BattleErrors);
+        }
+
         /// <summary>The player's throw falls short, and the bot, aiming without error, hits the player who has 1 health left.</summary>
         void LoseTheNextHit()
         {
