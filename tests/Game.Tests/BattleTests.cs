@@ -33,8 +33,8 @@ namespace Game.Tests
             Engine.RunUntil(() => Battle != null, 1);
         }
 
-        /// <summary>Loads the battle scene straight away, rastaman against drunkie, and runs to the first turn.</summary>
-        void StartBattle(int matchesPlayed = 0)
+        /// <summary>Loads the battle scene straight away, rastaman (or the given player) against drunkie, and runs to the first turn.</summary>
+        void StartBattle(int matchesPlayed = 0, string player = "z_rastaman")
         {
             Host.Scenes.Register();
             Engine.Reset(DataFolder);
@@ -42,7 +42,7 @@ namespace Game.Tests
             var conf = BattleConfiguration.Instance;
             var settings = Resources.Load<GameSettings>("GameSettings");
             conf.Level = Resources.Load<LevelsSettings>("Levels").Levels[0];
-            conf.PlayerA = settings.GetCharacter("z_rastaman");
+            conf.PlayerA = settings.GetCharacter(player);
             conf.PlayerB = settings.GetCharacter("z_drunkie");
             _logStart = Log.Count;
             Engine.LoadScene("BattleScene");
@@ -265,16 +265,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATapInFlightSplitsAWeaponThatHasATapActivationAndTheTurnWaitsForEveryPiece()
+        public void ATapInFlightSplitsTheKatanaAndTheTurnWaitsForEveryPiece()
         {
-            StartBattle();
-            var split = ScriptableObject.CreateInstance<SplitWeaponActivation>();
-            split.ActivationType = WeaponActivationType.Tap;
-            split.DestroyOriginal = true;
-            split.SplitCount = 3;
-            split.MinMaxAngle = new Vector2(-20, 20);
-            split.SubWeapon = Resources.Load<WeaponData>("Weapons/brick");
-            Battle.PlayerA._settings.WeaponData.Activation = split;
+            StartBattle(player: "z_samurai");
             Projectile[] Flying() => Object.FindObjectsOfType<Projectile>().Where(p => p.Fired).ToArray();
 
             Drag(new Vector2(660, 240));
@@ -283,7 +276,7 @@ namespace Game.Tests
             Input.FeedDrag(new Vector2(100, 100), new Vector2(100, 100), 1);
             Run(0.1f);
             Assert.Equal(3, Flying().Length);
-            Assert.All(Flying(), p => Assert.Equal("brick", p.WeaponData.name));
+            Assert.All(Flying(), p => Assert.Equal("cutlass", p.WeaponData.name));
             RunUntil(() => Flying().Length == 0, 6);
             Assert.Same(Battle.PlayerA, Battle.CurrentPlayer);
             RunUntil(() => Battle.CurrentPlayer == Battle.PlayerB, 6);
