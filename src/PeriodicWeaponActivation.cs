@@ -24,6 +24,7 @@ public class PeriodicWeaponActivation : WeaponActivation
         // bone.
         Destroy(newProjectile.GetComponent<Spine.Unity.BoneFollower>());
         newProjectile.Attacker = _activationAttacker;
+        newProjectile.AttackerIsBot = _activationIsBot;
 
         if (BattleManager.Instantiated == true)
             newProjectile.BattleManager = BattleManager.Instance;

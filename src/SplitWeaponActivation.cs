@@ -41,6 +41,7 @@ public class SplitWeaponActivation : WeaponActivation
             Projectile newProjectile = Projectile.CreateProjectile(SubWeapon, _activationPosition, newRotation, _originalWeapon);
             Destroy(newProjectile.GetComponent<Spine.Unity.BoneFollower>());
             newProjectile.Attacker = _activationAttacker;
+            newProjectile.AttackerIsBot = _activationIsBot;
 
             if (BattleManager.Instantiated == true)
                 newProjectile.BattleManager = BattleManager.Instance;

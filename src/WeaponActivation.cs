@@ -46,9 +46,11 @@ public class WeaponActivation : ScriptableObject
         // Destroy original
         if (DestroyOriginal)
         {
-            // Tells the battle manager one projectile is gone before destroying it.
+            // Tells the battle manager one projectile is gone before destroying it, and lets the
+            // projectile go, so that the hit that activated it does not tell it again.
             if (BattleManager.Instance != null && BattleManager.Instantiated)
                 BattleManager.Instance.RemoveProjectile();
+            projectile.BattleManager = null;
             Destroy(projectile.gameObject);
         }
     }
