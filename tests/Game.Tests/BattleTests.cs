@@ -33,8 +33,8 @@ namespace Game.Tests
             Engine.RunUntil(() => Battle != null, 1);
         }
 
-        /// <summary>Loads the battle scene straight away, rastaman against drunkie, and runs to the first turn.</summary>
-        void StartBattle(int matchesPlayed = 0)
+        /// <summary>Loads the battle scene straight away, rastaman (or the given player) against drunkie, and runs to the first turn.</summary>
+        void StartBattle(int matchesPlayed = 0, string player = "z_rastaman")
         {
             Host.Scenes.Register();
             Engine.Reset(DataFolder);
@@ -42,7 +42,7 @@ namespace Game.Tests
             var conf = BattleConfiguration.Instance;
             var settings = Resources.Load<GameSettings>("GameSettings");
             conf.Level = Resources.Load<LevelsSettings>("Levels").Levels[0];
-            conf.PlayerA = settings.GetCharacter("z_rastaman");
+            conf.PlayerA = settings.GetCharacter(player);
             conf.PlayerB = settings.GetCharacter("z_drunkie");
             _logStart = Log.Count;
             Engine.LoadScene("BattleScene");
@@ -142,6 +142,8 @@ namespace Game.Tests
         {
             PlayFromMenu(matchesPlayed: 2);
             StatisticsManager.Instance.CurrentSessionMatchesCount = 2;
+            foreach (var reward in GameManager.Instance.PlayerRewards.List) reward.IsGrabbed = true;
+            var gold = Player.Instance.Gold;
             RunUntil(() => Battle.CurrentPlayer != null, 6);
             Assert.False(GameManager.Instance.MatchConfig.Player.Aim.IsAutoFatality);
             Battle.PlayerB.Health = 1;
@@ -156,7 +158,6 @@ namespace Game.Tests
 
             RunUntil(() => Menu<EndGameScreen>.Instance != null, 12);
             var screen = Menu<EndGameScreen>.Instance;
-            var gold = Player.Instance.Gold;
             var won = int.Parse(screen.EndText.text.Split(' ')[0]);
             Assert.Equal("You Won!", screen.TitleText.text);
             Assert.InRange(won, 600 + BattleManager.GoldCollected, 700 + BattleManager.GoldCollected);
@@ -167,6 +168,25 @@ namespace Game.Tests
             RunUntil(() => Player.Instance.Gold == gold + 2 * won, 1);
             Assert.NotNull(Menu<MainMenuScreen>.Instance);
             Assert.True(screen == null);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void AWonBattleAnnouncesTheFirstWinOnTheEndScreenPaysItOnceAndTheNextRewardFollows()
+        {
+            StartBattle();
+            var gold = Player.Instance.Gold;
+            Battle.EndGame(true);
+            GotAchivementAnnouncer Shown() => Object.FindObjectOfType<GotAchivementAnnouncer>();
+            RunUntil(() => Shown() != null, 8);
+            Assert.NotNull(Shown().GetComponentInParent<EndGameScreen>());
+            Assert.Equal(("First Blood", "+100"), (Shown().HeaderText.text, Shown().CoinsText.text));
+            Assert.True(CustomPlayerPrefs.GetBool("reward_first_win_is_grabbed"));
+            Assert.Equal(gold + 100, Player.Instance.Gold);
+            RunUntil(() => Shown()?.HeaderText.text == "Shot Spree", 6);
+            Run(6);
+            Assert.Null(Shown());
+            Assert.Equal(gold + 200, Player.Instance.Gold);
             Assert.Empty(BattleErrors);
         }
 
@@ -245,16 +265,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATapInFlightSplitsAWeaponThatHasATapActivationAndTheTurnWaitsForEveryPiece()
+        public void ATapInFlightSplitsTheKatanaAndTheTurnWaitsForEveryPiece()
         {
-            StartBattle();
-            var split = ScriptableObject.CreateInstance<SplitWeaponActivation>();
-            split.ActivationType = WeaponActivationType.Tap;
-            split.DestroyOriginal = true;
-            split.SplitCount = 3;
-            split.MinMaxAngle = new Vector2(-20, 20);
-            split.SubWeapon = Resources.Load<WeaponData>("Weapons/brick");
-            Battle.PlayerA._settings.WeaponData.Activation = split;
+            StartBattle(player: "z_samurai");
             Projectile[] Flying() => Object.FindObjectsOfType<Projectile>().Where(p => p.Fired).ToArray();
 
             Drag(new Vector2(660, 240));
@@ -263,7 +276,7 @@ namespace Game.Tests
             Input.FeedDrag(new Vector2(100, 100), new Vector2(100, 100), 1);
             Run(0.1f);
             Assert.Equal(3, Flying().Length);
-            Assert.All(Flying(), p => Assert.Equal("brick", p.WeaponData.name));
+            Assert.All(Flying(), p => Assert.Equal("cutlass", p.WeaponData.name));
             RunUntil(() => Flying().Length == 0, 6);
             Assert.Same(Battle.PlayerA, Battle.CurrentPlayer);
             RunUntil(() => Battle.CurrentPlayer == Battle.PlayerB, 6);
