@@ -307,10 +307,10 @@ namespace Game.Tests
             Assert.Equal(1, StatisticsManager.Instance.MatchesCount);
 
             _logStart = Log.Count;
-            int gold = Player.Instance.Gold;
             Assert.Equal("tapped OpenFirstChestButton", Tap("OpenFirstChestButton"));
             RunUntil(() => StatisticsManager.Instance.ChestsOpened == 1, 8);
             var won = Object.FindObjectOfType<ChestPopup>().WinningItem;
+            int gold = Player.Instance.Gold;
             Tap("ChestPopup.OnClickClaim");
             Assert.Equal(gold + (won.ItemType == ItemType.Gold ? won.Value : 0), Player.Instance.Gold);
             RunUntil(() => Battle != null && Battle.CurrentPlayer != null, 8);
