@@ -36,9 +36,9 @@ namespace Game.Tests
             Tap("TournamentLocked");
             Assert.NotNull(Object.FindObjectOfType<SubscriptionPopup>());
 
-            Log.Clear();
+            Run(1.1f);   // the locked button's click ends
             Tap("BirdsButton");
-            Assert.Contains("Play Sound: Click", Log);
+            Assert.Contains(settings.ClickSound, SoundManager.Instance.GetComponent<AudioSource>().OneShots);
             Assert.Equal(BattleTypeEnum.Ducks, GameManager.Instance.SelectedGameType);
             Assert.True(StatisticsManager.Instance.IsDucksButtonPressed);
         }
