@@ -172,6 +172,7 @@ public class AimController : MonoBehaviour
     {
         _tutorialAngle = 85;
         _tutorialTrajectoryReady = false;
+        _best_shot = Vector3.zero;
     }
 
     /// <summary>
@@ -217,6 +218,7 @@ public class AimController : MonoBehaviour
                 if (_lastCollider.transform.parent.gameObject.name == neededRbForEnemy)
                 {
                     _best_shot = test_shot;
+                    _tutorialPower = test_shot.magnitude / (ForceMult * MaxPower);
                     _tutorialTrajectoryReady = true;
                     return;
                 }
@@ -294,7 +296,7 @@ public class AimController : MonoBehaviour
     {
         
         // A drag that starts over a UI element does not start aiming.
-        if(touch_started && !EventSystem.current.IsPointerOverGameObject())
+        if(touch_started && !EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId))
         {
             StartPosition = ConvertPosition(touch_position);
             SettingAngle = true;
@@ -514,7 +516,7 @@ public class AimController : MonoBehaviour
             return;
         }
 
-        var angle = (Vector3.Angle(Vector3.zero, BestShot));
+        var angle = Mathf.Rad2Deg * Mathf.Atan2(BestShot.x, BestShot.y);
         CurrentCharacter.SetAim(true, angle);
         CurrentCharacter.Fire(BestShot, TutorialPower, angle);
     }

@@ -327,9 +327,11 @@ public class BattleManager : MonoBehaviour
         _target_hit = false;
 
         // On game over the turn does not pass; CheckForEndGame has already started the ending
-        // sequence.
+        // sequence. The move timer starts again, so a timed-out turn does not repeat the check
+        // every physics tick.
         if (CheckForEndGame())
         {
+            CurrentMoveTimer = MoveTime;
             return;
         }
 

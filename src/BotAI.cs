@@ -218,13 +218,13 @@ public class BotAI : MonoBehaviour
                                 break;
                     }
 
-                    // The sweep also ends at EndAngle, but aim is only accepted on a target-part
-                    // hit.
+                    // Aim is accepted on a target-part hit; at EndAngle the sweep ends and the
+                    // last tested angle and power are thrown anyway.
                     if (CurrentAngle >= EndAngle ||
                         _lastCollider != null && _lastCollider.gameObject.layer ==
                         LayerMask.NameToLayer("Characters"))
                     {
-                        if (_lastCollider != null && _lastCollider.transform.parent.gameObject.name ==
+                        if (CurrentAngle >= EndAngle || _lastCollider.transform.parent.gameObject.name ==
                             (_lastCollider.transform.root.GetComponentInChildren<SpineController>().IsHeadDetached ? "body" : "head"))
                         {
                             // Error shrinks as difficulty rises: at 0.5 it is within ±7.5 degrees;
@@ -278,7 +278,7 @@ public class BotAI : MonoBehaviour
                 break;
 
             case BotState.Finished:
-                _char.SetAim(true, TargetAngle);
+                _char.SetAim(true, Mathf.Rad2Deg * TargetAngle - 90);
                 _char.Fire(Aim);
                 State = BotState.Idle;
                 break;

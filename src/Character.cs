@@ -41,7 +41,8 @@ public class Character : MonoBehaviour
     public void OverrideWeapon(WeaponData weapon)
     {
         _weaponDataOverride = weapon;
-        if (_weaponDataOverride != null)
+        // Before InitCharacter there is no SpineController yet; InitCharacter applies the override.
+        if (_weaponDataOverride != null && SpineController != null)
         {
             SpineController.WeaponPrefab = _weaponDataOverride.WeaponPrefab;
             SpineController.RefreshCachedWeapon();

@@ -67,6 +67,8 @@ public class DuckEnemy : MonoBehaviour
                 _dm.AddKill(Config, transform.position);
             }
             _dm.RemoveEnemy();
+            // Destroy waits for the end of the frame; a second hit before then counts nothing.
+            _dm = null;
         }
 
         Destroy(gameObject);

@@ -259,7 +259,8 @@ public class DucksManager : MonoBehaviour
     public void ResumeGame()
     {
         AimController.AbleToAttack = true;
-        SpawnEnabled = true;
+        // A wave that has spawned all its ducks keeps waiting for them to go.
+        SpawnEnabled = EnemiesSpawned < _bc.Ducks.MaxPrefabs;
         GamePaused = false;
     }
 

@@ -37,16 +37,14 @@ public class Effect : MonoBehaviour
 
     private static Quaternion GetRotation(Effect effect, Vector2 normal)
     {
-        // 2D particle systems rotate about Z only; for normal (0, 1) Atan2(0, 1) is 0, giving no
-        // rotation.
-        if (effect.Use2DParticleSystem) return Quaternion.Euler(0, 0, Mathf.Rad2Deg * Mathf.Atan2(normal.x, normal.y));
+        // 2D particle systems rotate about Z only, by the normal's angle from the x axis: for
+        // normal (0, 1) that is 90, as in the Vector3 overload.
+        if (effect.Use2DParticleSystem) return Quaternion.Euler(0, 0, 90 - Mathf.Rad2Deg * Mathf.Atan2(normal.x, normal.y));
         return Quaternion.LookRotation((Vector3)normal, Vector3.up);
     }
 
     private static Quaternion GetRotation(Effect effect, Vector3 normal)
     {
-        // This overload offsets by 90 degrees, so (0, 1) gives 90 here versus 0 in the Vector2
-        // version.
         if (effect.Use2DParticleSystem) return Quaternion.Euler(0, 0, 90 - Mathf.Rad2Deg * Mathf.Atan2(normal.x, normal.y));
         return Quaternion.LookRotation(normal, Vector3.up);
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Spine.Unity;
 
@@ -293,9 +294,9 @@ public class Projectile : MonoBehaviour
 	{
 		float sum = 0;
 
-		// Shifts the buffer by copying from index 0 up, so every slot after the first ends up
-		// holding the old value of slot 0. The average then weighs the previous sample twice.
-		for (int i = 1; i < ANGULAR_VEL_BUFFER; i++)
+		// Shifts the buffer one slot up, from the last slot down, so the average is over the
+		// latest samples.
+		for (int i = ANGULAR_VEL_BUFFER - 1; i > 0; i--)
 		{
 			_angularBuffer[i] = _angularBuffer[i - 1];
 			sum += _angularBuffer[i];
@@ -383,19 +384,19 @@ public class Projectile : MonoBehaviour
 		_turns_sticked++;
 
 		// Damage while stuck applies only on the bot's moves, and it uses the attacker's own
-		// weapon splash radius. The break means at most the first overlapping collider is checked.
+		// weapon splash radius. Each character in the radius is damaged once.
 		if (is_bot && WeaponData.DamageAsSticked)
         {
             Collider2D[] hitted = Physics2D.OverlapCircleAll(transform.position, Attacker.WeaponData.SplashDamageRadius, 1 << LayerMask.NameToLayer("Characters"));
+            var damaged = new HashSet<CharacterHitbox>();
             foreach (Collider2D hit in hitted)
             {
                 CharacterHitbox charHitbox = hit.gameObject.GetComponentInParent<CharacterHitbox>();
 
-                if (charHitbox != null)
+                if (charHitbox != null && damaged.Add(charHitbox))
                 {
                     charHitbox.StickDamage(transform.position, Attacker, WeaponData);
                 }
-                break;
             }
         }
 
@@ -570,17 +571,17 @@ public class Projectile : MonoBehaviour
         {
             Collider2D[] hitted = Physics2D.OverlapCircleAll(transform.position, WeaponData.SplashDamageRadius, 1 << LayerMask.NameToLayer("Characters"));
 
+            // Splash damage reaches each character in the radius once, whichever of its colliders
+            // the overlap returns.
+            var damaged = new HashSet<CharacterHitbox>();
             foreach (Collider2D hit in hitted)
             {
                 CharacterHitbox charHitbox = hit.gameObject.GetComponentInParent<CharacterHitbox>();
 
                 if (charHitbox == null)
                     Debug.Log("!!!!" + collision.collider.gameObject.name, collision.collider.gameObject);
-                else
+                else if (damaged.Add(charHitbox))
                     charHitbox.SplashDamage(transform.position, Attacker, WeaponData);
-
-                // Splash damage reaches only the first character collider the overlap returns.
-                break;
             }
 
             ScareCharacters();

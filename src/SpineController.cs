@@ -332,9 +332,10 @@ public class SpineController : MonoBehaviour
         var boneFollower = _cachedWeapon.GetComponent<CustomBoneFollower>();
         boneFollower.SkeletonRenderer = _skeletonAnimation;
 
+        // The follower's rotation starts from the prefab's, so a cached weapon reused by a later
+        // call is not negated twice, and is negated whenever the skeleton is not flipped.
+        boneFollower.rotation = WeaponPrefab.GetComponent<CustomBoneFollower>().rotation;
         if (!_skeletonAnimation.Skeleton.FlipX) {
-            // The follower's rotation is negated whenever the skeleton is not flipped, so repeated
-            // calls on the same cached weapon flip its sign each time.
             boneFollower.rotation = -boneFollower.rotation;
         }
         boneFollower.SetBone(WeaponBone);
@@ -913,7 +914,7 @@ public class SpineController : MonoBehaviour
 
         if (bone == "head") {
             var body = _ragdoll.GetRigidbody(bone);
-            body.AddForceAtPosition(pos, 0.01f*velocity, ForceMode2D.Impulse);
+            body.AddForceAtPosition(0.01f*velocity, pos, ForceMode2D.Impulse);
             body.AddTorque(20, ForceMode2D.Force);
         }
 
@@ -1128,8 +1129,8 @@ public class SpineController : MonoBehaviour
             if (_ragdoll != null && _ragdoll.RootRigidbody != null) {
                 var doneWithRagdoll = _ragdoll.RootRigidbody.velocity.magnitude <= 0.05f;
                 // The ragdoll counts as settled as soon as the root speed drops to 0.05 or less;
-                // otherwise it waits, summing only frame deltas, not the 0.1 s poll step.
-                t = doneWithRagdoll ? 1.5f : t + Time.deltaTime;
+                // otherwise it waits another 0.1 s poll step.
+                t = doneWithRagdoll ? 1.5f : t + 0.1f;
             } else
             {
                 t = 1.5f;

@@ -5,12 +5,12 @@ using UnityEngine;
 /// </summary>
 public class TestWeapon : MonoBehaviour
 {
-    private void FixedUpdate()
+    private void Update()
     {
         if (Input.GetMouseButtonUp(0))
         {
-            var aim = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            GetComponent<Rigidbody2D>().AddForce(100*(aim- transform.position).normalized, ForceMode2D.Impulse);
+            Vector2 aim = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+            GetComponent<Rigidbody2D>().AddForce(100*(aim - (Vector2)transform.position).normalized, ForceMode2D.Impulse);
         }    
     }
 }

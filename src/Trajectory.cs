@@ -103,8 +103,8 @@ public class Trajectory : MonoBehaviour
 		MoveTimeOffset += Time.deltaTime * TrajectoryMoveSpeed;
 
 		// This wraps the scrolling offset into a range below PointTime, which makes the dots seem
-		// to crawl along the arc. Subtracting less than PointTime keeps the frame's step.
+		// to crawl along the arc.
 		if (MoveTimeOffset >= PointTime)
-			MoveTimeOffset -= PointTime - Time.deltaTime * TrajectoryMoveSpeed;
+			MoveTimeOffset -= PointTime;
 	}
 }

@@ -9,7 +9,7 @@ namespace UnityEngine.EventSystems
         /// <summary>Nothing is drawn, so no pointer is over a UI object unless a test sets this.</summary>
         [System.NonSerialized] public bool pointerOverUI;
 
-        public bool IsPointerOverGameObject() => pointerOverUI;
+        public bool IsPointerOverGameObject(int pointerId) => pointerOverUI;
 
         void OnEnable() => current = this;
         void OnDisable() { if (current == this) current = null; }

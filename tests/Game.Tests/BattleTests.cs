@@ -433,6 +433,41 @@ namespace Game.Tests
             Assert.Equal(settings.BotTutorialDifficulty, bot.BotDifficulty);
         }
 
+        [Fact]
+        public void WithTimedTurnsAnIdleFatalityIsCheckedOncePerTurnTime()
+        {
+            StartBattle(matchesPlayed: 2);
+            Battle.LimitMoveTime = true;
+            Battle.PlayerB.Health = 1;
+            Drag(AimAtBot());
+            RunUntil(() => Battle.InFatality && Battle.AimController.AbleToAttack, 14);
+            int logged = Log.Count;
+            Run(Battle.MoveTime + 2.5f);
+            Assert.Single(Log.Skip(logged), l => l == "Ending game");
+            Assert.True(Battle.BattleUI.TryFatalityAgainScreen.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ABotWhoseSweepMeetsNoTargetThrowsAtItsLastAngle()
+        {
+            StartBattle();
+            var bot = Battle.PlayerB.GetComponent<BotAI>();
+            bot.EndAngle = bot.StartAngle + 5;
+            Drag(new Vector2(860, 440));
+            RunUntil(() => Object.FindObjectsOfType<Projectile>().Any(p => p.Fired && p.AttackerIsBot), 16);
+            Assert.Empty(BattleErrors);
+        }
+
+        [Fact]
+        public void AHeadHitPushesTheHeadByAHundredthOfTheHit()
+        {
+            StartBattle();
+            var bot = Battle.PlayerB.SpineController;
+            bot.Ragdoll("head", Battle.PlayerB.transform.position + 2 * Vector3.up, new Vector2(20, -5));
+            var head = bot.transform.Find("RagdollRoot/head").GetComponent<Rigidbody2D>();
+            Assert.Equal(0.01f * new Vector2(70, -0.25f) / head.mass, head.velocity);
+        }
+
         void RunUntil(Func<bool> condition, float seconds)
         {
             Engine.RunUntil(condition, seconds);

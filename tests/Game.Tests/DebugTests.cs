@@ -94,5 +94,25 @@ namespace Game.Tests
             Run(1);
             Assert.DoesNotContain(Log.Skip(logged), l => l.StartsWith("Exception"));
         }
+
+        [Fact]
+        public void EveryClickInTheCollisionTestThrowsTheWeaponWithTheFullImpulse()
+        {
+            OpenDebugMenu();
+            Tap("RagdollDebugButton");
+            Run(0.1f);
+            var weapon = Find("TestWeapon").GetComponent<Rigidbody2D>();
+            var start = weapon.position;
+            // Five frames a click, so the releases fall on every phase of the physics steps.
+            for (int click = 0; click < 6; click++)
+            {
+                weapon.position = start;
+                weapon.velocity = Vector2.zero;
+                Camera.main.transform.position = new Vector3(start.x, start.y, -10);
+                Input.FeedDrag(new Vector2(960, 640), new Vector2(960, 640), 0);
+                Run(5 / 60f);
+                Assert.InRange(weapon.velocity.y, 95, 100);
+            }
+        }
     }
 }
