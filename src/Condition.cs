@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Compares a runtime value, currently only the app version, against Value part by part on
-/// dot-separated integers.
+/// Compares a runtime value, currently only the app version, against Value as dot-separated
+/// integers in order: the first part that differs decides, and a missing part counts as 0.
 /// </summary>
 [Serializable]
 public class Condition
@@ -20,12 +20,15 @@ public class Condition
         var conditionOperands = GetValueByType().Split('.').Select(int.Parse).ToArray();
         var configOperands = Value.Split('.').Select(int.Parse).ToArray();
 
-        // Loops over the runtime parts, so a config value with fewer parts throws an index error.
-        for (int i = 0; i < conditionOperands.Length; i++)
+        // Equal versions are decided by the last part.
+        var partsCount = Math.Max(conditionOperands.Length, configOperands.Length);
+        for (int i = 0; i < partsCount; i++)
         {
-            if (!CheckCondition(conditionOperands[i], configOperands[i], GetChangedConditionSymbol(i, conditionOperands.Length - 1)))
+            var conditionOperand = i < conditionOperands.Length ? conditionOperands[i] : 0;
+            var configOperand = i < configOperands.Length ? configOperands[i] : 0;
+            if (conditionOperand != configOperand || i == partsCount - 1)
             {
-                return false;
+                return CheckCondition(conditionOperand, configOperand, GetChangedConditionSymbol(i, partsCount - 1));
             }
         }
 
@@ -44,8 +47,8 @@ public class Condition
     }
     
     /// <summary>
-    /// Every part except the last loosens &lt; and &gt; to &lt;= and &gt;=. For "&gt; 1.2", version
-    /// 1.3 passes 1&gt;=1 and then 3&gt;2.
+    /// Every part except the last loosens &lt; and &gt; to &lt;= and &gt;=; Validate checks such a
+    /// part only when it differs, where both read the same. For "&gt; 1.2", version 1.3 passes 3&gt;2.
     /// </summary>
     private string GetChangedConditionSymbol(int iteration, int iterationsCount)
     {

@@ -209,5 +209,15 @@ namespace Game.Tests
             Assert.Contains(bosses.GetBossCharacter(), Settings.Characters);
             Assert.Equal(2, BossBattleStatisticsManager.CurrentBossDifficultyID);
         }
+
+        [Fact]
+        public void VersionConditionsCompareThePartsInOrder()
+        {
+            bool Check(string type, string value) => new Condition { ConditionType = type, ValueType = "application_version", Value = value }.Validate();
+            Assert.True(Check(">=", "0.5"));   // the app is 1.0
+            Assert.True(Check("!=", "1.1"));
+            Assert.True(Check("=", "1"));
+            Assert.False(Check("<", "1.0.0"));
+        }
     }
 }
