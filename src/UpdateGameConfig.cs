@@ -133,10 +133,9 @@ public class GameSettingsUpdate {
 
 		if (this.DailyMissions != null) {
 			foreach (DailyMissionsTier tier in this.DailyMissions.Tiers) {
-				foreach(DailyMission mission in tier.Missions) {
-					// Enum.Parse throws on an unknown TypeString, which halts the rest of the
-					// update.
-					mission.Type = (DailyMission.MissionType)Enum.Parse(typeof(DailyMission.MissionType), mission.TypeString);
+				foreach(DailyMission mission in tier.Missions.ToArray()) {
+					// A mission of a type this app version does not know is dropped from its tier.
+					if (!Enum.TryParse(mission.TypeString, out mission.Type)) tier.Missions.Remove(mission);
 				}
 			}
 			// Tiers are replaced wholesale after their mission types are parsed.

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
@@ -34,6 +35,17 @@ namespace Game.Tests
             Run(2);
             Assert.DoesNotContain(">> Characters Updated", Log);
             Assert.NotNull(Menu<MainMenuScreen>.Instance);
+        }
+
+        [Fact]
+        public void AMissionTypeUnknownToTheAppIsDroppedAndTheRestOfTheConfigApplies()
+        {
+            var config = File.ReadAllText(Path.Combine(RepoRoot, "stubs/ConfigServer/config/v2/index.json"));
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(DataFolder + "/config/v2").FullName, "index.json"), config.Replace("\"Bullseye\"", "\"Jump\""));
+            Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://config.example/=file://" + DataFolder + "/");
+            BootToMenu();
+            Assert.Contains(">> Characters Updated", Log);
+            Assert.DoesNotContain(GameManager.Instance.Config.DailyMissionsSettings.Tiers[1].Missions, m => m.TypeString == "Jump");
         }
 
         [Fact]

@@ -14,7 +14,7 @@ namespace Game.Tests
     {
         protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         protected readonly List<string> Log = new List<string>();
-        static readonly string RepoRoot = FindRoot();
+        protected static readonly string RepoRoot = FindRoot();
 
         protected GameTest()
         {
