@@ -132,7 +132,7 @@ public class SuperGiftPopup : MonoBehaviour
 
     public void ClickToOpen(int Step)
     {
-        // Hides the popup during the ad; the ad's close callback refreshes the buttons.
+        // Locks the popup's buttons during the ad; Give unlocks them when the ad ends.
         UI.ToggleUI(gameObject, false);
         if (ApplicationPlatform.IsEditor())
         {
@@ -203,6 +203,7 @@ public class SuperGiftPopup : MonoBehaviour
             }
         }
 
+        UI.ToggleUI(gameObject, true);
         UpdateButtons();
     }
 

@@ -211,6 +211,7 @@ namespace Game.Tests
             Assert.Equal(gold + ((GoldGiftData)SuperGiftPopup.GetItems()[0]).GoldNumber, Gold);
             Assert.Equal(1, StatisticsManager.Instance.SuperGiftStepNumber);
             Assert.Equal(new[] { false, true, false }, Find<SuperGiftPopup>().Buttons.Select(b => b.interactable));
+            Assert.True(Find<SuperGiftPopup>().transform.Find("CloseButton").GetComponent<Button>().interactable);
         }
 
         [Fact]
