@@ -108,9 +108,10 @@ public class PlayerRewardTemplate : MonoBehaviour
             ProgressImage.sprite = Reward.ProgressLine;
         }
 
-		// Progress here
+		// Progress here; a reached reward shows no progress bar.
 		if (Reward.IsProgress)
 		{
+			ProgressImage.gameObject.SetActive(!Reward.IsReachable());
 			ProgressImage.fillAmount = Reward.Progress();
 		}
 		else

@@ -184,6 +184,8 @@ namespace Game.Tests
             Tap("RewardsButton"); Run(0.1f);
             Assert.Equal("1/7", Find<PlayerRewardsScreen>().AchivementsNumberText.text);
             Assert.Equal(7, Find<PlayerRewardsScreen>().RewardsContextContainer.transform.childCount);
+            var streak = Object.FindObjectsOfType<PlayerRewardTemplate>().First(t => t.Reward.Name == "win_streak");
+            Assert.True(streak.ProgressImage.gameObject.activeSelf);
         }
 
         [Fact]
