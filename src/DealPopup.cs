@@ -82,6 +82,13 @@ public class DealPopup : MonoBehaviour
         InAppPurchasing.PurchaseFailed -= PurchaseFailedHandler;
     }
     
+    private void OnDestroy()
+    {
+        // A popup closed while the store still initializes does not start the purchase later.
+        InAppPurchasing.InitializeSucceeded -= OnIAPSucceeded;
+        InAppPurchasing.InitializeFailed -= OnIAPFailed;
+    }
+    
     void PurchaseCompletedHandler(IAPProduct product)
     {
         Singleton<GameManager>.Instance.CloseMessages();
