@@ -26,9 +26,10 @@ public class GoldCounter : MonoBehaviour
 	{
 		if (ShowedGoldNumber != GoldNumber)
 		{
-			// Steps by GoldSpeedChange each physics tick until it equals GoldNumber. If the gap is
-			// not a multiple of the step, or the step points the wrong way, it never stops.
-			ShowedGoldNumber += GoldSpeedChange;
+			// Steps by GoldSpeedChange each physics tick toward GoldNumber and stops on it.
+			ShowedGoldNumber = ShowedGoldNumber < GoldNumber
+				? Mathf.Min(ShowedGoldNumber + Mathf.Abs(GoldSpeedChange), GoldNumber)
+				: Mathf.Max(ShowedGoldNumber - Mathf.Abs(GoldSpeedChange), GoldNumber);
 		}
 	}
 }

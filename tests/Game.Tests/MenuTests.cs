@@ -66,6 +66,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GoldCounterCountsToItsTargetAndStops()
+        {
+            BootToMenu(1);
+            var counter = new GameObject("Counter").AddComponent<GoldCounter>();
+            counter.GoldText = counter.gameObject.AddComponent<Text>();
+            counter.GoldSpeedChange = 3;
+            counter.GoldNumber = 10; Run(1);
+            Assert.Equal(10, counter.ShowedGoldNumber);
+            counter.GoldNumber = 4; Run(1);
+            Assert.Equal(4, counter.ShowedGoldNumber);
+        }
+
+        [Fact]
         public void MessagesShowCloseAndCallBack()
         {
             BootToMenu();
