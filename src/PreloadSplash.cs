@@ -83,9 +83,9 @@ public class PreloadSplash : MonoBehaviour {
         using (_gameConfigRequest) {
             yield return _gameConfigRequest.SendWebRequest();
 
-			// Only network errors are logged; HTTP error responses reach the parser, and a parse
-			// or apply exception leaves _configUpdated false.
-			if (_gameConfigRequest.isNetworkError) {
+			// Network and HTTP errors are logged and leave _configUpdated false, as does a parse or
+			// apply exception.
+			if (_gameConfigRequest.isNetworkError || _gameConfigRequest.isHttpError) {
 				Debug.Log(_gameConfigRequest.error);
 			} else {
 				var jsonString = _gameConfigRequest.downloadHandler.text;
