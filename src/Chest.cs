@@ -157,7 +157,10 @@ public class ItemConfiguration
                 else
                 {
                     Singleton<GameManager>.Instance.AddNewCharacter(RealName);
-                    Singleton<SoundManager>.Instance.PlayEffect(new AudioClip[] { Singleton<GameManager>.Instance.Config.GameSettings.Wow1Sound, Singleton<GameManager>.Instance.Config.GameSettings.Wow2Sound });
+                    if (!mute_sounds)
+                    {
+                        Singleton<SoundManager>.Instance.PlayEffect(new AudioClip[] { Singleton<GameManager>.Instance.Config.GameSettings.Wow1Sound, Singleton<GameManager>.Instance.Config.GameSettings.Wow2Sound });
+                    }
                 }
                 if (onFinished != null)
                     onFinished(false);
@@ -354,9 +357,9 @@ public class ChestConfiguration
         foreach (var CItem in Items)
         {
             sum += CItem.Probability;
-            // If the sum is zero, rand is 0 and no 0 < 0 test passes, so foundItem stays null and
-            // CheckPlayer throws.
-            if (rand < sum)
+            // A draw equal to the total still finds the last weighted item. If the sum is zero, no
+            // item has weight, so foundItem stays null and CheckPlayer throws.
+            if (rand <= sum && CItem.Probability > 0)
             {
                 foundItem = CItem.Item;
                 break;
