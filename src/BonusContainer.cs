@@ -90,8 +90,8 @@ public class BonusContainer : MonoBehaviour
             {
                 isActiveDealButton = true;
                 var time = deal.TimeToEnd();
-                // Hours drops whole days; a deal 26 hours away shows 02:00:00.
-                GetDealButtonText.text = string.Format(_dealFormat, time.Hours, time.Minutes, time.Seconds);
+                // Whole days count as hours; a deal 26 hours away shows 26:00:00.
+                GetDealButtonText.text = string.Format(_dealFormat, (int)time.TotalHours, time.Minutes, time.Seconds);
             }
             else
             {

@@ -65,7 +65,7 @@ public class DealPopup : MonoBehaviour
 
         var end = CurrentDeal.TimeToEnd();
         
-        TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", end.Hours, end.Minutes, end.Seconds));
+        TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", (int)end.TotalHours, end.Minutes, end.Seconds));
     }
 
     private void OnEnable()
@@ -168,11 +168,11 @@ public class DealPopup : MonoBehaviour
     /// </summary>
     private void FixedUpdate()
     {
-        // Only hours, minutes and seconds are shown, so whole days in the remaining time are
-        // dropped.
+        // Only hours, minutes and seconds are shown; whole days in the remaining time count as
+        // hours.
         var end = CurrentDeal.TimeToEnd();
         
         if (BuyButton.interactable)
-            TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", end.Hours, end.Minutes, end.Seconds));
+            TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", (int)end.TotalHours, end.Minutes, end.Seconds));
     }
 }
