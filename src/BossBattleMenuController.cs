@@ -21,11 +21,12 @@ public class BossBattleMenuController : MonoBehaviour
 
         _bossBattleUI.DisplayOldProgress(_gamesForSummonBoss, _oldWinsCountForBoss);
 
-        // The animation runs only when new wins arrived, so the bar does not fill again from the
-        // same count.
+        // The animation runs only when new wins arrived, and the old count is synced, so the bar
+        // does not fill again from the same count.
         if (_oldWinsCountForBoss != _currentWinsCountForBoss)
         {
             _bossBattleUI.DisplayCurrentProgress(_gamesForSummonBoss, _currentWinsCountForBoss);
+            BossBattleStatisticsManager.OldWinsCountForBossBattle = _currentWinsCountForBoss;
         }
     }
 
