@@ -343,7 +343,8 @@ public class PlayerRewardManager : Singleton<PlayerRewardManager>
 
                     if (isFindShower)
                     {
-                        i = 0;
+                        // The next pass starts again at the first reward still queued.
+                        i = -1;
                         ShowingRewards.Remove(playerReward);
                         // Leaves a 2 second gap between announcements.
                         yield return new WaitForSeconds(2);
