@@ -28,8 +28,7 @@ public class GoldParticles : MonoBehaviour
 
     private void OnEnable()
     {
-        // OnDemand effects play only through PlayEffect. The others play on each change of gold
-        // while the balance stays positive, spending included.
+        // OnDemand effects play only through PlayEffect. The others play on each gain of gold.
         if (!OnDemand)
             Player.OnGoldChanged += OnGoldUpdated;
     }
@@ -42,7 +41,7 @@ public class GoldParticles : MonoBehaviour
 
     private void OnGoldUpdated(int value, int difference)
     {
-        if (value > 0)
+        if (difference > 0)
             PlayEffect();
     }
 
