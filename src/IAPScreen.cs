@@ -48,7 +48,7 @@ public class IAPScreen : SimpleMenu<IAPScreen>
 
         _IAPItemsList.AddRange(GameManager.Instance.Config.Shop.IAPItems);
 
-        _IAPItemsList.Sort((i1, i2) => i1.Order >= i2.Order ? 1 : -1);
+        _IAPItemsList.Sort((i1, i2) => i1.Order.CompareTo(i2.Order));
         foreach (IAPShopItem item in _IAPItemsList.ToArray())
         {
             if (!item.IsActual())
