@@ -18,15 +18,14 @@ public class DebugToggleSetting : MonoBehaviour
 
 	void UpdateText()
 	{
-		// Displays byDefault when no value is stored. Toggle, however, reads with false as the
-		// default.
+		// Displays byDefault when no value is stored, as Toggle reads it.
 		_text.text = string.Format("{0}: {1}", Name, CustomPlayerPrefs.GetBool(Code, byDefault));
 	}
 
 	public void Toggle()
 	{
 		// toggling the settings on click event
-		var result = CustomPlayerPrefs.GetBool(Code, false);
+		var result = CustomPlayerPrefs.GetBool(Code, byDefault);
 		if(result)
 		{ 
 			CustomPlayerPrefs.SetBool(Code, false);
