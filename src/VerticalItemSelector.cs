@@ -100,7 +100,7 @@ public class VerticalItemSelector : MonoBehaviour
                 ContentPanel.anchoredPosition = Vector2.Lerp(
                     ContentPanel.anchoredPosition,
                     PosTarget, 
-                    Time.deltaTime * 5);
+                    Time.deltaTime * SelectorSpeed);
             }
             else
             {
