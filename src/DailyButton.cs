@@ -6,13 +6,10 @@ public class DailyButton : MonoBehaviour
 {
     public SkeletonAnimation Present;
 
-    /// <summary>
-    /// The data field names "Preset" while the skeleton field is Present.
-    /// </summary>
-    [SpineAnimation(dataField = "Preset")]
+    [SpineAnimation(dataField = "Present")]
     public string IdleAnimation;
     
-    [SpineAnimation(dataField = "Preset")]
+    [SpineAnimation(dataField = "Present")]
     public string OpenAnimation;
 
     private bool _dailyOpened;
