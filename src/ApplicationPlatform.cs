@@ -6,7 +6,7 @@ public class ApplicationPlatform
     public static bool IsEditor()
     {
 #if UNITY_EDITOR
-        return IsAndroid();
+        return true;
 #else
         return false;
 #endif
