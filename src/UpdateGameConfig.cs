@@ -112,9 +112,8 @@ public class GameSettingsUpdate {
 			foreach (var giftItem in this.SuperGiftConfig.Items) {
 				foreach (var giftType in Singleton<GameManager>.Instance.Config.GameSettings.SuperGiftSettings.Types) {
 					if (giftType.Name == giftItem.Type) {
-						// Sample is used as returned and then modified, so if it is a shared
-						// instance, each added item is that same object.
-						var item = giftType.Sample;
+						// Each item is a copy of Sample, so items of one type keep their own data.
+						var item = UnityEngine.Object.Instantiate(giftType.Sample);
 						item.ApplyData(giftItem);
 						Singleton<GameManager>.Instance.Config.GameSettings.SuperGiftSettings.Items.Add(item);
 					}

@@ -37,15 +37,28 @@ namespace Game.Tests
             Assert.NotNull(Menu<MainMenuScreen>.Instance);
         }
 
-        [Fact]
-        public void AMissionTypeUnknownToTheAppIsDroppedAndTheRestOfTheConfigApplies()
+        /// <summary>Boots to the menu with the config document edited, and checks that the whole update applied.</summary>
+        void BootWithConfig(string from, string to)
         {
             var config = File.ReadAllText(Path.Combine(RepoRoot, "stubs/ConfigServer/config/v2/index.json"));
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(DataFolder + "/config/v2").FullName, "index.json"), config.Replace("\"Bullseye\"", "\"Jump\""));
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(DataFolder + "/config/v2").FullName, "index.json"), config.Replace(from, to));
             Environment.SetEnvironmentVariable("GAME_URL_MAP", "https://config.example/=file://" + DataFolder + "/");
             BootToMenu();
             Assert.Contains(">> Characters Updated", Log);
+        }
+
+        [Fact]
+        public void AMissionTypeUnknownToTheAppIsDroppedAndTheRestOfTheConfigApplies()
+        {
+            BootWithConfig("\"Bullseye\"", "\"Jump\"");
             Assert.DoesNotContain(GameManager.Instance.Config.DailyMissionsSettings.Tiers[1].Missions, m => m.TypeString == "Jump");
+        }
+
+        [Fact]
+        public void SuperGiftsOfOneTypeKeepTheirOwnAmounts()
+        {
+            BootWithConfig("\"X2Gold\",\n          \"GoldNumber\": 0", "\"Gold\",\n          \"GoldNumber\": 200");
+            Assert.Equal(new[] { 750, 200 }, SuperGiftPopup.GetItems().Take(2).Select(i => ((GoldGiftData)i).GoldNumber));
         }
 
         [Fact]
