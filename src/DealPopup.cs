@@ -65,7 +65,7 @@ public class DealPopup : MonoBehaviour
 
         var end = CurrentDeal.TimeToEnd();
         
-        TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", end.Hours, end.Minutes, end.Seconds));
+        TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", (int)end.TotalHours, end.Minutes, end.Seconds));
     }
 
     private void OnEnable()
@@ -80,6 +80,13 @@ public class DealPopup : MonoBehaviour
     {
         InAppPurchasing.PurchaseCompleted -= PurchaseCompletedHandler;
         InAppPurchasing.PurchaseFailed -= PurchaseFailedHandler;
+    }
+    
+    private void OnDestroy()
+    {
+        // A popup closed while the store still initializes does not start the purchase later.
+        InAppPurchasing.InitializeSucceeded -= OnIAPSucceeded;
+        InAppPurchasing.InitializeFailed -= OnIAPFailed;
     }
     
     void PurchaseCompletedHandler(IAPProduct product)
@@ -161,11 +168,11 @@ public class DealPopup : MonoBehaviour
     /// </summary>
     private void FixedUpdate()
     {
-        // Only hours, minutes and seconds are shown, so whole days in the remaining time are
-        // dropped.
+        // Only hours, minutes and seconds are shown; whole days in the remaining time count as
+        // hours.
         var end = CurrentDeal.TimeToEnd();
         
         if (BuyButton.interactable)
-            TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", end.Hours, end.Minutes, end.Seconds));
+            TimerText.text = string.Format(string.Format("{0:00}:{1:00}:{2:00}", (int)end.TotalHours, end.Minutes, end.Seconds));
     }
 }

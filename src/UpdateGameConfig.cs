@@ -112,9 +112,8 @@ public class GameSettingsUpdate {
 			foreach (var giftItem in this.SuperGiftConfig.Items) {
 				foreach (var giftType in Singleton<GameManager>.Instance.Config.GameSettings.SuperGiftSettings.Types) {
 					if (giftType.Name == giftItem.Type) {
-						// Sample is used as returned and then modified, so if it is a shared
-						// instance, each added item is that same object.
-						var item = giftType.Sample;
+						// Each item is a copy of Sample, so items of one type keep their own data.
+						var item = UnityEngine.Object.Instantiate(giftType.Sample);
 						item.ApplyData(giftItem);
 						Singleton<GameManager>.Instance.Config.GameSettings.SuperGiftSettings.Items.Add(item);
 					}
@@ -133,10 +132,9 @@ public class GameSettingsUpdate {
 
 		if (this.DailyMissions != null) {
 			foreach (DailyMissionsTier tier in this.DailyMissions.Tiers) {
-				foreach(DailyMission mission in tier.Missions) {
-					// Enum.Parse throws on an unknown TypeString, which halts the rest of the
-					// update.
-					mission.Type = (DailyMission.MissionType)Enum.Parse(typeof(DailyMission.MissionType), mission.TypeString);
+				foreach(DailyMission mission in tier.Missions.ToArray()) {
+					// A mission of a type this app version does not know is dropped from its tier.
+					if (!Enum.TryParse(mission.TypeString, out mission.Type)) tier.Missions.Remove(mission);
 				}
 			}
 			// Tiers are replaced wholesale after their mission types are parsed.
