@@ -20,7 +20,7 @@ public class Condition
         var conditionOperands = GetValueByType().Split('.').Select(int.Parse).ToArray();
         var configOperands = Value.Split('.').Select(int.Parse).ToArray();
 
-        // Equal versions are decided by the last part.
+        // The first differing part decides; when all parts are equal, the last one is checked.
         var partsCount = Math.Max(conditionOperands.Length, configOperands.Length);
         for (int i = 0; i < partsCount; i++)
         {
