@@ -33,7 +33,7 @@ public class Fatality : MonoBehaviour
     public Character Player;
     public List<FatalityTrigger> Triggers;
     public float AdditionalDelay;
-    BattleManager _bm;
+    BattleManager _battleManager;
     SpineController _spineController;
     Spine.Unity.SkeletonAnimation _skeletonAnimation;
     AudioSource _audioSource;
@@ -50,9 +50,9 @@ public class Fatality : MonoBehaviour
         Debug.Log("Applying Fatality");
 
         player.InFatality = false;
-        var gameObject = GameObject.Instantiate(prefab, player.transform.position, Quaternion.identity, player.transform);
-        gameObject.GetComponent<Fatality>().Player = player;
-        gameObject.GetComponent<Fatality>().Activate();
+        var fatality = GameObject.Instantiate(prefab, player.transform.position, Quaternion.identity, player.transform);
+        fatality.GetComponent<Fatality>().Player = player;
+        fatality.GetComponent<Fatality>().Activate();
         // The bot being the victim means the human scored the fatality, which is what gets
         // counted.
         if (player.IsBot)
@@ -66,20 +66,20 @@ public class Fatality : MonoBehaviour
     /// </summary>
     public static void ApplyFatality(GameObject prefab, SpineController spineController)
     {
-        var gameObject = GameObject.Instantiate(prefab, spineController.transform.position, Quaternion.identity, spineController.transform);
-        gameObject.GetComponent<Fatality>().Activate(spineController);
+        var fatality = GameObject.Instantiate(prefab, spineController.transform.position, Quaternion.identity, spineController.transform);
+        fatality.GetComponent<Fatality>().Activate(spineController);
     }
 
     public void Activate()
     {
-        _bm = BattleManager.Instance;
-        _bm.CamControl.SetTarget(Player);
+        _battleManager = BattleManager.Instance;
+        _battleManager.CamControl.SetTarget(Player);
         float animationLength = 0;
         if (Animation != string.Empty)
         {
             // The animation length sets how long to wait before ending the battle; with no
             // animation only the fixed delays remain.
-            animationLength = Player.SpineController.FatailityAnimation(Animation, LoopedAnimation);
+            animationLength = Player.SpineController.FatalityAnimation(Animation, LoopedAnimation);
         }
 
         _spineController = Player.SpineController;
@@ -141,7 +141,7 @@ public class Fatality : MonoBehaviour
         {
             Singleton<SoundManager>.Instance.PlayEffect(Singleton<GameManager>.Instance.Config.GameSettings.FatalitySound);
         }
-        _bm.StartEndGame();
+        _battleManager.StartEndGame();
     }
 
     void ApplyTrigger(FatalityTrigger trigger)

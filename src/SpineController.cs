@@ -196,7 +196,7 @@ public class SpineController : MonoBehaviour
         _skeletonAnimation.Skeleton.FlipX = do_flip;
     }
 
-    public float FatailityAnimation(string animation, bool looped = false)
+    public float FatalityAnimation(string animation, bool looped = false)
     {
         Debug.LogFormat("Applying animation {0}", animation);
         _skeletonAnimation.AnimationState.SetAnimation(0, animation, looped);

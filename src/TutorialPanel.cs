@@ -3,15 +3,15 @@ using Spine.Unity;
 
 public class TutorialPanel : MonoBehaviour {
 
-    private BattleManager _bm;
-    private CanvasGroup _cg;
+    private BattleManager _battleManager;
+    private CanvasGroup _canvasGroup;
     private SkeletonAnimation _animation;
 
     private float _inactivityTimer = 0;
 
     void Awake()
     {
-        _cg = GetComponent<CanvasGroup>();
+        _canvasGroup = GetComponent<CanvasGroup>();
         _animation = GetComponentInChildren<SkeletonAnimation>();
 
         _animation.gameObject.SetActive(false);
@@ -19,7 +19,7 @@ public class TutorialPanel : MonoBehaviour {
 
     public void Init()
     {
-	    _bm = BattleManager.Instance;
+	    _battleManager = BattleManager.Instance;
 
         if (Singleton<BattleConfiguration>.Instance.IsTutorial)
         {
@@ -44,7 +44,7 @@ public class TutorialPanel : MonoBehaviour {
     public void ShowTutorial(bool with_timeout = true)
     {
         _inactivityTimer = 0;
-        _cg.alpha = 1f;
+        _canvasGroup.alpha = 1f;
 
         _animation.gameObject.SetActive(true);
         _animation.AnimationState.SetAnimation(0, _animation.AnimationName, true);
@@ -58,7 +58,7 @@ public class TutorialPanel : MonoBehaviour {
     public void HideTutorial()
     {
         _animation.gameObject.SetActive(false);
-        _cg.alpha = 0f;
+        _canvasGroup.alpha = 0f;
     }
 
     void CheckForTouches()
@@ -72,22 +72,22 @@ public class TutorialPanel : MonoBehaviour {
 
     void Update()
     {
-        if (_bm == null || _bm.CurrentPlayer == null)
+        if (_battleManager == null || _battleManager.CurrentPlayer == null)
         {
             return;
         }
 
-        if (this._cg.alpha < 1)
+        if (this._canvasGroup.alpha < 1)
         {
             _inactivityTimer += Time.deltaTime;
         }
         
-        if (_bm.CurrentPlayer.IsBot)
+        if (_battleManager.CurrentPlayer.IsBot)
         {
             _inactivityTimer = 0;
         }
 
-        if (_bm.GameEnded)
+        if (_battleManager.GameEnded)
         {
             _inactivityTimer = 0;
         }
