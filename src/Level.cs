@@ -110,8 +110,7 @@ public class Level : MonoBehaviour {
         CameraRect = new Rect(transform.position.x - GetWidth() / 2, transform.position.y - GetHeight() / 2f + OffsetY, GetWidth(), GetHeight() + AdditionalY);
         if (!CustomPlayerPrefs.GetBool("BGEnabled", true) && Backgrounds.Length > 0) {
 			for (int i = 0; i < Backgrounds.Length; i++) {
-				GameObject go = Backgrounds[i];
-				go.SetActive(false);
+				Backgrounds[i].SetActive(false);
 			}
 		}
 	}
@@ -234,11 +233,11 @@ public class Level : MonoBehaviour {
 		AllowedSpawnPlace = new List<SpawnPlace>();
 		UnityEngine.Random.InitState(Landscape().GetInt("RandomSeed", RandomSeed));
 		float current_x = (-GetWidth()/2) - 2f;
-		float loopback_x = (GetWidth()/2) + 2f;
+		float end_x = (GetWidth()/2) + 2f;
 		float current_y = (-GetHeight()/2f) + min_height;
 		list.Add(new Vector3(current_x,  current_y, transform.position.z));
-		AllowedSpawnPlace.Add(new SpawnPlace(){Start = new Vector3(current_x + 10f, current_y, 0), End = new Vector3(loopback_x - 10f,  current_y, 0)});
-		list.Add(new Vector3(loopback_x,  current_y, transform.position.z));
+		AllowedSpawnPlace.Add(new SpawnPlace(){Start = new Vector3(current_x + 10f, current_y, 0), End = new Vector3(end_x - 10f,  current_y, 0)});
+		list.Add(new Vector3(end_x,  current_y, transform.position.z));
 		return list;
 		
 	}
@@ -294,11 +293,11 @@ public class Level : MonoBehaviour {
 			// opposite side.
 			Vector3 q = ((p0 - p1).normalized + (p0 - p2).normalized).normalized;
 			
-			float ang = 0.01745329251994f * (Vector3.Angle(p1 - p0, p2 - p0));
+			float ang = Mathf.Deg2Rad * (Vector3.Angle(p1 - p0, p2 - p0));
 			float angle = Mathf.Atan2(((p1 - p0).x), ((p1 - p0).y)) - Mathf.Atan2(((p2 - p0).x), ((p2 - p0).y));
 			// sign picks the sweep direction of the arc so convex and concave corners both trace
 			// from the incoming edge to the outgoing edge.
-			float sign = ((-((float)angle)) > ((float)Mathf.PI)) ? 1 : -1;
+			float sign = (-angle > Mathf.PI) ? 1 : -1;
 			// Distance from the corner to where the arc touches each edge. For a right angle,
 			// tan(45°) is 1, so it equals CornerRadius.
 			float tan_width = (CornerRadius / Mathf.Tan(ang / 2f));
@@ -309,7 +308,7 @@ public class Level : MonoBehaviour {
 			Vector3 d1 = p0 - (p0 - p2).normalized * tan_width;
 			Vector3 center = p0 - (q.normalized) * d;
 			float a = Mathf.Atan2((d0 - center).x, (d0 - center).y);
-			float s = 0.01745329251994f *(Vector3.Angle(d0 - center, d1 - center));
+			float s = Mathf.Deg2Rad *(Vector3.Angle(d0 - center, d1 - center));
 			// Emits CornerPoints + 1 arc samples, so each corner adds that many vertex pairs to
 			// the grass strip.
 			for (int j = 0; j <= CornerPoints; ++j) {
@@ -367,13 +366,12 @@ public class Level : MonoBehaviour {
 		
 		// Closes the soil polygon 5 units below the level bottom so no gap shows under the lowest
 		// platform.
-		_points_proj.Add(new Vector3(LevelPoints[LevelPoints.Count - 1].x, (-(float)GetHeight()/2) - 5f, transform.position.z) + NormalOffset);
-		_uv_proj.Add(new Vector2(LevelPoints[LevelPoints.Count - 1].x, (-(float)GetHeight()/2) - 5f));
+		_points_proj.Add(new Vector3(LevelPoints[LevelPoints.Count - 1].x, (-GetHeight()/2) - 5f, transform.position.z) + NormalOffset);
+		_uv_proj.Add(new Vector2(LevelPoints[LevelPoints.Count - 1].x, (-GetHeight()/2) - 5f));
 		
-		_points_proj.Add(new Vector3(LevelPoints[0].x, (-(float)GetHeight()/2) - 5f, transform.position.z) + NormalOffset);
-		_uv_proj.Add(new Vector2(LevelPoints[0].x, (-(float)GetHeight()/2) - 5f));
-		Triangulator tr = new Triangulator(_points_proj);
-		int[] indices = tr.Triangulate();
+		_points_proj.Add(new Vector3(LevelPoints[0].x, (-GetHeight()/2) - 5f, transform.position.z) + NormalOffset);
+		_uv_proj.Add(new Vector2(LevelPoints[0].x, (-GetHeight()/2) - 5f));
+		int[] indices = new Triangulator(_points_proj).Triangulate();
 		
 		for(int i = 0; i < _uv.Count; ++i) {		
 			// Rescales v around 1 so the top edge of the grass keeps v = 1 whatever the scale.
