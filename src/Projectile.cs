@@ -83,13 +83,13 @@ public class Projectile : MonoBehaviour
 
 	public static Projectile CreateProjectile(WeaponData data, Vector3 position, Vector3 rotation, WeaponData originalWeapon = null)
 	{
-		GameObject projectile_go = Instantiate(data.WeaponPrefab, position, Quaternion.Euler(rotation), null);
-		Projectile prefab_projectile = projectile_go.GetComponent<Projectile>();
+		GameObject projectileObject = Instantiate(data.WeaponPrefab, position, Quaternion.Euler(rotation), null);
+		Projectile projectile = projectileObject.GetComponent<Projectile>();
 
-		prefab_projectile.WeaponData = data;
-		prefab_projectile.ParentWeaponData = originalWeapon;
+		projectile.WeaponData = data;
+		projectile.ParentWeaponData = originalWeapon;
 
-		return prefab_projectile;
+		return projectile;
 	}
 
 	private void Awake()
@@ -240,12 +240,12 @@ public class Projectile : MonoBehaviour
 
 	public void Fire(Vector3 velocity, float power = 0f, float angle = 0f)
 	{
-		SkeletonAnimation skeleton_anims = GetComponentInChildren<SkeletonAnimation>();
+		SkeletonAnimation skeleton_anim = GetComponentInChildren<SkeletonAnimation>();
 		
-		if (skeleton_anims != null)
+		if (skeleton_anim != null)
 		{
-			skeleton_anims.timeScale = 1f;
-			skeleton_anims.AnimationName = SpineFlyAnimation;
+			skeleton_anim.timeScale = 1f;
+			skeleton_anim.AnimationName = SpineFlyAnimation;
 		}	
 		
 		SetParticlesAndEffects(UseParticlesInThrow);
@@ -439,8 +439,7 @@ public class Projectile : MonoBehaviour
 
 		if (collision.collider.gameObject.layer == LayerMask.NameToLayer("Level"))
 		{
-			var level_hit_sound = collision.collider.GetComponent<Level>().HitSound;
-			Singleton<SoundManager>.Instance.PlayEffect(level_hit_sound);
+			Singleton<SoundManager>.Instance.PlayEffect(collision.collider.GetComponent<Level>().HitSound);
 		}
 
 		
