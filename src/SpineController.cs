@@ -236,8 +236,7 @@ public class SpineController : MonoBehaviour
 
     public void SetAnimationAndIdle(string animation)
     {
-        var duration = _skeletonAnimation.Skeleton.Data.FindAnimation(animation).Duration;
-        SetAnimationAndIdle(animation, duration);
+        SetAnimationAndIdle(animation, _skeletonAnimation.Skeleton.Data.FindAnimation(animation).Duration);
     }
 
     private void HandleEvent(TrackEntry entry, Event e)
@@ -701,8 +700,8 @@ public class SpineController : MonoBehaviour
     {
         // The whole character is cloned; the clone keeps only head visuals and colliders and flies
         // off, while this one hides its head.
-        var body = Instantiate(gameObject, gameObject.transform.position, gameObject.transform.rotation);
-        var spine_controller = body.GetComponent<SpineController>();
+        var clone = Instantiate(gameObject, gameObject.transform.position, gameObject.transform.rotation);
+        var spine_controller = clone.GetComponent<SpineController>();
         var sign = UnityEngine.Random.RandomRange(0, 2);
         
         spine_controller.DisableBody();
@@ -956,18 +955,18 @@ public class SpineController : MonoBehaviour
             _damages[path] = Mathf.Clamp01(damage);
         }
 
-        var skeleton_util_bone = _skeletonAnimation.Skeleton.FindBone(bone);
+        var skeleton_bone = _skeletonAnimation.Skeleton.FindBone(bone);
 
-        if (skeleton_util_bone != null && include_children && skeleton_util_bone.Children != null)
+        if (skeleton_bone != null && include_children && skeleton_bone.Children != null)
         {
-            foreach (var child in skeleton_util_bone.Children)
+            foreach (var child in skeleton_bone.Children)
             {
                 AddDamageMask(child.Data.Name, damage / 2f, false);
             }
 
-            if (skeleton_util_bone.Parent != null)
+            if (skeleton_bone.Parent != null)
             {
-                AddDamageMask(skeleton_util_bone.Parent.Data.Name, damage / 2f, false);
+                AddDamageMask(skeleton_bone.Parent.Data.Name, damage / 2f, false);
             }
         }    
         
@@ -1045,8 +1044,8 @@ public class SpineController : MonoBehaviour
         }
 
         var head = gameObject.FindObject("head"); 
-        var p1 = head.GetComponent<PolygonCollider2D>();
-        if (p1 != null)
+        var headCollider = head.GetComponent<PolygonCollider2D>();
+        if (headCollider != null)
         {
             head.GetComponent<PolygonCollider2D>().enabled = true;
         }
@@ -1067,8 +1066,8 @@ public class SpineController : MonoBehaviour
         }
 
         var head = gameObject.FindObject("head"); 
-        var p1 = head.GetComponent<PolygonCollider2D>();
-        if (p1 != null)
+        var headCollider = head.GetComponent<PolygonCollider2D>();
+        if (headCollider != null)
         {
             head.GetComponent<PolygonCollider2D>().enabled = false;
         }
