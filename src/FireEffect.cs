@@ -15,14 +15,14 @@ public class FireEffect : MonoBehaviour
     /// Emits particles from the character's collider mesh, which is rebuilt continuously so the
     /// fire follows the ragdoll.
     /// </summary>
-    public void Activate(SpineController _spine)
+    public void Activate(SpineController spine)
     {
-        ParticleSystem.ShapeModule part = _particles.shape;
-        part.enabled = true;
-        var mesh = _spine.GetComponentInChildren<MeshFromColliders>();
+        ParticleSystem.ShapeModule shape = _particles.shape;
+        shape.enabled = true;
+        var mesh = spine.GetComponentInChildren<MeshFromColliders>();
         // Assumes the Spine object has a MeshFromColliders child.
         mesh.BuildMeshContiniously = true;
-        part.meshRenderer =
+        shape.meshRenderer =
             mesh.GetComponent<MeshRenderer>();
         
         _particles.Play();

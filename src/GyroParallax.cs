@@ -46,7 +46,7 @@ public class GyroParallax : MonoBehaviour
         for (int i = 0; i < Layers.Length; i++)
         {
             var offset = CurrentGyro / 360.0f;
-            Layers[i].position = OriginalPositions[i] + ((float)i * new Vector3(MaxOffsetX * offset.x, MaxOffsetY * offset.y, 0));
+            Layers[i].position = OriginalPositions[i] + (i * new Vector3(MaxOffsetX * offset.x, MaxOffsetY * offset.y, 0));
         }
     }
 
