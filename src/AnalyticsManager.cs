@@ -245,14 +245,14 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		Amplitude.Instance.logEvent( OPEN_CHEST_EVENT, dict );
 	}
 
-	public void ShowCharacterOffer(CharacterOfferParams dict)
+	public void ShowCharacterOffer(CharacterOfferParams offerParams)
 	{
-		Amplitude.Instance.logEvent(SHOW_CHARACTER_OFFER, dict.AsDict());
+		Amplitude.Instance.logEvent(SHOW_CHARACTER_OFFER, offerParams.AsDict());
 	}
 
-	public void RewardCharacterOffer(CharacterOfferParams dict)
+	public void RewardCharacterOffer(CharacterOfferParams offerParams)
 	{
-		Amplitude.Instance.logEvent(REWARD_CHARACTER_OFFER, dict.AsDict());
+		Amplitude.Instance.logEvent(REWARD_CHARACTER_OFFER, offerParams.AsDict());
 	}
 
 	public void ShowSuperGift()
@@ -260,9 +260,9 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 		Amplitude.Instance.logEvent(SHOW_SUPER_GIFT);
 	}
 
-	public void RewardSuperGift(SupperGiftParams dict)
+	public void RewardSuperGift(SupperGiftParams giftParams)
 	{
-		Amplitude.Instance.logEvent(REWARD_SUPER_GIFT, dict.Reward());
+		Amplitude.Instance.logEvent(REWARD_SUPER_GIFT, giftParams.Reward());
 	}
 
     public void DailyGiftEvent( DailyGiftEventParams daily_params )
@@ -450,8 +450,7 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
 			// Seconds spent on the screen being left, e.g. entered at 10:00:00 and left at
 			// 10:00:12.5 gives 12.5.
 			var duration = ( DateTime.Now - change_time ).TotalSeconds;
-			string to_temp = current_screen;
-			ScreenDurationEvent( to_temp, duration );
+			ScreenDurationEvent( current_screen, duration );
 		}
 
 		// State is updated after reporting so the duration above belongs to the old screen.

@@ -16,10 +16,10 @@ public class AppsFlyerTrackerHandler : MonoBehaviour {
 		// Stays "organic" when the JSON gives no result; otherwise af_status replaces it.
 		string status = "organic";
 
-		AppsFlyerConversionData MyResult = JsonUtility.FromJson<AppsFlyerConversionData>(conversionData);
-		if (MyResult != null)
+		AppsFlyerConversionData result = JsonUtility.FromJson<AppsFlyerConversionData>(conversionData);
+		if (result != null)
 		{ 
-			status = MyResult.af_status;
+			status = result.af_status;
 			Debug.Log("AppsFlyerTrackerCallbacks:: User Type = " + status);
 		}
 

@@ -50,9 +50,9 @@ public class Condition
     /// Every part except the last loosens &lt; and &gt; to &lt;= and &gt;=; Validate checks such a
     /// part only when it differs, where both read the same. For "&gt; 1.2", version 1.3 passes 3&gt;2.
     /// </summary>
-    private string GetChangedConditionSymbol(int iteration, int iterationsCount)
+    private string GetChangedConditionSymbol(int partIndex, int lastPartIndex)
     {
-        if (iteration < iterationsCount)
+        if (partIndex < lastPartIndex)
         {
             if (ConditionType == "<" || ConditionType == ">")
             {
@@ -66,16 +66,16 @@ public class Condition
     /// <summary>
     /// An unknown symbol always fails.
     /// </summary>
-    private bool CheckCondition(int firstOperator, int secondOperator, string conditionSymbol)
+    private bool CheckCondition(int firstOperand, int secondOperand, string conditionSymbol)
     {
         switch (conditionSymbol)
         {
-            case "=": return firstOperator == secondOperator;
-            case "!=": return firstOperator != secondOperator;
-            case "<": return firstOperator < secondOperator;
-            case "<=": return firstOperator <= secondOperator;
-            case ">": return firstOperator > secondOperator;
-            case ">=": return firstOperator >= secondOperator;
+            case "=": return firstOperand == secondOperand;
+            case "!=": return firstOperand != secondOperand;
+            case "<": return firstOperand < secondOperand;
+            case "<=": return firstOperand <= secondOperand;
+            case ">": return firstOperand > secondOperand;
+            case ">=": return firstOperand >= secondOperand;
         }
 
         return false;
