@@ -39,13 +39,13 @@ public class DailyItemNew : MonoBehaviour
 	/// Matching is by substring of the image name, so every image whose name contains Name is
 	/// toggled.
 	/// </summary>
-	protected void ToggleImageElement(string Name, bool IsActive)
+	protected void ToggleImageElement(string elementName, bool isActive)
 	{
 		foreach (Image im in MainImages)
 		{
-			if (im.name.Contains(Name))
+			if (im.name.Contains(elementName))
 			{
-				im.gameObject.SetActive(IsActive);
+				im.gameObject.SetActive(isActive);
 			}
 		}
 	}
@@ -66,7 +66,7 @@ public class DailyItemNew : MonoBehaviour
 		}
 	}
 
-	protected void _updateDailyItem()
+	protected void UpdateDailyItem()
 	{
 		DayText.text = string.Format("Day {0}".Localized(), Day );
 		BG_NotDone.gameObject.SetActive(false);
@@ -127,7 +127,7 @@ public class DailyItemNew : MonoBehaviour
 		IsOpened = page > cur_day;
 		IsToday = page == cur_day;
 		Day = page + 1;
-		_updateDailyItem();
+		UpdateDailyItem();
 	}
 
 	public void Init(ItemConfiguration config, DailyPopupNew daily_popup, int page, int cur_day)

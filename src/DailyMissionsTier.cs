@@ -105,8 +105,7 @@ public class DailyMissionsTier
 
         // The tier's own gold reward counts as pending once every mission is complete and the tier
         // itself is not yet claimed.
-        var bigReward = this.IsCompleted();
-        if (bigReward && this.IsClaimed == false)
+        if (this.IsCompleted() && this.IsClaimed == false)
         {
             return true;
         }
@@ -137,7 +136,7 @@ public class DailyMissionsTier
         _dailyMissions.Clear();
     }
 
-    public void Grabe()
+    public void Grab()
     {
         IsClaimed = true;
         Singleton<Player>.Instance.AddGold(GoldRewards, true);

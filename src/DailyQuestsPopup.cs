@@ -115,7 +115,7 @@ public class DailyQuestsPopup : MonoBehaviour
     {
         // The tier is claimed before analytics, so GetActualTier there may already return the next
         // tier.
-        Tier.Grabe();
+        Tier.Grab();
         OnClaimReward.Invoke();
         Close();
         var tierIndex = Singleton<GameManager>.Instance.Config.DailyMissionsSettings.CurrentTier;
