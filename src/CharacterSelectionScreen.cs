@@ -174,10 +174,10 @@ public class CharacterSelectionScreen : SimpleMenu<CharacterSelectionScreen>
 
 	void UpdateAvailableCharacterButtons(CharacterData config)
 	{
-		bool IsCharacterOpenBySubscription = config.IsOpenBySubscription() ;
+		bool isCharacterOpenBySubscription = config.IsOpenBySubscription() ;
 
-		PlayVIPButton.SetActive(IsCharacterOpenBySubscription);
-		PlayButton.SetActive(!IsCharacterOpenBySubscription);
+		PlayVIPButton.SetActive(isCharacterOpenBySubscription);
+		PlayButton.SetActive(!isCharacterOpenBySubscription);
 	}
 
 	void UpdateUnAvailableCharacterButtons(CharacterOpenType openType)
@@ -490,7 +490,7 @@ public class CharacterSelectionScreen : SimpleMenu<CharacterSelectionScreen>
 		{
 			if (character.Enabled)
 			{
-				GameObject newItem = Instantiate(CharacterListItemPrefab) as GameObject;
+				GameObject newItem = Instantiate(CharacterListItemPrefab);
 				newItem.transform.SetParent(CharactersList.transform, false);
 
 				newItem.GetComponent<CharacterListItem> ().Init (character, this, id);

@@ -32,10 +32,10 @@ public class ItemConfiguration
 		{
 			if (ItemType == ItemType.Character && !OnlyGold)
 			{
-				CharacterData Character = Singleton<GameManager>.Instance.Config.GameSettings.GetCharacter(RealName);
-				if (Character != null)
+				CharacterData character = Singleton<GameManager>.Instance.Config.GameSettings.GetCharacter(RealName);
+				if (character != null)
 				{
-					return Character.OpenedPreviewIcon;
+					return character.OpenedPreviewIcon;
 				}
 				else
 				{
@@ -303,8 +303,7 @@ public class DailyConfiguration
 	{
 		DateTime nextPrize = NextPrizeDateTime();
 		DateTime now = DateTime.Now;
-		TimeSpan span = nextPrize - now;
-		return span;
+		return nextPrize - now;
 	}
 
 	public bool DailyAvailable()
@@ -346,22 +345,22 @@ public class ChestConfiguration
         ItemConfiguration foundItem = null;
 
         float sum = 0;
-        foreach (var CItem in Items)
+        foreach (var chestItem in Items)
         {
-            sum += CItem.Probability;
+            sum += chestItem.Probability;
         }
 
         float rand = Random.Range(0f, sum);
 
         sum = 0;
-        foreach (var CItem in Items)
+        foreach (var chestItem in Items)
         {
-            sum += CItem.Probability;
+            sum += chestItem.Probability;
             // A draw equal to the total still finds the last weighted item. If the sum is zero, no
             // item has weight, so foundItem stays null and CheckPlayer throws.
-            if (rand <= sum && CItem.Probability > 0)
+            if (rand <= sum && chestItem.Probability > 0)
             {
-                foundItem = CItem.Item;
+                foundItem = chestItem.Item;
                 break;
             }
         }
@@ -370,12 +369,12 @@ public class ChestConfiguration
 
         #region all items
 
-        foreach (var citem in Items)
+        foreach (var chestItem in Items)
         {
             // Compared by reference, so a duplicate entry of the same item is also left out.
-            if (citem.Item != foundItem)
+            if (chestItem.Item != foundItem)
             {
-                result.Add(citem.Item);
+                result.Add(chestItem.Item);
             }
         }
 
@@ -392,9 +391,9 @@ public class ChestConfiguration
         return result;
     }
 
-    protected string GetChestName(string Postfix = "")
+    protected string GetChestName(string postfix = "")
     {
-        return string.Format("Chest_{0}{1}", Name, Postfix);
+        return string.Format("Chest_{0}{1}", Name, postfix);
     }
 
     public DateTime NextChestDateTime()
@@ -406,18 +405,17 @@ public class ChestConfiguration
     {
         DateTime nextChest = NextChestDateTime();
         DateTime now = DateTime.Now;
-        TimeSpan span = nextChest - now;
-        return span;
+        return nextChest - now;
     }
 
     public void ResetChest()
     {
         // Sets the next open time two timers in the past, so the chest is available at once.
         CustomPlayerPrefs.SetDateTime(GetChestName(), DateTime.Now - TimeSpan.FromSeconds(Timer * 2), true);
-		BonusContainer bc = UnityEngine.Object.FindObjectOfType<BonusContainer>();
-		if (bc != null)
+		BonusContainer bonusContainer = UnityEngine.Object.FindObjectOfType<BonusContainer>();
+		if (bonusContainer != null)
 		{
-			bc.ResetChest();
+			bonusContainer.ResetChest();
 		}
     }
 

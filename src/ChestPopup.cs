@@ -30,7 +30,7 @@ public class ChestPopup : MonoBehaviour
     
     public float AnimationValue;
     
-    private RectTransform _rt;
+    private RectTransform _rectTransform;
     /// <summary>
     /// Total strip width; recomputed in CreateChestItems.
     /// </summary>
@@ -83,7 +83,7 @@ public class ChestPopup : MonoBehaviour
 
     public void CreateChestItems()
     {
-        _rt = GetComponent<RectTransform>();
+        _rectTransform = GetComponent<RectTransform>();
 
         var items = ChestConfiguration.GetItems();
 
@@ -92,10 +92,10 @@ public class ChestPopup : MonoBehaviour
             var item = items[i];
             var prefab = item.ItemType == ItemType.Character ? RouletteCharacterItemPrefab : RouletteItemPrefab;
             
-            var o = Instantiate(prefab, RouletteContainer.transform);
+            var itemObject = Instantiate(prefab, RouletteContainer.transform);
 
-            var rowItem = o.GetComponent<RouletteItem>();
-            var priceRect = o.GetComponent<RectTransform>();
+            var rowItem = itemObject.GetComponent<RouletteItem>();
+            var itemRect = itemObject.GetComponent<RectTransform>();
 
             // The first configured item is always the winner; the spin only animates toward it.
             rowItem.Init(item, i == 0);
@@ -103,10 +103,10 @@ public class ChestPopup : MonoBehaviour
             if (i == 0)
             {
                 WinningItem = item;
-                _winningItemObject = o;
+                _winningItemObject = itemObject;
             }
             
-            priceRect.anchoredPosition = new Vector2(i * priceRect.sizeDelta.x, 0);
+            itemRect.anchoredPosition = new Vector2(i * itemRect.sizeDelta.x, 0);
             
             Items.Add(rowItem);
         }
@@ -114,7 +114,7 @@ public class ChestPopup : MonoBehaviour
         // Assumes at least one item and equal widths; an empty list throws here.
         _fullWidth = Items.Count * Items[0].GetComponent<RectTransform>().sizeDelta.x;
 
-        _rt.sizeDelta = new Vector2(_fullWidth, _rt.sizeDelta.y);
+        _rectTransform.sizeDelta = new Vector2(_fullWidth, _rectTransform.sizeDelta.y);
 
     }
 
