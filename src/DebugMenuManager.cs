@@ -112,9 +112,9 @@ public class DebugMenuManager : MonoBehaviour
         config.BattleType = BattleTypeEnum.Tutorial;
         config.IsTutorial = true;
 
-        bool canClaimSupeGift = false;
+        bool initConfig = false;
 
-        GameManager.Instance.StartTutorial(canClaimSupeGift, 1);
+        GameManager.Instance.StartTutorial(initConfig, 1);
     }
 
     /// <summary>
@@ -127,9 +127,9 @@ public class DebugMenuManager : MonoBehaviour
         
         List<string> list = new List<string>();
 
-        foreach (var i in LevelsSettings.Levels)
+        foreach (var level in LevelsSettings.Levels)
         {
-            list.Add(i.Name);
+            list.Add(level.Name);
         }
         
         dropdown.AddOptions(list);
@@ -140,9 +140,9 @@ public class DebugMenuManager : MonoBehaviour
         
         List<string> list = new List<string>();
 
-        foreach (var i in GameSettings.Characters)
+        foreach (var character in GameSettings.Characters)
         {
-            list.Add(i.Name);
+            list.Add(character.Name);
         }
         
         dropdown.AddOptions(list);

@@ -2,13 +2,13 @@ using System;
 
 public static class EnumExtension{
 
-	public static bool Compare(this Enum EnumCompare, string Name)
+	public static bool Compare(this Enum enumValue, string name)
 	{
-		return EnumCompare.ToString() == Name;
+		return enumValue.ToString() == name;
 	}
 
-	public static void TryParseEnum(this Enum EnumStruct, string value, out Enum result)
+	public static void TryParseEnum(this Enum enumValue, string value, out Enum result)
 	{
-		result = (Enum)Enum.Parse(EnumStruct.GetType(), value);
+		result = (Enum)Enum.Parse(enumValue.GetType(), value);
 	}
 }

@@ -212,8 +212,7 @@ public class GameAdManager
     {
         bool rewardedIsReady = Advertising.IsRewardedAdReady();
         bool interstitialIsReady = Advertising.IsInterstitialAdReady();
-        bool result = rewardedIsReady || interstitialIsReady;
-        return result;
+        return rewardedIsReady || interstitialIsReady;
     }
 
     public static void ShowVideoForReward(Action<bool> callback, AdLocation location, string screen = "", Action<bool> onCancelFailWindowCallback = null)

@@ -127,19 +127,19 @@ public class GameEvents : Singleton<GameEvents>
                     if (BattleManager.Instance != null && BattleManager.Instance.BattleUI.GameEvents != null)
                     {
                         GameObject instance = Instantiate(gameEvent.Prefab, BattleManager.Instance.BattleUI.GameEvents.transform);
-                        AchieveEvent AchieveEvent = instance.GetComponent<AchieveEvent>();
+                        AchieveEvent achieveEvent = instance.GetComponent<AchieveEvent>();
                         Animator animator = instance.GetComponent<Animator>();
                         if(animator != null)
                         {
                             animator.SetBool("IsBanner", GameAdManager.IsShowedBanner);
                         }
-                        AchieveEvent.GameEvent = gameEvent;
-                        AchieveEvent.Data = data;
-                        AchieveEvent.AudioClip = data.AudioClip;
-                        AchieveEvent.EventText.text = data.EventText;
-                        AchieveEvent.EventIcon.sprite = data.EventIcon;
-                        AchieveEvent.AchieveText.text = data.AchieveText;
-                        AchieveEvent.AchieveIcon.sprite = data.AchieveIcon;
+                        achieveEvent.GameEvent = gameEvent;
+                        achieveEvent.Data = data;
+                        achieveEvent.AudioClip = data.AudioClip;
+                        achieveEvent.EventText.text = data.EventText;
+                        achieveEvent.EventIcon.sprite = data.EventIcon;
+                        achieveEvent.AchieveText.text = data.AchieveText;
+                        achieveEvent.AchieveIcon.sprite = data.AchieveIcon;
 
                         // Each pop-up stays its playing time plus half a second before the next
                         // one is shown.
