@@ -78,8 +78,7 @@ public class GameManager : Singleton<GameManager>
         get
         {
             var menus = FindObjectsOfType<Menu>();
-            var currentMenu = menus[menus.Length - 1];
-            return currentMenu.ToString();
+            return menus[menus.Length - 1].ToString();
         }
     }
 
@@ -611,7 +610,7 @@ public class GameManager : Singleton<GameManager>
     }
 
     [ContextMenu("Test Deal")]
-    public void Testdeal()
+    public void TestDeal()
     {
         Singleton<StatisticsManager>.Instance.MatchesCount++;
         foreach(var dl in Config.Shop.Deals)
@@ -775,10 +774,10 @@ public class GameManager : Singleton<GameManager>
         Singleton<PlayerRewardManager>.Instance.IncChestOpenedNumber();
 
         var popup = ShowPopup("ChestPopup");
-        ChestPopup cp = popup.GetComponent<ChestPopup>();
-        cp.ChestConfiguration = chest;
-        cp.CreateChestItems();
-        cp.Place = chest_place;
+        ChestPopup chestPopup = popup.GetComponent<ChestPopup>();
+        chestPopup.ChestConfiguration = chest;
+        chestPopup.CreateChestItems();
+        chestPopup.Place = chest_place;
 
         return popup;
     }
@@ -788,10 +787,10 @@ public class GameManager : Singleton<GameManager>
         Singleton<PlayerRewardManager>.Instance.IncChestOpenedNumber();
 
         var popup = ShowPopup("ChestPopup");
-        ChestPopup cp = popup.GetComponent<ChestPopup>();
-        cp.ChestConfiguration = GameManager.Instance.Config.ChestAndDaily.GetChest(chest_name);
-        cp.CreateChestItems();
-        cp.Place = chest_place;
+        ChestPopup chestPopup = popup.GetComponent<ChestPopup>();
+        chestPopup.ChestConfiguration = GameManager.Instance.Config.ChestAndDaily.GetChest(chest_name);
+        chestPopup.CreateChestItems();
+        chestPopup.Place = chest_place;
 
         return popup;
     }
@@ -806,8 +805,7 @@ public class GameManager : Singleton<GameManager>
     [ContextMenu("Test Daily")]
     public GameObject ShowDailyPopup()
     {
-        var popup = ShowPopup("DailyPopupNew");
-        return popup;
+        return ShowPopup("DailyPopupNew");
     }
 
     public static void RefreshOldCurrentScreen()
@@ -852,9 +850,9 @@ public class GameManager : Singleton<GameManager>
                     return App.DeviceStorage.GetString("device_id", string.Empty);
                 } else
                 {
-                    string device_id_str = SystemInfo.deviceUniqueIdentifier;
-                    string did = (("n/a" == device_id_str) ? System.Guid.NewGuid().ToString() : device_id_str);
-                    App.DeviceStorage.SetString("device_id", did);
+                    string hardwareId = SystemInfo.deviceUniqueIdentifier;
+                    string deviceId = (("n/a" == hardwareId) ? System.Guid.NewGuid().ToString() : hardwareId);
+                    App.DeviceStorage.SetString("device_id", deviceId);
                     return App.DeviceStorage.GetString("device_id", string.Empty);
                 }
                 
@@ -1061,10 +1059,10 @@ public class GameManager : Singleton<GameManager>
 
     public void ResumeTournament()
     {
-        var tp = Config.GameSettings.GetSavedTournament();
-        if (tp != null)
+        var savedTournament = Config.GameSettings.GetSavedTournament();
+        if (savedTournament != null)
         {
-            StartTournament(tp, true);
+            StartTournament(savedTournament, true);
         }
     }
 
@@ -1082,10 +1080,10 @@ public class GameManager : Singleton<GameManager>
 
     public void ClearSavedTournament()
     {
-        var tp = Config.GameSettings.GetSavedTournament();
-        if (tp != null)
+        var savedTournament = Config.GameSettings.GetSavedTournament();
+        if (savedTournament != null)
         {
-            tp.ClearSave();
+            savedTournament.ClearSave();
         }
     }
 

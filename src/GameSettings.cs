@@ -280,7 +280,7 @@ public class GameSettings : ScriptableObject
         return Characters[UnityEngine.Random.Range(0, Characters.Count)];
     }
 
-    private const int LIMIT_OFFERED_CHARACTERS_IN_ONE_MONENT = 3;
+    private const int LIMIT_OFFERED_CHARACTERS_IN_ONE_MOMENT = 3;
 
     /// <summary>
     /// True only when an offer candidate exists and fewer than three characters are already marked
@@ -288,22 +288,22 @@ public class GameSettings : ScriptableObject
     /// </summary>
     public bool HasSuggestCharacterForOffer()
     {
-        var characters = 0;
+        var openedByOffer = 0;
         // Reads the character list through the GameManager's config rather than this asset's own
         // field.
-        foreach (var cha in Singleton<GameManager>.Instance.Config.GameSettings.Characters)
+        foreach (var character in Singleton<GameManager>.Instance.Config.GameSettings.Characters)
         {
-            if (cha.IsOpenedByOffer)
+            if (character.IsOpenedByOffer)
             {
-                characters++;
+                openedByOffer++;
             }
         }
         
         // SuggestCharacterForOffer shuffles a fresh list; only its null check is used here.
-        return SuggestCharacterForOffer() != null && characters < LIMIT_OFFERED_CHARACTERS_IN_ONE_MONENT;
+        return SuggestCharacterForOffer() != null && openedByOffer < LIMIT_OFFERED_CHARACTERS_IN_ONE_MOMENT;
     }
 
-    private const int LIMIT_SUPER_GIFT_CHARACTERS_IN_ONE_MONENT = 3;
+    private const int LIMIT_SUPER_GIFT_CHARACTERS_IN_ONE_MOMENT = 3;
     
     /// <summary>
     /// Same rule as the offer check, counting characters opened by super gift against a cap of
@@ -311,16 +311,16 @@ public class GameSettings : ScriptableObject
     /// </summary>
     public bool HasSuggestCharacterForSuperGift()
     {
-        var characters = 0;
-        foreach (var cha in Singleton<GameManager>.Instance.Config.GameSettings.Characters)
+        var openedBySuperGift = 0;
+        foreach (var character in Singleton<GameManager>.Instance.Config.GameSettings.Characters)
         {
-            if (cha.IsOpenedBySuperGift)
+            if (character.IsOpenedBySuperGift)
             {
-                characters++;
+                openedBySuperGift++;
             }
         }
         
-        return SuggestCharacterForSuperGift() != null && characters < LIMIT_SUPER_GIFT_CHARACTERS_IN_ONE_MONENT;
+        return SuggestCharacterForSuperGift() != null && openedBySuperGift < LIMIT_SUPER_GIFT_CHARACTERS_IN_ONE_MOMENT;
     }
 
     /// <summary>
@@ -476,7 +476,6 @@ public class GameSettings : ScriptableObject
     /// </summary>
     public TournamentConfiguration GetSavedTournament()
     {
-        string name = CustomPlayerPrefs.GetString("SavedTournament", string.Empty);
-        return GetTournament(name);
+        return GetTournament(CustomPlayerPrefs.GetString("SavedTournament", string.Empty));
     }
 }
