@@ -53,7 +53,7 @@ public class HorizontalItemSelector : MonoBehaviour {
         ;
 
         var savedAnchoredPos = ContentPanel.anchoredPosition;
-        var savedHorisontalPos = ScrollRect.horizontalNormalizedPosition;
+        var savedHorizontalPos = ScrollRect.horizontalNormalizedPosition;
 
         // One trial easing step: it shows whether the move pushes the scroll past either end
         // before the per-frame easing is started.
@@ -67,9 +67,9 @@ public class HorizontalItemSelector : MonoBehaviour {
         // and no easing starts, so an edge item does not drag the content out of bounds.
         if (
             ScrollRect.horizontalNormalizedPosition < 0.01 &&
-            ScrollRect.horizontalNormalizedPosition < savedHorisontalPos ||
+            ScrollRect.horizontalNormalizedPosition < savedHorizontalPos ||
             ScrollRect.horizontalNormalizedPosition > 0.99 &&
-            ScrollRect.horizontalNormalizedPosition > savedHorisontalPos
+            ScrollRect.horizontalNormalizedPosition > savedHorizontalPos
         ) {
             ContentPanel.anchoredPosition = savedAnchoredPos;
             return;
@@ -88,9 +88,9 @@ public class HorizontalItemSelector : MonoBehaviour {
         yield return new WaitForSeconds(0.05f);
         Canvas.ForceUpdateCanvases();
 
-        var Item = GetItem(SelectIndexItem);
-        if (Item != null) {
-            ChangeViewItem = Item.GetComponent<RectTransform>();
+        var item = GetItem(SelectIndexItem);
+        if (item != null) {
+            ChangeViewItem = item.GetComponent<RectTransform>();
             ContentPanel.anchoredPosition = ScrollRect.transform.InverseTransformPoint(ContentPanel.position)
                 - ScrollRect.transform.InverseTransformPoint(ChangeViewItem.position);
         }

@@ -31,8 +31,7 @@ public class IAPScreen : SimpleMenu<IAPScreen>
     {
         for (int i = 0; i < HorizontalItemSelector.ContentPanel.childCount; i++)
         {
-            var destroyObject = HorizontalItemSelector.ContentPanel.GetChild(i).gameObject;
-            Destroy(destroyObject);
+            Destroy(HorizontalItemSelector.ContentPanel.GetChild(i).gameObject);
         }
         _IAPItemsList.Clear();
     }
@@ -54,7 +53,7 @@ public class IAPScreen : SimpleMenu<IAPScreen>
             if (!item.IsActual())
                 continue;
 
-            var itemGO = Instantiate(IAPItemPrefab) as GameObject;
+            var itemGO = Instantiate(IAPItemPrefab);
             itemGO.transform.SetParent(IAPItemList.transform, false);
 
             itemGO.GetComponent<IAPItem>().Init(item, this, index);

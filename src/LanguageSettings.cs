@@ -30,12 +30,12 @@ public class LanguageSettings
         CurrentLanguage = PlayerPrefs.GetString("Language", GameLocalizationSettings.GetSystemLanguage()); // Set current language.
         
         // Get strings.
-        var csvReader = CSVReader.Read("strings"); // string - path to csv file in Resources.
+        var rows = CSVReader.Read("strings"); // string - path to csv file in Resources.
         _strings = new Dictionary<string, Dictionary<string, string>>();
         
         // The header row sets the columns. Every column except "lang" is a language and gets its
-        // own table. An empty sheet makes csvReader[0] throw.
-        foreach (var key in csvReader[0].Keys)
+        // own table. An empty sheet makes rows[0] throw.
+        foreach (var key in rows[0].Keys)
         {
             if (key != "lang")
             {
@@ -43,21 +43,21 @@ public class LanguageSettings
             }
         }
         
-        for (var i = 0; i < csvReader.Count; i++)
+        for (var i = 0; i < rows.Count; i++)
         {
             // Null rows are skipped and the rest of the sheet still loads.
-            if(csvReader[i] == null)
+            if(rows[i] == null)
                 continue;
-            foreach (var key in csvReader[0].Keys)
+            foreach (var key in rows[0].Keys)
             {
                 if(key == "lang")
                     continue;
                 
-                if (csvReader[i].ContainsKey(key) && csvReader[i].ContainsKey("lang"))
+                if (rows[i].ContainsKey(key) && rows[i].ContainsKey("lang"))
                 {
                     // Outer key is the language column, inner key is the row's "lang" cell (the
                     // string code). GetString reads them in that order.
-                    _strings[key][csvReader[i]["lang"].ToString()] = csvReader[i][key].ToString();
+                    _strings[key][rows[i]["lang"].ToString()] = rows[i][key].ToString();
                 }
             }
         }
@@ -101,8 +101,7 @@ public class LanguageSettings
         code = code.Replace("\n", "|");
         try
         {
-            string result = _strings[CurrentLanguage][code].Replace("|","\n");
-            return result;
+            return _strings[CurrentLanguage][code].Replace("|","\n");
         }
         catch
         {

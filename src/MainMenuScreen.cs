@@ -41,7 +41,7 @@ public class MainMenuScreen : SimpleMenu<MainMenuScreen>
             RefreshButtons();
         });
         
-        bool deffered = false;
+        bool deferred = false;
         // The first-session check wins over the first-run check; at most one subscription popup is
         // asked for per Start.
         if (Singleton<GameManager>.Instance.FirstSessionRun)
@@ -53,7 +53,7 @@ public class MainMenuScreen : SimpleMenu<MainMenuScreen>
                 // below reads it.
                 if (Singleton<GameManager>.Instance.ShowDiamondMembershipSubscriptionPopup("first session", false) != null)
                 {
-                    deffered = true;
+                    deferred = true;
                 }
             }
         }
@@ -62,7 +62,7 @@ public class MainMenuScreen : SimpleMenu<MainMenuScreen>
         {
             if (Singleton<GameManager>.Instance.ShowDiamondMembershipSubscriptionPopup("start app", false) != null)
             {
-                deffered = true;
+                deferred = true;
             }
         }
 
@@ -382,9 +382,9 @@ public class MainMenuScreen : SimpleMenu<MainMenuScreen>
     {
         // An open daily-quests popup is left as it is, so repeated presses never create
         // duplicates.
-        DailyQuestsPopup existPopup = FindObjectOfType<DailyQuestsPopup>();
+        DailyQuestsPopup existingPopup = FindObjectOfType<DailyQuestsPopup>();
 
-        if (existPopup != null)
+        if (existingPopup != null)
         {
             return;
         }
