@@ -1,187 +1,124 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
-/// Constructor defaults apply to newly created assets; values saved on an existing asset override
-/// them when it loads.
+/// Base achievement asset. Subclasses supply Number and TotalNumber; grabbed state is kept in
+/// player prefs under the reward's Name.
 /// </summary>
-[CreateAssetMenu(fileName = "RewardHeadshot", menuName = "Rewards/Headshot")]
-public class PlayerRewardHeadshot : PlayerReward
+public abstract class PlayerReward : ScriptableObject 
 {
-	public PlayerRewardHeadshot()
-	{
-		RewardType = PlayerRewardType.Headshot;
-		IsSnowNumber = true;
-		IsProgress = false;
-		Coins = 10;
-		PlaceForShowing = ShowPlace.InBattle;
-	}
-
-	/// <summary>
-	/// Counter shown on the reward card, read from the reward manager rather than stored on this
-	/// asset.
-	/// </summary>
-	public override int Number()
-	{
-		return Singleton<PlayerRewardManager>.Instance.GetHeadshotNumber();
-	}
-}
-
-[CreateAssetMenuAttribute(fileName = "RewardTryHard", menuName = "Rewards/Try Hard")]
-public class PlayerRewardTryHard : PlayerReward
-{
-	public PlayerRewardTryHard()
-	{
-		RewardType = PlayerRewardType.TryHard;
-		IsSnowNumber = true;
-		IsProgress = false;
-		FirstRewardCoins = 100;
-		Coins = 25;
-		PlaceForShowing = ShowPlace.EndScreen;
-	}
+    public string Name;
+    public string Header = "Some Header";
+    public string Description = "Some Description";
+    public string RewardedDescription = string.Empty;
 
     /// <summary>
-    /// The base call runs first, then the text is overwritten from Replacer, so only the {percent}
-    /// substitution survives.
+    /// Key depends on Name, so renaming a reward asset loses its saved grabbed state.
     /// </summary>
-    public override void FormatText(UnityEngine.UI.Text Text, string Replacer)
+    public bool IsGrabbed
     {
-        base.FormatText(Text, Replacer);
-        Text.text = Replacer.Replace(@"{percent}", HealthPercent.ToString());
+        get { return CustomPlayerPrefs.GetBool("reward_" + Name + "_is_grabbed", false); }
+        set { CustomPlayerPrefs.SetBool("reward_" + Name + "_is_grabbed", value); }
     }
 
-    public override int Number()
-	{
-		return Singleton<PlayerRewardManager>.Instance.GetTryhardNumber();
-	}
+	public Sprite Icon;
+    public Sprite DisableIcon;
+    public Sprite ActiveArch;
+	public Sprite DisableArch;
 
-	/// <summary>
-	/// Static, so it is shared by every TryHard asset; the text shows this value, e.g. "{percent}"
-	/// becomes "50".
-	/// </summary>
-	public static int HealthPercent = 50;
-}
+    public Sprite ProgressLine;
 
-[CreateAssetMenuAttribute(fileName = "RewardWin", menuName = "Rewards/Win")]
-public class PlayerRewardWin : PlayerReward
-{
-	public PlayerRewardWin()
-	{
-		RewardType = PlayerRewardType.Win;
-		IsSnowNumber = true;
-		IsProgress = false;
-		FirstRewardCoins = 100;
-		Coins = 100;
-		PlaceForShowing = ShowPlace.EndScreen;
-	}
+    public Sprite AdditionalLayer;
+    public Sprite DisableAdditionalLayer;
+    public int Coins;
+    public int FirstRewardCoins;
+	public bool IsSnowNumber;
+    public bool IsProgress;
+    public float AdditionalHeight;
 
-	public override int Number()
-	{
-		return Singleton<PlayerRewardManager>.Instance.GetWinsNumber();
-	}
-}
+    public List<PlayerReward> Dependencies;
 
-/// <summary>
-/// Progress-type reward: Coins is 0, so the payout comes from FirstRewardCoins alone.
-/// </summary>
-[CreateAssetMenuAttribute(fileName = "RewardWinStreak", menuName = "Rewards/WinStreak")]
-public class PlayerRewardWinStreak : PlayerReward
-{
-	public PlayerRewardWinStreak()
-	{
-		RewardType = PlayerRewardType.WinStreak;
-		IsSnowNumber = false;
-		IsProgress = true;
-		FirstRewardCoins = 500;
-		Coins = 0;
-		PlaceForShowing = ShowPlace.EndScreen;
-	}
+    public ShowPlace PlaceForShowing;
 
-	public int WinStreakNumber = 5;
+    public bool IsShowed;
+    public PlayerRewardType RewardType;
 
-	/// <summary>
-	/// Progress is Number() over this target, e.g. a streak of 3 with a target of 5 gives 3 of 5.
-	/// </summary>
-	public override int TotalNumber()
-	{
-		return WinStreakNumber;
-	}
+    [HideInInspector]
+    public bool IsNewAchivement = true;
 
-	public override int Number()
-	{
-		return Singleton<StatisticsManager>.Instance.WinStreakNumber;
-	}
-}
+    public virtual int TotalNumber() { return 0; }
+    public virtual int Number() { return 0; }
 
-[CreateAssetMenuAttribute(fileName = "RewardShotSpree", menuName = "Rewards/Shot Spree")]
-public class PlayerRewardShotSpree : PlayerReward
-{
-	public PlayerRewardShotSpree()
-	{
-		RewardType = PlayerRewardType.ShotSpree;
-		IsSnowNumber = true;
-		IsProgress = false;
-		FirstRewardCoins = 100;
-		Coins = 50;
-		PlaceForShowing = ShowPlace.EndScreen;
-	}
-
-	public override int Number()
-	{
-		return Singleton<PlayerRewardManager>.Instance.GetShotSpreeNumber();
-	}
-}
-
-[CreateAssetMenuAttribute(fileName = "RewardGoldCollector", menuName = "Rewards/Gold Collector")]
-public class PlayerRewardGoldCollector : PlayerReward
-{
-    public PlayerRewardGoldCollector()
+    /// <summary>
+    /// Every dependency must be reachable first; then it counts when progress reaches the target or
+    /// the reward was already grabbed.
+    /// </summary>
+    public virtual bool IsReachable()
     {
-        RewardType = PlayerRewardType.GoldCollector;
-        IsSnowNumber = false;
-        IsProgress = true;
-        Coins = 100;
+        if(Dependencies != null && Dependencies.Count > 0)
+        {
+            for (int i = 0; i < Dependencies.Count; i++)
+            {
+                if (!Dependencies[i].IsReachable()) return false;
+            }
+        }
+
+        // Number() != 0 keeps a reward with a zero target from counting as reached before any
+        // progress.
+        return (Number() != 0 && Number() >= TotalNumber()) || IsGrabbed;
     }
 
     /// <summary>
-    /// Target gold balance; progress reads the current balance, so spending gold lowers it again.
+    /// Ratio of progress to target, e.g. 3 of 10 gives 0.3; a zero target gives 0 instead of
+    /// dividing by zero. Not capped at 1.
     /// </summary>
-    public int GoldNumber = 5000;
-
-    public override int TotalNumber()
+    public float Progress() 
     {
-        return GoldNumber;
+        if (TotalNumber() == 0) return 0;
+        return (float)Number() / (float)TotalNumber();
     }
 
-    public override int Number()
+    public virtual void FormatText(Text Text, string Replacer)
     {
-        return Singleton<Player>.Instance.Gold;
-    }
-}
-
-[CreateAssetMenuAttribute(fileName = "RewardZombieFamily", menuName = "Rewards/Zombie Family")]
-public class PlayerRewardZombieFamily : PlayerReward
-{
-	public PlayerRewardZombieFamily()
-	{
-		RewardType = PlayerRewardType.ZombieFamily;
-		IsSnowNumber = false;
-		IsProgress = true;
-		FirstRewardCoins = 100;
-		PlaceForShowing = ShowPlace.MainMenu;
+        Text.text = Text.text.Replace("{number}", Number().ToString());
+        Text.text = Text.text.Replace("{total}", TotalNumber().ToString());
     }
 
     /// <summary>
-    /// Zero by default, so the asset must set a target before progress toward it means anything.
+    /// Marks the reward grabbed and pays FirstRewardCoins.
     /// </summary>
-    public int ZombiesOpenedNumber = 0;
+    public virtual void Grabe()
+    {
+        IsGrabbed = true;
+        Singleton<Player>.Instance.AddGold(FirstRewardCoins, true);
+    }
 
-	public override int Number()
-	{
-		return Singleton<GameManager>.Instance.Config.GameSettings.NumberOpenedCharacters();
-	}
+    public enum ShowPlace
+    {
+        AnyWhere,
+        MainMenu,
+        EndScreen,
+        InBattle,
+        InDucks,
+        InChest
+    }
 
-	public override int TotalNumber()
-	{
-		return ZombiesOpenedNumber;
-	}
+    public enum PlayerRewardType
+    {
+        Win,
+        Headshot,
+        Fatality,
+        ShotSpree,
+        TryHard,
+        Characters,
+        WinStreak,
+        DuckHunter,
+        Gladiator,
+        ZombieFamily,
+        BountyHunter,
+        GoldCollector,
+		Bullseye
+    }
 }
