@@ -89,7 +89,7 @@ public abstract class PlayerReward : ScriptableObject
     /// <summary>
     /// Marks the reward grabbed and pays FirstRewardCoins.
     /// </summary>
-    public virtual void Grabe()
+    public virtual void Grab()
     {
         IsGrabbed = true;
         Singleton<Player>.Instance.AddGold(FirstRewardCoins, true);

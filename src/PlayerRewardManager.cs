@@ -334,7 +334,7 @@ public class PlayerRewardManager : Singleton<PlayerRewardManager>
                                     isFindShower = true;
                                     // Marking the reward grabbed keeps GetNextNotGrabbedReward
                                     // from returning it again.
-                                    CurrentReachedReward.Grabe();
+                                    CurrentReachedReward.Grab();
                                     break;
                                 }
                             }
