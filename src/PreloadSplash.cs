@@ -16,7 +16,7 @@ public class PreloadSplash : MonoBehaviour {
     private int _retries = 2;
 
     int _requestTimeout = 5;
-    float _reqestAbortTimeout = 8f;
+    float _requestAbortTimeout = 8f;
 
     #region RemoteHost
     string _gameConfigHost = "https://config.example/";
@@ -43,7 +43,7 @@ public class PreloadSplash : MonoBehaviour {
         Invoke("UpdateGameConfig", 1f);
         Invoke("TryLoadMenu", 5f);
         // After 8 seconds a pending request is abandoned and counted as done so the menu can load.
-        Invoke("AbortRequests", _reqestAbortTimeout);
+        Invoke("AbortRequests", _requestAbortTimeout);
 	}
 
     private void AbortRequests()

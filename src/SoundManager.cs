@@ -104,7 +104,7 @@ public class SoundManager : Singleton<SoundManager>
     /// <summary>
     /// Never passes a pitch range, so these effects play at pitch 1. None plays nothing.
     /// </summary>
-    public void PlayEffect(Effects effect_type, float volumeSlace = 1f, float wait_time = 0)
+    public void PlayEffect(Effects effect_type, float volumeScale = 1f, float wait_time = 0)
     {
         AudioClip sound = null;
         AudioClip looping_sound = null;
@@ -145,21 +145,21 @@ public class SoundManager : Singleton<SoundManager>
 
         if (wait_time > 0)
         {
-            StartCoroutine(WaitAndPlay(sound, looping_sound, volumeSlace, wait_time));
+            StartCoroutine(WaitAndPlay(sound, looping_sound, volumeScale, wait_time));
         }
         else
         {
-            PlaySound(sound, looping_sound, volumeSlace);
+            PlaySound(sound, looping_sound, volumeScale);
         }
     }
 
-    public IEnumerator WaitAndPlay(AudioClip sound, AudioClip looping_sound, float volume_slace = 1f, float wait_time = 0, float pitch_from = 0f, float pitch_to = 0f)
+    public IEnumerator WaitAndPlay(AudioClip sound, AudioClip looping_sound, float volume_scale = 1f, float wait_time = 0, float pitch_from = 0f, float pitch_to = 0f)
     {
         if (wait_time > 0)
         {
             yield return new WaitForSeconds(wait_time);
         }
-        PlaySound(sound, looping_sound, volume_slace, pitch_from, pitch_to);
+        PlaySound(sound, looping_sound, volume_scale, pitch_from, pitch_to);
 
         yield return null;
     }
@@ -175,7 +175,7 @@ public class SoundManager : Singleton<SoundManager>
     /// <summary>
     /// Воспроизводит звук из списка.
     /// </summary>
-    public void PlayEffect(AudioClip[] sounds, float volume_slace = 1f, float wait_time = 0, float pitchFrom = 0f, float pitchTo = 0f)
+    public void PlayEffect(AudioClip[] sounds, float volume_scale = 1f, float wait_time = 0, float pitchFrom = 0f, float pitchTo = 0f)
     {
         if (_audioSource != null && sounds != null && sounds.Length > 0)
         {
@@ -183,11 +183,11 @@ public class SoundManager : Singleton<SoundManager>
             AudioClip sound = sounds[UnityEngine.Random.Range(0, sounds.Length)];
             if (wait_time > 0)
             {
-                StartCoroutine(WaitAndPlay(sound, null, volume_slace, wait_time, pitchFrom, pitchTo));
+                StartCoroutine(WaitAndPlay(sound, null, volume_scale, wait_time, pitchFrom, pitchTo));
             }
             else
             {
-                PlaySound(sound, null, volume_slace, pitchFrom, pitchTo);
+                PlaySound(sound, null, volume_scale, pitchFrom, pitchTo);
             }
         }
     }
@@ -195,14 +195,14 @@ public class SoundManager : Singleton<SoundManager>
     /// <summary>
     /// Воспроизводит звуковой эффект. Если есть задержка в воспроизведении - используется метод WaitAndPlay
     /// </summary>
-    public void PlayEffect(AudioClip sound, float volumeSlace = 1f, float wait_time = 0, float pitchFrom = 0f, float pitchTo = 0f)
+    public void PlayEffect(AudioClip sound, float volumeScale = 1f, float wait_time = 0, float pitchFrom = 0f, float pitchTo = 0f)
     {
         if (sound != null)
         {
             // Wraps the single clip so it goes through the same delay and pitch path as the array
             // version.
             AudioClip[] _sounds = { sound };
-            PlayEffect(_sounds, volumeSlace, wait_time, pitchFrom, pitchTo);
+            PlayEffect(_sounds, volumeScale, wait_time, pitchFrom, pitchTo);
         }
     }
 

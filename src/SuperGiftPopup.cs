@@ -158,13 +158,13 @@ public class SuperGiftPopup : MonoBehaviour
 
     private SupperGiftParams GetAnalyticsEvent()
     {
-        var currrentGift = GetCurrentGift();
+        var currentGift = GetCurrentGift();
 
         return new SupperGiftParams()
         {
             Step = StepNumber,
-            Type = currrentGift.Data.Type(),
-            Description = currrentGift.Data.Description()
+            Type = currentGift.Data.Type(),
+            Description = currentGift.Data.Description()
         };
     }
 
