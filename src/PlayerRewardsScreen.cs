@@ -68,12 +68,12 @@ public class PlayerRewardsScreen : SimpleMenu<PlayerRewardsScreen>
         {
             GameObject rewardUI = Instantiate(RewardTemplate, Vector3.zero, Quaternion.identity, RewardsContextContainer.transform);
 
-            PlayerRewardTemplate PUI = rewardUI.GetComponent<PlayerRewardTemplate>();
+            PlayerRewardTemplate rewardTemplate = rewardUI.GetComponent<PlayerRewardTemplate>();
 
-            if (PUI != null)
+            if (rewardTemplate != null)
             {
-                PUI.Reward = reward;
-                PUI.UpdateRewardInfo();
+                rewardTemplate.Reward = reward;
+                rewardTemplate.UpdateRewardInfo();
             }
         });
     }

@@ -17,11 +17,11 @@ public class PowerClicker : MonoBehaviour
 	{
 		if (_aimController.AimPosition.magnitude > _aimController.MinPower)
 		{
-			int v = Mathf.CeilToInt(100 * Mathf.Clamp01(_aimController.AimPosition.magnitude / _aimController.MaxPower) / 5);
+			int step = Mathf.CeilToInt(100 * Mathf.Clamp01(_aimController.AimPosition.magnitude / _aimController.MaxPower) / 5);
 
-			if (lastValue != v)
+			if (lastValue != step)
 			{
-				lastValue = v;
+				lastValue = step;
 			}
 		}
 	}

@@ -194,10 +194,10 @@ public class GameConfigUpdate {
 		var charactersUpdateList = new List<CharacterData>();
 		// Only characters named in the update remain in the list, in the update's order; local
 		// characters not named are removed and unknown names are skipped.
-		foreach (var up in Characters) {
+		foreach (var characterUpdate in Characters) {
 			CharacterData data = null;
 			foreach (var character in oldCharacters) {
-				if (character.Name == up.Name) {
+				if (character.Name == characterUpdate.Name) {
 					data = character;
 					break;
 				}
@@ -205,10 +205,10 @@ public class GameConfigUpdate {
 			if (data == null) {
 				continue;
 			}
-			data.OpenType = (CharacterOpenType)up.OpenType;
-			data.CanBeBoughtWithMoney = up.CanBeBoughtWithMoney;
-			data.GoldValue = up.GoldValue;
-			data.OpenTypeValue = up.OpenTypeValue;
+			data.OpenType = (CharacterOpenType)characterUpdate.OpenType;
+			data.CanBeBoughtWithMoney = characterUpdate.CanBeBoughtWithMoney;
+			data.GoldValue = characterUpdate.GoldValue;
+			data.OpenTypeValue = characterUpdate.OpenTypeValue;
 			if (data != null) {
 				charactersUpdateList.Add(data);
 			}

@@ -24,12 +24,12 @@ public class Weight : MonoBehaviour
 
     void OnTriggerEnter2D(Collider2D other)
     {
-        var wizard = other.gameObject.GetComponentInParent<SpineController>();
+        var character = other.gameObject.GetComponentInParent<SpineController>();
         // _destroyed makes only the first character hit get crushed. Later triggers are ignored.
-        if (wizard != null && !_destroyed)
+        if (character != null && !_destroyed)
         {
             _destroyed = true;
-            _character = wizard.gameObject;
+            _character = character.gameObject;
             // Destruction is delayed by 0.1 seconds so the weight is visibly on the character when
             // it splats.
             Invoke("DestroyCharacter", 0.1f);
