@@ -157,8 +157,7 @@ public class IAPShopItem
         get
         {
 
-            String FormatedPriceValue = GameManager.GetProductLocalizedString(Name);
-            return FormatedPriceValue;
+            return GameManager.GetProductLocalizedString(Name);
         }
     }
 

@@ -63,9 +63,8 @@ public class SubscriptionPopup : MonoBehaviour
                 CharacterGO.transform.Rotate(0f, 180f, 0f);
 
                 ShowcaseAnimator.SetBool("IsShow", true);
-                float ShowcaseRotation = ShowcaseTimeout;
 
-                yield return new WaitForSeconds(ShowcaseRotation - ShowcaseDelay);
+                yield return new WaitForSeconds(ShowcaseTimeout - ShowcaseDelay);
 
                 ShowcaseAnimator.SetBool("IsShow", false);
                 yield return new WaitForSeconds(ShowcaseDelay);
