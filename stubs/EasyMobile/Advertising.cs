@@ -100,7 +100,5 @@ namespace EasyMobile
             Debug.Log("Advertising: hide banner");
             EasyMobileRuntime.Current.BannerShown = false;
         }
-
-        /// <summary>Stand-in state for tests: whether a banner is showing.</summary>
     }
 }

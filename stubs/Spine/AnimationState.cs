@@ -81,8 +81,7 @@ namespace Spine
             {
                 var entry = _tracks[i];
                 if (entry == null) continue;
-                float dt = delta * entry.TimeScale;
-                if (!Advance(entry, dt)) continue;
+                if (!Advance(entry, delta * entry.TimeScale)) continue;
                 var next = entry.Next;
                 if (next != null && entry.TrackTime >= next.Delay) Replace(i, next);
             }

@@ -157,8 +157,7 @@ namespace Spine
                         {
                             var eventName = e.GetProperty("name").GetString();
                             if (!eventData.TryGetValue(eventName, out var ed)) eventData[eventName] = ed = new EventData(eventName);
-                            var ev = new Event(Number(e, "time"), ed);
-                            animation.Events.Add(ev);
+                            animation.Events.Add(new Event(Number(e, "time"), ed));
                         }
                     animation.Events = animation.Events.OrderBy(x => x.Time).ToList();
                     data._animations[animation.Name] = animation;

@@ -39,8 +39,7 @@ namespace UnityEngine
         static void Write(LogType type, string text)
         {
             string prefix = type switch { LogType.Warning => "Warning: ", LogType.Error => "Error: ", LogType.Exception => "Exception: ", _ => "" };
-            string line = (prefix + text).Replace("\r", "").Replace("\n", " | ");
-            Output.WriteLine(line);
+            Output.WriteLine((prefix + text).Replace("\r", "").Replace("\n", " | "));
             Output.Flush();
             Application.RaiseLog(text, type);
         }

@@ -126,8 +126,7 @@ namespace UnityEngine
         {
             this.name = name;
             _asset = Engine.BuildingAsset;
-            var t = new Transform();
-            Attach(t);
+            Attach(new Transform());
             if (!_asset) Engine.Register(this);
             foreach (var c in components) AddComponent(c);
         }

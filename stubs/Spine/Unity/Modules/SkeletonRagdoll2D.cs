@@ -102,9 +102,9 @@ namespace Spine.Unity.Modules
         public void SetSkeletonPosition(Vector3 position)
         {
             if (_root == null) { transform.position = position; return; }
-            var bodies = _root.transform.position;
+            var bodiesPosition = _root.transform.position;
             transform.position = position;
-            _root.transform.position = bodies;
+            _root.transform.position = bodiesPosition;
         }
 
         public void Remove()
