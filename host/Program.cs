@@ -65,11 +65,11 @@ namespace Host
         /// <summary>Clicks the Button on the named active object ("Name#n": the n-th of that name, in the order `show` prints them) (or sets its Dropdown or InputField to the value), or calls a public handler on the active instance of a component.</summary>
         public static string Tap(string target, string arg)
         {
-            var name = target.Split('#');
-            int nth = name.Length > 1 ? int.Parse(name[1]) - 1 : 0;
+            var nameParts = target.Split('#');
+            int nth = nameParts.Length > 1 ? int.Parse(nameParts[1]) - 1 : 0;
             int dot = target.LastIndexOf('.');
             // With a value, a dropdown on the named object takes the option of that text, an input field takes the text.
-            var dropdown = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Dropdown>()).Where(d => d.name == name[0]).ElementAtOrDefault(nth);
+            var dropdown = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Dropdown>()).Where(d => d.name == nameParts[0]).ElementAtOrDefault(nth);
             if (dropdown != null && arg != null)
             {
                 int i = dropdown.options.FindIndex(o => o.text == arg);
@@ -77,17 +77,16 @@ namespace Host
                 dropdown.value = i;
                 return "chose " + arg;
             }
-            var input = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<InputField>()).Where(f => f.name == name[0]).ElementAtOrDefault(nth);
+            var input = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<InputField>()).Where(f => f.name == nameParts[0]).ElementAtOrDefault(nth);
             if (input != null && arg != null) { input.text = arg; return "typed " + arg; }
-            var button = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Button>()).Where(b => b.name == name[0]).ElementAtOrDefault(nth);
+            var button = Engine.RootObjects().SelectMany(r => r.GetComponentsInChildren<Button>()).Where(b => b.name == nameParts[0]).ElementAtOrDefault(nth);
             if (button != null) return button.Press() ? "tapped " + target : target + " is not interactable";
             if (dot < 0) return "no active button " + target;
             var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(target.Substring(0, dot))).FirstOrDefault(t => t != null);
             var component = type == null ? null : Object.FindObjectOfType(type);
             var method = type?.GetMethods().FirstOrDefault(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == (arg == null ? 0 : 1));
             if (component == null || method == null) return "no active " + target;
-            object[] args = arg == null ? null : new[] { Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
-            Engine.SendMessage(component, method.Name, args?[0]);
+            Engine.SendMessage(component, method.Name, arg == null ? null : Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture));
             return "called " + target;
         }
 
