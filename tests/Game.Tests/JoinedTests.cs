@@ -5,7 +5,6 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The files of other versions that the program joins where it already has a place for them.</summary>
     public class JoinedTests : GameTest
     {
         [Fact]

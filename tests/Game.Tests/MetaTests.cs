@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 8: bonus slot, chests, daily gift, daily missions, achievements, super gift.</summary>
+    /// <summary>Bonus slot, chests, daily gift, daily missions, achievements, super gift.</summary>
     public class MetaTests : GameTest
     {
         /// <summary>Boots into the main menu of a player past the tutorial, with the given saved state.</summary>

@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    /// <summary>Issue 9: shop, purchases, no-ads, deals, VIP, ads, restore, notifications, analytics.</summary>
+    /// <summary>Shop, purchases, no-ads, deals, VIP, ads, restore, notifications, analytics.</summary>
     public class ShopTests : GameTest
     {
         // A returning player (tutorial and first session done, 5 matches) on the main menu.
