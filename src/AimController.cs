@@ -57,7 +57,7 @@ public class AimController : MonoBehaviour
     float _tutorialPower;
     public float TutorialPower { get { return _tutorialPower; } }
     float _tutorialAngle;
-    public float TutotialAngle { get { return _tutorialAngle; } }
+    public float TutorialAngle { get { return _tutorialAngle; } }
 
     public Trajectory TutorialTrajectory;
 
@@ -88,10 +88,8 @@ public class AimController : MonoBehaviour
         // Scales screen pixels so the longer screen side spans 8 units, keeping drag length
         // independent of resolution. On a 1280x720 screen a 640-pixel drag becomes 4 units.
         float max = Screen.width > Screen.height ? Screen.width : Screen.height;
-        float bh = 8;
-        var result = new Vector3(bh * pos.x / max, bh * pos.y / max, pos.z);
-
-        return result;
+        float gridSize = 8;
+        return new Vector3(gridSize * pos.x / max, gridSize * pos.y / max, pos.z);
     }
 
     /// <summary>
@@ -335,9 +333,7 @@ public class AimController : MonoBehaviour
 
         CheckBestShot();
 
-        bool touch = GetTouch();
-
-        if (!touch)
+        if (!GetTouch())
             return;
         
 
@@ -419,13 +415,13 @@ public class AimController : MonoBehaviour
 
     void PositionPowerMeter(float angle)
     {
-        var r = 2 * _camera.orthographicSize;
+        var viewHeight = 2 * _camera.orthographicSize;
 
         // Assumes a 1280x720 reference canvas; the offset is converted from world units to canvas
         // units relative to the camera.
         var screenCenter = new Vector2(640, 360);
-        var wcd = CurrentCharacter.SpineController.transform.position - _camera.transform.position + new Vector3(0,1.5f,0);
-        var worldCenter = new Vector2(screenCenter.x * wcd.x / (r * _camera.aspect), screenCenter.y * wcd.y / r);
+        var characterOffset = CurrentCharacter.SpineController.transform.position - _camera.transform.position + new Vector3(0,1.5f,0);
+        var worldCenter = new Vector2(screenCenter.x * characterOffset.x / (viewHeight * _camera.aspect), screenCenter.y * characterOffset.y / viewHeight);
 
         AimPanel.gameObject.SetActive(true);
         // The panel sits opposite the aim direction, with its distance scaled by the square root
@@ -504,7 +500,7 @@ public class AimController : MonoBehaviour
 
         // Runs the incremental search to completion, one angle per call, until a shot is found or
         // the angle reaches 0.
-        while (BestShot == Vector3.zero && TutotialAngle > 0)
+        while (BestShot == Vector3.zero && TutorialAngle > 0)
         {
             FindBestShot();
         }

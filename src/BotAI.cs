@@ -22,9 +22,9 @@ public class BotAI : MonoBehaviour
 
     #region Members
 
-    Character _char;
-    BattleManager _bm;
-    AimController _aim;
+    Character _character;
+    BattleManager _battleManager;
+    AimController _aimController;
     
     BotState State = BotState.Idle;
 
@@ -59,9 +59,9 @@ public class BotAI : MonoBehaviour
 
     private void Start()
     {
-        _char = GetComponent<Character>();
-        _bm = _char.BattleManager;
-        _aim = _bm.AimController;
+        _character = GetComponent<Character>();
+        _battleManager = _character.BattleManager;
+        _aimController = _battleManager.AimController;
 
         // SmartBot always plays at full difficulty, which removes the random angle error.
         if (Singleton<GameManager>.Instance.SmartBot)
@@ -96,7 +96,7 @@ public class BotAI : MonoBehaviour
     
     public void StartTurn()
     {
-        EnemyPosition = _bm.OtherPlayer.transform.position + new Vector3(0, 1.2f, 0);
+        EnemyPosition = _battleManager.OtherPlayer.transform.position + new Vector3(0, 1.2f, 0);
         State = BotState.PreThink;
         CurrentAngle = StartAngle;
         
@@ -157,10 +157,10 @@ public class BotAI : MonoBehaviour
     Vector3 TestShot(float angle, float power)
     {
         Vector3 current = new Vector3();
-        Vector3 start_position = _char.SpineController.WeaponOrigin.position;
+        Vector3 start_position = _character.SpineController.WeaponOrigin.position;
         // Same force formula as the final Aim in Think, so the simulated arc matches the real
         // shot.
-        Vector3 start_force = _aim.ForceMult * Mathf.Lerp(_aim.MinPower, _aim.MaxPower, power * _aim.MaxDistance)
+        Vector3 start_force = _aimController.ForceMult * Mathf.Lerp(_aimController.MinPower, _aimController.MaxPower, power * _aimController.MaxDistance)
                               * new Vector3(Mathf.Sin(angle), Mathf.Cos(angle), 0);
 
         float max_time = 5;
@@ -232,7 +232,7 @@ public class BotAI : MonoBehaviour
                             CurrentAngle = CurrentAngle + 0.5f +
                                            Random.Range(DifficultyMinAngle * (1 - BotDifficulty),
                                                DifficultyMaxAngle * (1 - BotDifficulty));
-                            Aim = _aim.ForceMult * Mathf.Lerp(_aim.MinPower, _aim.MaxPower, BotPower * _aim.MaxDistance)
+                            Aim = _aimController.ForceMult * Mathf.Lerp(_aimController.MinPower, _aimController.MaxPower, BotPower * _aimController.MaxDistance)
                                   * new Vector3(Mathf.Sin(Mathf.Deg2Rad * CurrentAngle),
                                       Mathf.Cos(Mathf.Deg2Rad * CurrentAngle), 0);
                             float angle = Mathf.Rad2Deg * Mathf.Atan2(Aim.y, Aim.x);
@@ -267,7 +267,7 @@ public class BotAI : MonoBehaviour
                     t = _currentAimMotion.Evaluate(t);
                 }
                 CurrentAngle = Mathf.Rad2Deg * TargetAngle * t;
-                _char.SetAim(true, CurrentAngle - 90);
+                _character.SetAim(true, CurrentAngle - 90);
                 
                 if (Timer > AimTime)
                 {
@@ -278,8 +278,8 @@ public class BotAI : MonoBehaviour
                 break;
 
             case BotState.Finished:
-                _char.SetAim(true, Mathf.Rad2Deg * TargetAngle - 90);
-                _char.Fire(Aim);
+                _character.SetAim(true, Mathf.Rad2Deg * TargetAngle - 90);
+                _character.Fire(Aim);
                 State = BotState.Idle;
                 break;
         }
