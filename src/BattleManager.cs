@@ -123,7 +123,7 @@ public class BattleManager : MonoBehaviour
         // Touching Instance creates the GameManager; the retry 0.1s later then runs the real
         // setup. Until it does, the level, the players and ThrowInfo do not exist.
         if (!Singleton<GameManager>.InstanceCreated) {
-            var mg = Singleton<GameManager>.Instance;
+            var gameManager = Singleton<GameManager>.Instance;
             Invoke("InitGame", 0.1f);
             return;
         }
@@ -461,7 +461,7 @@ public class BattleManager : MonoBehaviour
 
     public void ShowTryFatalityAgain()
     {
-        BattleUI.ShowTryFatailtyAgain();
+        BattleUI.ShowTryFatalityAgain();
     }
 
     /// <summary>

@@ -24,19 +24,19 @@ public class BattleUI : MonoBehaviour
 
     public GameObject GameEvents;
 
-    BattleManager _bm;
+    BattleManager _battleManager;
 
     bool _inited = false;
 
     void Start() {
-        _bm = BattleManager.Instance;
+        _battleManager = BattleManager.Instance;
     }
 
     /// <summary>
-    /// Uses _bm, which Start assigns, so Init must run after Start.
+    /// Uses _battleManager, which Start assigns, so Init must run after Start.
     /// </summary>
     public void Init () {
-        PlayerAIcon.sprite = _bm.PlayerA._settings.GameIcon;
+        PlayerAIcon.sprite = _battleManager.PlayerA._settings.GameIcon;
         // A missing icon is hidden rather than shown empty.
         if(PlayerAIcon.sprite == null) {
             PlayerAIcon.gameObject.SetActive(false);
@@ -45,7 +45,7 @@ public class BattleUI : MonoBehaviour
         _playerAWidth = PlayerAHealth.sizeDelta.x;
 
 
-        PlayerBIcon.sprite = _bm.PlayerB._settings.GameIcon;
+        PlayerBIcon.sprite = _battleManager.PlayerB._settings.GameIcon;
         if (PlayerBIcon.sprite == null) {
             PlayerBIcon.gameObject.SetActive(false);
         }
@@ -67,7 +67,7 @@ public class BattleUI : MonoBehaviour
         _inited = true;
     }
 
-    public void ShowTryFatailtyAgain() {
+    public void ShowTryFatalityAgain() {
         TryFatalityAgainScreen.Show();
     }
 
@@ -91,8 +91,8 @@ public class BattleUI : MonoBehaviour
         // gives 75.
         if (_inited)
         {
-            PlayerAHealth.sizeDelta = new Vector2(_playerAWidth * _bm.PlayerA.Health / _bm.PlayerA.MaxHealth,PlayerAHealth.sizeDelta.y);
-            PlayerBHealth.sizeDelta = new Vector2(_playerBWidth * _bm.PlayerB.Health / _bm.PlayerB.MaxHealth, PlayerBHealth.sizeDelta.y);
+            PlayerAHealth.sizeDelta = new Vector2(_playerAWidth * _battleManager.PlayerA.Health / _battleManager.PlayerA.MaxHealth,PlayerAHealth.sizeDelta.y);
+            PlayerBHealth.sizeDelta = new Vector2(_playerBWidth * _battleManager.PlayerB.Health / _battleManager.PlayerB.MaxHealth, PlayerBHealth.sizeDelta.y);
         }
     }
 }

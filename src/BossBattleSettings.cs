@@ -37,8 +37,7 @@ public class BossBattleSettings: ScriptableObject
 
     public BossDifficultyData GetBossDifficultyData()
     {
-        var bossDifficultyData = bossBattleData.BossDifficultySettings;
-        return bossDifficultyData[BossBattleStatisticsManager.CurrentBossDifficultyID];
+        return bossBattleData.BossDifficultySettings[BossBattleStatisticsManager.CurrentBossDifficultyID];
     }
 
     /// <summary>

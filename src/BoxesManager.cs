@@ -92,9 +92,9 @@ public class BoxesManager : MonoBehaviour
 
 		// Slot 0 holds the player and slot 1 holds the boxes, so PlayersPositions needs at least
 		// two entries.
-		GameObject charObj1 = Instantiate (CharacterPrefab, Level.PlayersPositions[0], Quaternion.identity) as GameObject;
-		charObj1.name = "Player A";
-		Player = charObj1.GetComponent<Character> ();
+		GameObject playerObject = Instantiate (CharacterPrefab, Level.PlayersPositions[0], Quaternion.identity) as GameObject;
+		playerObject.name = "Player A";
+		Player = playerObject.GetComponent<Character> ();
 		Player.InitCharacter (config.PlayerA, false);
 
 		BoxesObject.transform.position = Level.PlayersPositions[1];

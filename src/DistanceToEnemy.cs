@@ -11,7 +11,7 @@ public class DistanceToEnemy : MonoBehaviour {
     public RectTransform DistancePanel;
 
     private Camera _camera;
-    private Transform _enemyHead;
+    private Transform _enemyWeaponOrigin;
 
     public float MaxPosition;
     public float MinPosition;
@@ -31,8 +31,8 @@ public class DistanceToEnemy : MonoBehaviour {
     private void FixedUpdate() {
         // PlayerB may not exist yet when this starts, so the lookup is retried every physics step
         // until it is found.
-        if (_enemyHead == null && BattleManager.Instance.PlayerB != null) {
-            _enemyHead = BattleManager.Instance.PlayerB.SpineController.WeaponOrigin;
+        if (_enemyWeaponOrigin == null && BattleManager.Instance.PlayerB != null) {
+            _enemyWeaponOrigin = BattleManager.Instance.PlayerB.SpineController.WeaponOrigin;
             EnemyIcon.sprite = BattleManager.Instance.PlayerB._settings.Icon;
             // Without an icon sprite the image would draw as a blank box, so it is hidden.
             if (EnemyIcon.sprite == null) EnemyIcon.gameObject.SetActive(false);
@@ -71,10 +71,10 @@ public class DistanceToEnemy : MonoBehaviour {
     private void Update() {
         CheckForVisibility();
 
-        if (_enemyHead != null) {
+        if (_enemyWeaponOrigin != null) {
             // The distance uses only X and Y and ignores camera depth.
-            float distance = (new Vector2(_camera.transform.position.x, _camera.transform.position.y) - new Vector2(_enemyHead.transform.position.x, _enemyHead.transform.position.y)).magnitude;
-            float delta = _enemyHead.transform.position.y - _camera.transform.position.y;
+            float distance = (new Vector2(_camera.transform.position.x, _camera.transform.position.y) - new Vector2(_enemyWeaponOrigin.transform.position.x, _enemyWeaponOrigin.transform.position.y)).magnitude;
+            float delta = _enemyWeaponOrigin.transform.position.y - _camera.transform.position.y;
             // Converts the world-space height difference into panel units. The full visible height
             // (2 * orthographicSize) maps to 360. For example, with orthographicSize 5 a
             // difference of 2.5 gives 90.
@@ -85,7 +85,7 @@ public class DistanceToEnemy : MonoBehaviour {
             // is never shown while the enemy is on screen.
             if (BattleManager.Instance.ShowDistanceToEnemy && distance > _camera.aspect * _camera.orthographicSize + 1f) {
                 // Shown only when the enemy is more than two units to the right of the camera.
-                if (_camera.transform.position.x < _enemyHead.transform.position.x - 2f) {
+                if (_camera.transform.position.x < _enemyWeaponOrigin.transform.position.x - 2f) {
                     DistanceText.text = string.Format(_format, distance);
                     DistancePanel.gameObject.SetActive(true);
                 } else {
