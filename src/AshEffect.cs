@@ -7,9 +7,9 @@ public class AshEffect: MonoBehaviour
     /// Mirrors the effect around the Y axis when the character stands on the left, so it faces the
     /// same way as that character.
     /// </summary>
-    public void Activate(SpineController _spine)
+    public void Activate(SpineController spine)
     {
-        if (_spine.Character.IsLeft)
+        if (spine.Character.IsLeft)
         {
             transform.rotation = Quaternion.Euler(0, 180, 0); 
         }

@@ -12,11 +12,11 @@ public class BurnEffect : MonoBehaviour
 	/// Emits particles from a mesh built continuously from the character's colliders, so the burn
 	/// follows the pose.
 	/// </summary>
-	public void Activate(SpineController _spine)
+	public void Activate(SpineController spine)
 	{
 		ParticleSystem.ShapeModule shape = _particles.shape;
 		shape.enabled = true;
-		MeshFromColliders meshBuilder = _spine.GetComponentInChildren<MeshFromColliders>();
+		MeshFromColliders meshBuilder = spine.GetComponentInChildren<MeshFromColliders>();
 		meshBuilder.BuildMeshContiniously = true;
 		shape.meshRenderer = meshBuilder.GetComponent<MeshRenderer>();
 		_particles.Play();

@@ -110,11 +110,10 @@ public class Character : MonoBehaviour
         var effect = (sticked? _settings.StickEffect : _settings.HitEffect);
         if (effect == null) return;
         
-        var hit_position = collision.contacts[0];
+        var contact = collision.contacts[0];
 
-        var obj = GameObject.Instantiate(effect, hit_position.point, Quaternion.identity, collision.gameObject.transform);
-        var e = obj.GetComponent<Effect>();
-        e.Fire();
+        var obj = GameObject.Instantiate(effect, contact.point, Quaternion.identity, collision.gameObject.transform);
+        obj.GetComponent<Effect>().Fire();
     }
     
     public void FinishGreeting()
@@ -215,21 +214,21 @@ public class Character : MonoBehaviour
     public void Hit(Vector3 hitPosition, CharacterData attacker, WeaponData weapon, bool from_bot = true)
     {
         // Splash falls off with distance from this character's origin, not from the hit collider.
-        float c = weapon.GetSplashDamage((transform.position - hitPosition).magnitude);
+        float damage = weapon.GetSplashDamage((transform.position - hitPosition).magnitude);
         if (from_bot)
         {
             var match = Singleton<GameManager>.Instance.Config.BattleMatchesSettings.GetCurrentMatch();
             if (match.Bot.SplashDamageRate > 0.0f)
             {
                 // A positive bot rate replaces the computed splash amount with a flat value.
-                c = match.Bot.SplashDamageRate;
+                damage = match.Bot.SplashDamageRate;
             }
         }
         
         Debug.Log("Hit Target with splash damage");
 
         // Clamped at 0, whereas a direct hit clamps at -1.
-        Health = Mathf.Clamp(Health - Mathf.CeilToInt(c), 0, MaxHealth);
+        Health = Mathf.Clamp(Health - Mathf.CeilToInt(damage), 0, MaxHealth);
 
         if (Health <= 0)
         {
@@ -242,8 +241,8 @@ public class Character : MonoBehaviour
         if(!from_bot)
         {
             Singleton<StatisticsManager>.Instance.SplashDamageCount++;
-            Singleton<StatisticsManager>.Instance.TotalDamageApplied += c;
-            BattleManager.RegisterHit(c, false, hitPosition);
+            Singleton<StatisticsManager>.Instance.TotalDamageApplied += damage;
+            BattleManager.RegisterHit(damage, false, hitPosition);
         }
     }
 
@@ -263,20 +262,20 @@ public class Character : MonoBehaviour
         var velocity = collision.relativeVelocity;
 
 
-        float c = weapon.GetContactDamage(velocity.magnitude, bounces);
+        float damage = weapon.GetContactDamage(velocity.magnitude, bounces);
         var match = Singleton<GameManager>.Instance.MatchConfig;
         if (from_bot && match.Bot.DamageRate > 0)
-            c =  match.Bot.DamageRate;
+            damage =  match.Bot.DamageRate;
         if (is_headshot)
         {
             Singleton<SoundManager>.Instance.PlayEffect(Singleton<GameManager>.Instance.Config.GameSettings.HeadshotSound);
             SpineController.AddDamageMask(hit_pos, Mathf.Clamp01(velocity.magnitude / 30) / 3);
             // A headshot replaces the contact damage computed above, including any bot DamageRate
             // override.
-            c = weapon.GetHeadshotDamage(velocity.magnitude);
+            damage = weapon.GetHeadshotDamage(velocity.magnitude);
             if (from_bot && match.Bot.HeadshotDamageRate > 0)
-                c = match.Bot.HeadshotDamageRate;
-            Debug.LogFormat("Hit Target Headshot. Velocity: {0}. Damage: {1}", velocity.magnitude, c);
+                damage = match.Bot.HeadshotDamageRate;
+            Debug.LogFormat("Hit Target Headshot. Velocity: {0}. Damage: {1}", velocity.magnitude, damage);
             if (!from_bot)
             {
                 Singleton<PlayerRewardManager>.Instance.IncHeadshotNumber();
@@ -285,7 +284,7 @@ public class Character : MonoBehaviour
         }
         else
         {
-            Debug.LogFormat("Hit Target. Velocity: {0}. Damage: {1}", velocity.magnitude, c);
+            Debug.LogFormat("Hit Target. Velocity: {0}. Damage: {1}", velocity.magnitude, damage);
             SpineController.AddDamageMask(hit_pos, Mathf.Clamp01(velocity.magnitude / 50) / 3);
             if (!from_bot)
                 Singleton<StatisticsManager>.Instance.BodyshotsCount++;
@@ -294,21 +293,21 @@ public class Character : MonoBehaviour
         // Bot hits in the tutorial do 1 to 5 random damage regardless of weapon.
         if ((from_bot && Singleton<BattleConfiguration>.Instance.IsTutorial))
         {
-            c = UnityEngine.Random.Range(1f, 5f);
+            damage = UnityEngine.Random.Range(1f, 5f);
         }
 
         // Damage is rounded up, so any hit above 0 removes at least 1 health.
-        Health = Mathf.Clamp(Health -  Mathf.CeilToInt(c), -1, MaxHealth);
+        Health = Mathf.Clamp(Health -  Mathf.CeilToInt(damage), -1, MaxHealth);
         Singleton<SoundManager>.Instance.PlayEffect(Health > 0 ? _settings.HurtSound : _settings.DeathSound);
         
         if (!from_bot)
         {
-            Singleton<StatisticsManager>.Instance.TotalDamageApplied += c;
+            Singleton<StatisticsManager>.Instance.TotalDamageApplied += damage;
         }
 
         if (!from_bot)
         {
-            BattleManager.RegisterHit(c, is_headshot, hit_pos);
+            BattleManager.RegisterHit(damage, is_headshot, hit_pos);
             if (IsFirstShot)
             {
                 Singleton<PlayerRewardManager>.Instance.IncBullseyeNumber();

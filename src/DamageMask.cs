@@ -18,7 +18,7 @@ public class DamageMask : MonoBehaviour
 		Enable();
 	}
 
-	public void Enable(float set = 1f)
+	public void Enable(float amount = 1f)
 	{
 		Debug.LogFormat("Enabling mask for {0}", transform.parent.name);
 		gameObject.SetActive(true);
@@ -27,7 +27,7 @@ public class DamageMask : MonoBehaviour
 		_reveal = 0;
 		// Amounts add up across calls, clamped to 0..1 each time. For example, Enable(0.5) called
 		// twice reaches a target of 1. Each call restarts the growth from 0.
-		_revealSet += Mathf.Clamp01(set);
+		_revealSet += Mathf.Clamp01(amount);
 	}
 	
 	void Update () 

@@ -13,7 +13,7 @@ public class DuckEnemy : MonoBehaviour
     private float _sineOffset;
     private float _screenWidth;
 
-    private DucksManager _dm;
+    private DucksManager _ducksManager;
 
     // Use this for initialization
     void Start()
@@ -30,7 +30,7 @@ public class DuckEnemy : MonoBehaviour
         float offset = 2f;
         _screenWidth = Camera.main.aspect * Camera.main.orthographicSize + offset;
 
-        _dm = manager;
+        _ducksManager = manager;
 
         // Random.Range with ints excludes the upper bound, so this yields 0 or 1, mapped to -1 or
         // +1.
@@ -60,15 +60,15 @@ public class DuckEnemy : MonoBehaviour
     /// </summary>
     private void Kill(bool by_player)
     {
-        if (_dm != null)
+        if (_ducksManager != null)
         {
             if (by_player)
             {
-                _dm.AddKill(Config, transform.position);
+                _ducksManager.AddKill(Config, transform.position);
             }
-            _dm.RemoveEnemy();
+            _ducksManager.RemoveEnemy();
             // Destroy waits for the end of the frame; a second hit before then counts nothing.
-            _dm = null;
+            _ducksManager = null;
         }
 
         Destroy(gameObject);
@@ -77,7 +77,7 @@ public class DuckEnemy : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (_dm != null && _dm.GamePaused)
+        if (_ducksManager != null && _ducksManager.GamePaused)
             return;
 
         transform.position += new Vector3(Direction * _speed * Time.deltaTime, 0, 0);

@@ -16,7 +16,7 @@ public class DucksManager : MonoBehaviour
 
     public static int GoldCollected = 0;
 
-    BattleConfiguration _bc;
+    BattleConfiguration _battleConfiguration;
     public Level Level;
     public GameObject CharacterPrefab;
     public BattleEndScreen EndScreen;
@@ -84,9 +84,9 @@ public class DucksManager : MonoBehaviour
         // Ducks spawn and the player can shoot only after a 1.8s intro.
         Invoke("StartActivity", 1.8f);
 
-        SecondsLeft = Mathf.RoundToInt(_bc.Ducks.StartTime);
+        SecondsLeft = Mathf.RoundToInt(_battleConfiguration.Ducks.StartTime);
         Score = 0;
-        SpeedMultiplier = _bc.Ducks.StartSpeed;
+        SpeedMultiplier = _battleConfiguration.Ducks.StartSpeed;
         SecondChanceGiven = false;
 
         GamePaused = false;
@@ -100,14 +100,14 @@ public class DucksManager : MonoBehaviour
 
     public void StartWave()
     {
-        SpawnTimer = Random.Range(_bc.Ducks.LoopEnemiesDelay.x, _bc.Ducks.LoopEnemiesDelay.y);
-        LoopTimer = _bc.Ducks.LoopTime;
+        SpawnTimer = Random.Range(_battleConfiguration.Ducks.LoopEnemiesDelay.x, _battleConfiguration.Ducks.LoopEnemiesDelay.y);
+        LoopTimer = _battleConfiguration.Ducks.LoopTime;
         EnemiesSpawned = 0;
         EnemiesVisible = 0;
         SpawnEnabled = true;
         WaitingForEnd = false;
 
-        BonusesLeft = Mathf.RoundToInt(Random.Range(_bc.Ducks.BonusesPerLoop.x, _bc.Ducks.BonusesPerLoop.y));
+        BonusesLeft = Mathf.RoundToInt(Random.Range(_battleConfiguration.Ducks.BonusesPerLoop.x, _battleConfiguration.Ducks.BonusesPerLoop.y));
 
         WaveNumber++;
     }
@@ -124,12 +124,12 @@ public class DucksManager : MonoBehaviour
         if (BonusesLeft > 0 && EnemiesSpawned > 3 && UnityEngine.Random.Range(0f, 1f) > 0.8f)
         {
             BonusesLeft--;
-            enemyConfig = _bc.Ducks.Bonuses[Random.Range(0, _bc.Ducks.Bonuses.Count)];
+            enemyConfig = _battleConfiguration.Ducks.Bonuses[Random.Range(0, _battleConfiguration.Ducks.Bonuses.Count)];
         }
         else
         {
             float prob = 0;
-            foreach (var enemy in _bc.Ducks.Enemies)
+            foreach (var enemy in _battleConfiguration.Ducks.Enemies)
             {
                 prob += enemy.Probability;
             }
@@ -137,7 +137,7 @@ public class DucksManager : MonoBehaviour
             // selects the first. A zero total leaves enemyConfig null, and Instantiate then fails.
             float pick = UnityEngine.Random.Range(0f, prob);
             prob = 0;
-            foreach (var enemy in _bc.Ducks.Enemies)
+            foreach (var enemy in _battleConfiguration.Ducks.Enemies)
             {
                 prob += enemy.Probability;
                 if (pick < prob)
@@ -155,13 +155,13 @@ public class DucksManager : MonoBehaviour
 
         // Once MaxPrefabs have spawned, the wave waits in Update for every visible duck to be
         // gone.
-        if (EnemiesSpawned >= _bc.Ducks.MaxPrefabs)
+        if (EnemiesSpawned >= _battleConfiguration.Ducks.MaxPrefabs)
         {
             SpawnEnabled = false;
             WaitingForEnd = true;
         }
 
-        SpawnTimer = Random.Range(_bc.Ducks.LoopEnemiesDelay.x, _bc.Ducks.LoopEnemiesDelay.y);
+        SpawnTimer = Random.Range(_battleConfiguration.Ducks.LoopEnemiesDelay.x, _battleConfiguration.Ducks.LoopEnemiesDelay.y);
     }
 
     public void AddKill(DuckEnemyConfiguration enemy, Vector3 position)
@@ -172,7 +172,7 @@ public class DucksManager : MonoBehaviour
         }
 
         Score++;
-        _bc.Hits++;
+        _battleConfiguration.Hits++;
 
         if (enemy.Gold > 0)
         {
@@ -209,7 +209,7 @@ public class DucksManager : MonoBehaviour
     public void EndGame()
     {
         // GameEnded guards against repeated calls while SecondsLeft stays negative.
-        if (_bc.GameEnded)
+        if (_battleConfiguration.GameEnded)
             return;
 
         SpawnEnabled = false;
@@ -218,14 +218,14 @@ public class DucksManager : MonoBehaviour
         // ends the game as a win.
         if (SecondChanceGiven)
         {
-            _bc.GameEnded = true;
-            _bc.PlayerWon = true;
-            _bc.BattleEndDateTime = System.DateTime.Now;
+            _battleConfiguration.GameEnded = true;
+            _battleConfiguration.PlayerWon = true;
+            _battleConfiguration.BattleEndDateTime = System.DateTime.Now;
             ReturnToMenu();
         }
         else
         {
-            _bc.SecondChance = true;
+            _battleConfiguration.SecondChance = true;
             SecondChanceGiven = true;
             GamePaused = true;
             PauseGame();
@@ -235,8 +235,8 @@ public class DucksManager : MonoBehaviour
 
     private void OnApplicationQuit()
     {
-        _bc.BattleEndDateTime = System.DateTime.Now;
-        _bc.SendGameExitAnalytics();
+        _battleConfiguration.BattleEndDateTime = System.DateTime.Now;
+        _battleConfiguration.SendGameExitAnalytics();
     }
 
     public void GiveSecondChance()
@@ -244,7 +244,7 @@ public class DucksManager : MonoBehaviour
         Singleton<SoundManager>.Instance.PlayEffect(Singleton<GameManager>.Instance.Config.GameSettings.SpendSound, 1f, 0);
         // The added time must lift SecondsLeft above zero, or the next Update ends the game at
         // once.
-        SecondsLeft += _bc.Ducks.BonusSecondsForAd;
+        SecondsLeft += _battleConfiguration.Ducks.BonusSecondsForAd;
 
         ResumeGame();
     }
@@ -260,7 +260,7 @@ public class DucksManager : MonoBehaviour
     {
         AimController.AbleToAttack = true;
         // A wave that has spawned all its ducks keeps waiting for them to go.
-        SpawnEnabled = EnemiesSpawned < _bc.Ducks.MaxPrefabs;
+        SpawnEnabled = EnemiesSpawned < _battleConfiguration.Ducks.MaxPrefabs;
         GamePaused = false;
     }
 
@@ -279,16 +279,16 @@ public class DucksManager : MonoBehaviour
 
     public void CreateLevel()
     {
-        _bc = Singleton<BattleConfiguration>.Instance;
-        _bc.InitBattleConfiguration();
+        _battleConfiguration = Singleton<BattleConfiguration>.Instance;
+        _battleConfiguration.InitBattleConfiguration();
 
-        if (_bc.Level == null)
+        if (_battleConfiguration.Level == null)
         {
             BattleConfiguration.CreateDebugDucksConfiguration();
         }
 
         GameObject level_object = Instantiate(
-            _bc.Level.Prefab, Vector3.zero, Quaternion.identity,
+            _battleConfiguration.Level.Prefab, Vector3.zero, Quaternion.identity,
             LevelContainer
         );
         level_object.transform.localPosition = Vector3.zero;
@@ -307,7 +307,7 @@ public class DucksManager : MonoBehaviour
 
         player.name = "Player A";
         PlayerObject = player.GetComponent<Character>();
-        PlayerObject.InitCharacter(_bc.PlayerA, false, false);
+        PlayerObject.InitCharacter(_battleConfiguration.PlayerA, false, false);
         PlayerObject.SpineController.DoNotUpdateFlip = true;
     }
 
@@ -336,13 +336,13 @@ public class DucksManager : MonoBehaviour
     void ResetPlayer()
     {
         // Every shot picks a new random weapon after ReloadTime. Weapons must not be empty.
-        PlayerObject.OverrideWeapon(_bc.Ducks.Weapons[UnityEngine.Random.Range(0, _bc.Ducks.Weapons.Count)]);
+        PlayerObject.OverrideWeapon(_battleConfiguration.Ducks.Weapons[UnityEngine.Random.Range(0, _battleConfiguration.Ducks.Weapons.Count)]);
         AimController.SetAttacker(PlayerObject);
     }
 
     void OnFire(Character player)
     {
-        Invoke("ResetPlayer", _bc.Ducks.ReloadTime);
+        Invoke("ResetPlayer", _battleConfiguration.Ducks.ReloadTime);
     }
 
     void CheckForProjectiles()
@@ -385,8 +385,8 @@ public class DucksManager : MonoBehaviour
         else if (WaitingForEnd && EnemiesVisible <= 0)
         {
             WaitingForEnd = false;
-            SpeedMultiplier += _bc.Ducks.SpeedIncrease;
-            Invoke("StartWave", _bc.Ducks.LoopPauseTime);
+            SpeedMultiplier += _battleConfiguration.Ducks.SpeedIncrease;
+            Invoke("StartWave", _battleConfiguration.Ducks.LoopPauseTime);
         }
     }
 }

@@ -54,8 +54,7 @@ public class Effect : MonoBehaviour
     /// </summary>
     public static bool BloodEnabled()
     {
-        var bloodEnabled = CustomPlayerPrefs.GetBool("BloodEnabled", true);
-        return bloodEnabled;
+        return CustomPlayerPrefs.GetBool("BloodEnabled", true);
     }
 
     public static Effect CreateEffect(GameObject prefab, Transform transform)
@@ -160,28 +159,28 @@ public class Effect : MonoBehaviour
         var position = hinge.transform.position;
         var direction = (hinge.connectedBody.transform.position - position).normalized;
 
-        var gameObject1 = GameObject.Instantiate(prefab);
-        var effect1 = gameObject1.GetComponent<Effect>();
-        if (BloodEnabled() == false && effect1.IsBlood)
+        var hingeObject = GameObject.Instantiate(prefab);
+        var hingeEffect = hingeObject.GetComponent<Effect>();
+        if (BloodEnabled() == false && hingeEffect.IsBlood)
         {
-            Destroy(gameObject1);
+            Destroy(hingeObject);
         }
-        effect1.transform.SetParent(hinge.transform);
-        effect1.transform.position = position;
-        effect1.transform.localScale = Vector3.one;
-        effect1.transform.rotation = GetRotation(effect1, direction);
-        effect1.Fire();
+        hingeEffect.transform.SetParent(hinge.transform);
+        hingeEffect.transform.position = position;
+        hingeEffect.transform.localScale = Vector3.one;
+        hingeEffect.transform.rotation = GetRotation(hingeEffect, direction);
+        hingeEffect.Fire();
 
-        var gameObject2 = GameObject.Instantiate(prefab);
-        var effect2 = gameObject2.GetComponent<Effect>();
-        if (BloodEnabled() == false && effect1.IsBlood)
+        var connectedObject = GameObject.Instantiate(prefab);
+        var connectedEffect = connectedObject.GetComponent<Effect>();
+        if (BloodEnabled() == false && hingeEffect.IsBlood)
         {
-            Destroy(gameObject2);
+            Destroy(connectedObject);
         }
-        effect2.transform.SetParent(hinge.connectedBody.transform);
-        effect2.transform.localScale = Vector3.one;
-        effect2.transform.position = hinge.connectedBody.transform.position;
-        effect2.transform.rotation = GetRotation(effect1, -direction);
-        effect2.Fire();
+        connectedEffect.transform.SetParent(hinge.connectedBody.transform);
+        connectedEffect.transform.localScale = Vector3.one;
+        connectedEffect.transform.position = hinge.connectedBody.transform.position;
+        connectedEffect.transform.rotation = GetRotation(hingeEffect, -direction);
+        connectedEffect.Fire();
     }
 }
