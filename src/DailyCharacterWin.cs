@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Counts wins as DailyCampionCharacter; the description shows that character's Title, and the
+/// Counts wins as DailyChampionCharacter; the description shows that character's Title, and the
 /// target is TotalNumber.
 /// </summary>
 public class DailyCharacterWin : DailyMission
@@ -13,12 +13,12 @@ public class DailyCharacterWin : DailyMission
 
 	public override string GetDescriptions()
 	{
-		string character = GameManager.Instance.Config.GameSettings.GetCharacter(PlayerRewardManager.Instance.DailyCampionCharacter).Title;
+		string character = GameManager.Instance.Config.GameSettings.GetCharacter(PlayerRewardManager.Instance.DailyChampionCharacter).Title;
 		return string.Format("Win {0} times as {1}", TotalNumber, character).Localized();
 	}
 
 	public override int GetNumber()
 	{
-		return Singleton<PlayerRewardManager>.Instance.GetWinCharacterNumber(PlayerRewardManager.Instance.DailyCampionCharacter, true);
+		return Singleton<PlayerRewardManager>.Instance.GetWinCharacterNumber(PlayerRewardManager.Instance.DailyChampionCharacter, true);
 	}
 }

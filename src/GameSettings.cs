@@ -370,7 +370,7 @@ public class GameSettings : ScriptableObject
     /// Random opened, non-subscription character; when none qualifies it returns the first
     /// character of the list without checking it.
     /// </summary>
-    public CharacterData SuggestDailyCampionCharacter()
+    public CharacterData SuggestDailyChampionCharacter()
     {
         var suggestCharacters = new List<CharacterData>();
         foreach (CharacterData character in Singleton<GameManager>.Instance.Config.GameSettings.Characters)

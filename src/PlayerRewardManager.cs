@@ -84,7 +84,7 @@ public class PlayerRewardManager : Singleton<PlayerRewardManager>
             {
                 CustomPlayerPrefs.SetInt(GetRewardName($"win_character_number_{characterData.name}", true), 0);
             }
-            ResetDailyCampionCharacter();
+            ResetDailyChampionCharacter();
 
             // Runs after ClearCurrentTier, so the tier being reset and reported is the one
             // GetActualTier picks after clearing.
@@ -110,21 +110,21 @@ public class PlayerRewardManager : Singleton<PlayerRewardManager>
         }
     }
     
-    public void ResetDailyCampionCharacter()
+    public void ResetDailyChampionCharacter()
     {
         // An empty string marks "not chosen". The getter then stores a fresh suggestion.
-        DailyCampionCharacter = string.Empty;
+        DailyChampionCharacter = string.Empty;
     }
 
     /// <summary>
     /// Гарантирует, что чар один и тот же в течение суток
     /// </summary>
-    public string DailyCampionCharacter {
+    public string DailyChampionCharacter {
         get
         {
             // A suggestion is computed on every read but is stored only when nothing is saved, so
             // the value stays fixed until reset.
-            string suggested_character = Singleton<GameManager>.Instance.Config.GameSettings.SuggestDailyCampionCharacter().Name;
+            string suggested_character = Singleton<GameManager>.Instance.Config.GameSettings.SuggestDailyChampionCharacter().Name;
 
             if (CustomPlayerPrefs.GetString("daily_campion_character", string.Empty).Length == 0)
             {
