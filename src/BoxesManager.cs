@@ -79,7 +79,7 @@ public class BoxesManager : MonoBehaviour
 		if (config.Level == null)
 			BattleConfiguration.CreateDebugBoxesConfiguration();
 
-		GameObject levelObject = Instantiate (config.Level.Prefab, Vector3.zero, Quaternion.identity, LevelContainer.transform) as GameObject;
+		GameObject levelObject = Instantiate (config.Level.Prefab, Vector3.zero, Quaternion.identity, LevelContainer.transform);
 		levelObject.transform.localPosition = Vector3.zero;
 
 		Level = levelObject.GetComponent<Level>();
@@ -92,7 +92,7 @@ public class BoxesManager : MonoBehaviour
 
 		// Slot 0 holds the player and slot 1 holds the boxes, so PlayersPositions needs at least
 		// two entries.
-		GameObject playerObject = Instantiate (CharacterPrefab, Level.PlayersPositions[0], Quaternion.identity) as GameObject;
+		GameObject playerObject = Instantiate (CharacterPrefab, Level.PlayersPositions[0], Quaternion.identity);
 		playerObject.name = "Player A";
 		Player = playerObject.GetComponent<Character> ();
 		Player.InitCharacter (config.PlayerA, false);
