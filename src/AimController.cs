@@ -110,14 +110,14 @@ public class AimController : MonoBehaviour
     /// the Level or Characters layers. The result is left in _lastCollider and _aimPoints, and
     /// callers read those fields rather than the return value.
     /// </summary>
-    Vector3 TestShot(Vector3 position, Vector3 aimposition)
+    Vector3 TestShot(Vector3 position, Vector3 aimPosition)
     {
         
         Vector3 aim_point = Vector3.zero;
         Vector3 start_point = position;
         // The impulse is clamped to MaxPower before ForceMult, so the magnitude never exceeds
         // ForceMult * MaxPower.
-        Vector3 impulse = ForceMult * Vector3.ClampMagnitude(aimposition, MaxPower);
+        Vector3 impulse = ForceMult * Vector3.ClampMagnitude(aimPosition, MaxPower);
         float flight_time = 5.0f; //насколько далеко в секундах просчитываем полет
         float step_time = 0.01f; //разрешение шага просчета
         float time = 0.0f;

@@ -9,7 +9,7 @@ using UnityEngine.Purchasing;
 public class AnalyticsManager : Singleton<AnalyticsManager>
 {
 
-	#region Amplutide Events
+	#region Amplitude Events
 
 	public const string FIRSTSTART_APP = "Launch first time";
 	public const string START_APP = "Start app";

@@ -387,9 +387,9 @@ public class Projectile : MonoBehaviour
 		// weapon splash radius. Each character in the radius is damaged once.
 		if (is_bot && WeaponData.DamageAsSticked)
         {
-            Collider2D[] hitted = Physics2D.OverlapCircleAll(transform.position, Attacker.WeaponData.SplashDamageRadius, 1 << LayerMask.NameToLayer("Characters"));
+            Collider2D[] hits = Physics2D.OverlapCircleAll(transform.position, Attacker.WeaponData.SplashDamageRadius, 1 << LayerMask.NameToLayer("Characters"));
             var damaged = new HashSet<CharacterHitbox>();
-            foreach (Collider2D hit in hitted)
+            foreach (Collider2D hit in hits)
             {
                 CharacterHitbox charHitbox = hit.gameObject.GetComponentInParent<CharacterHitbox>();
 
@@ -568,12 +568,12 @@ public class Projectile : MonoBehaviour
         }
         else
         {
-            Collider2D[] hitted = Physics2D.OverlapCircleAll(transform.position, WeaponData.SplashDamageRadius, 1 << LayerMask.NameToLayer("Characters"));
+            Collider2D[] hits = Physics2D.OverlapCircleAll(transform.position, WeaponData.SplashDamageRadius, 1 << LayerMask.NameToLayer("Characters"));
 
             // Splash damage reaches each character in the radius once, whichever of its colliders
             // the overlap returns.
             var damaged = new HashSet<CharacterHitbox>();
-            foreach (Collider2D hit in hitted)
+            foreach (Collider2D hit in hits)
             {
                 CharacterHitbox charHitbox = hit.gameObject.GetComponentInParent<CharacterHitbox>();
 
