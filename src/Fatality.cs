@@ -50,9 +50,9 @@ public class Fatality : MonoBehaviour
         Debug.Log("Applying Fatality");
 
         player.InFatality = false;
-        var fatality = GameObject.Instantiate(prefab, player.transform.position, Quaternion.identity, player.transform);
-        fatality.GetComponent<Fatality>().Player = player;
-        fatality.GetComponent<Fatality>().Activate();
+        var fatalityObject = GameObject.Instantiate(prefab, player.transform.position, Quaternion.identity, player.transform);
+        fatalityObject.GetComponent<Fatality>().Player = player;
+        fatalityObject.GetComponent<Fatality>().Activate();
         // The bot being the victim means the human scored the fatality, which is what gets
         // counted.
         if (player.IsBot)
@@ -66,8 +66,8 @@ public class Fatality : MonoBehaviour
     /// </summary>
     public static void ApplyFatality(GameObject prefab, SpineController spineController)
     {
-        var fatality = GameObject.Instantiate(prefab, spineController.transform.position, Quaternion.identity, spineController.transform);
-        fatality.GetComponent<Fatality>().Activate(spineController);
+        var fatalityObject = GameObject.Instantiate(prefab, spineController.transform.position, Quaternion.identity, spineController.transform);
+        fatalityObject.GetComponent<Fatality>().Activate(spineController);
     }
 
     public void Activate()
